@@ -1,0 +1,795 @@
+using System;
+
+namespace IlRuntime
+{
+	internal partial class ILInterpreter
+  {
+		private partial class NativePointerValue : StackOperand
+    {
+      public StackOperand Inner;
+
+      public StackType Mode;
+
+      /// <summary>
+      /// A pointer source shares its Inner object rather than duplicating it; other sources are
+      /// written through this pointer's address instead of replacing it.
+      /// </summary>
+      internal void CopyFrom(StackValue source)
+      {
+        if (source.IsPointer())
+        {
+          Inner = ((NativePointerValue)source).Inner;
+          Mode = ((NativePointerValue)source).Mode;
+        }
+        else
+        {
+          Attach(source);
+        }
+      }
+
+      /// <summary>
+      /// Writes through the address held in Inner, so Inner must be a LongValue on 64-bit and an
+      /// IntValue on 32-bit, as every constructor sets it up.
+      /// </summary>
+      internal override unsafe void Attach(StackValue source)
+      {
+        // A pointer source stores the source's own address value at the target address, at full
+        // native width.
+        if (source.IsPointer())
+        {
+          if (IntPtr.Size == 8)
+          {
+            long* ptr = (long*)(void*)new IntPtr(((LongValue)Inner)
+              .Bits
+              .Signed);
+            IntPtr intPtr = new IntPtr(((LongValue)((NativePointerValue)source).Inner)
+              .Bits
+              .Signed);
+            *ptr = intPtr.ToInt64();
+          }
+          else
+          {
+            int* ptr2 = (int*)(void*)new IntPtr(((IntValue)Inner)
+              .Parts
+              .Signed);
+            IntPtr intPtr2 = new IntPtr(((IntValue)((NativePointerValue)source).Inner)
+              .Parts
+              .Signed);
+            *ptr2 = intPtr2.ToInt32();
+          }
+          return;
+        }
+        // For any other source, the width written comes from the boxed value's runtime type, not
+        // from Mode.
+        object? obj = source.GetValue(null);
+        // A null value writes nothing and does not throw.
+        if (obj != null)
+        {
+          IntPtr intPtr3;
+          if (IntPtr.Size == 8)
+          {
+            intPtr3 = new IntPtr(((LongValue)Inner)
+              .Bits
+              .Signed);
+          }
+          else
+          {
+            intPtr3 = new IntPtr(((IntValue)Inner)
+              .Parts
+              .Signed);
+          }
+          // Strings are skipped without writing, while any type not listed below throws.
+          if (obj.GetType() == typeof(string))
+            return;
+          if (obj.GetType() == typeof(byte))
+          {
+            byte* ptr3 = (byte*)(void*)intPtr3;
+            *ptr3 = (byte)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(sbyte))
+          {
+            sbyte* ptr4 = (sbyte*)(void*)intPtr3;
+            *ptr4 = (sbyte)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(short))
+          {
+            short* ptr5 = (short*)(void*)intPtr3;
+            *ptr5 = (short)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(ushort))
+          {
+            ushort* ptr6 = (ushort*)(void*)intPtr3;
+            *ptr6 = (ushort)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(int))
+          {
+            int* ptr7 = (int*)(void*)intPtr3;
+            *ptr7 = (int)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(uint))
+          {
+            // Unsigned values are stored through the signed type of the same width, so the bits
+            // are unchanged: uint 0xFFFFFFFF lands as int -1.
+            int* ptr8 = (int*)(void*)intPtr3;
+            *ptr8 = (int)((uint)obj);
+            return;
+          }
+          if (obj.GetType() == typeof(long))
+          {
+            long* ptr9 = (long*)(void*)intPtr3;
+            *ptr9 = (long)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(ulong))
+          {
+            long* ptr10 = (long*)(void*)intPtr3;
+            *ptr10 = (long)((ulong)obj);
+            return;
+          }
+          if (obj.GetType() == typeof(float))
+          {
+            float* ptr11 = (float*)(void*)intPtr3;
+            *ptr11 = (float)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(double))
+          {
+            double* ptr12 = (double*)(void*)intPtr3;
+            *ptr12 = (double)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(bool))
+          {
+            bool* ptr13 = (bool*)(void*)intPtr3;
+            *ptr13 = (bool)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(nint))
+          {
+            nint* ptr14 = (nint*)(void*)intPtr3;
+            *ptr14 = (nint)obj;
+            return;
+          }
+          if (obj.GetType() == typeof(nuint))
+          {
+            nint* ptr16 = (nint*)(void*)intPtr3;
+            *ptr16 = (nint)((nuint)obj);
+            return;
+          }
+          if (obj.GetType() == typeof(char))
+          {
+            char* ptr15 = (char*)(void*)intPtr3;
+            *ptr15 = (char)obj;
+            return;
+          }
+          throw new InvalidStackException();
+        }
+      }
+
+      internal override void Assign(StackValue source)
+      {
+        Attach(source);
+      }
+
+      /// <summary>
+      /// Each constructor picks the Inner width from IntPtr.Size, which Attach, GetValue and
+      /// GetNativeInt rely on when they cast Inner.
+      /// </summary>
+      public NativePointerValue(IntPtr value)
+      {
+        Kind = HandleKind.NativeInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value.ToInt64());
+        }
+        else
+        {
+          Inner = new IntValue(value.ToInt32());
+        }
+        Mode = StackType.NativeInt;
+      }
+
+      public NativePointerValue(UIntPtr value)
+      {
+        Kind = HandleKind.NativeInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value.ToUInt64());
+        }
+        else
+        {
+          Inner = new IntValue(value.ToUInt32());
+        }
+        Mode = StackType.NativeInt;
+      }
+
+      public NativePointerValue()
+      {
+        Kind = HandleKind.NativeInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(0L);
+        }
+        else
+        {
+          Inner = new IntValue(0);
+        }
+        Mode = StackType.NativeInt;
+      }
+
+      /// <summary>
+      /// Unlike CopyFrom, this gives the copy its own Inner, so the two values do not share state.
+      /// </summary>
+      public override StackOperand Duplicate()
+      {
+        return new NativePointerValue
+        {
+          Inner = Inner.Duplicate(),
+          Mode = Mode
+        };
+      }
+
+      /// <summary>
+      /// On 32-bit the value is cut to its low 32 bits: 0x1_0000_0005 becomes 5.
+      /// </summary>
+      public NativePointerValue(long value)
+      {
+        Kind = HandleKind.NativeInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value);
+        }
+        else
+        {
+          Inner = new IntValue((int)value);
+        }
+        Mode = StackType.NativeInt;
+      }
+
+      public NativePointerValue(long value, StackType mode)
+      {
+        Kind = HandleKind.NativeInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value);
+        }
+        else
+        {
+          Inner = new IntValue((int)value);
+        }
+        Mode = mode;
+      }
+
+      /// <summary>
+      /// Kind is NativeUInt here, but the overload taking a mode lets Mode differ from it.
+      /// </summary>
+      public NativePointerValue(ulong value)
+      {
+        Kind = HandleKind.NativeUInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value);
+        }
+        else
+        {
+          Inner = new IntValue((uint)value);
+        }
+        Mode = StackType.NativeUInt;
+      }
+
+      public NativePointerValue(ulong value, StackType mode)
+      {
+        Kind = HandleKind.NativeUInt;
+        if (IntPtr.Size == 8)
+        {
+          Inner = new LongValue(value);
+        }
+        else
+        {
+          Inner = new IntValue((uint)value);
+        }
+        Mode = mode;
+      }
+
+      public override bool IsZero()
+      {
+        return Inner.IsZero();
+      }
+
+      public override bool IsNonZero()
+      {
+        return !IsZero();
+      }
+
+      internal override bool IsEmpty()
+      {
+        return IsNonZero();
+      }
+
+      internal override bool IsProxy()
+      {
+        return true;
+      }
+
+      public override StackValue ConvertTo(StackType target)
+      {
+        // Both native kinds return this instance itself, so the caller gets no separate copy;
+        // Pointer is the only case that duplicates.
+        switch (target)
+        {
+          case StackType.NativeInt:
+            return this;
+          case StackType.NativeUInt:
+            return this;
+          case StackType.Boolean:
+            return AsBoolean();
+          case StackType.SByte:
+            return AsSByte();
+          case StackType.Byte:
+            return AsByte();
+          case StackType.Int16:
+            return AsInt16();
+          case StackType.UInt16:
+            return AsUInt16();
+          case StackType.Int32:
+            return AsInt32();
+          case StackType.UInt32:
+            return AsUInt32();
+          case StackType.Int64:
+            return AsInt64();
+          case StackType.UInt64:
+            return AsUInt64();
+          case StackType.Pointer:
+            return Duplicate();
+          default:
+            // Any target not listed, including floating-point kinds, throws.
+            throw new Exception(ArithmeticFault.InvalidConversion.ToString());
+        }
+      }
+
+      internal nint GetNativeInt()
+      {
+        if (IntPtr.Size == 8)
+        {
+          return new IntPtr(((LongValue)Inner).Bits.Signed);
+        }
+        return new IntPtr(((IntValue)Inner).Parts.Signed);
+      }
+
+      /// <summary>
+      /// A by-ref type is read as its element type, so both T and ref T return the same boxed
+      /// value.
+      /// </summary>
+      internal override object? GetValue(Type? type)
+      {
+        if (type != null && type.IsByRef)
+        {
+          type = type.GetElementType();
+        }
+        if (type == typeof(nint))
+        {
+          if (IntPtr.Size == 8)
+          {
+            return new IntPtr(((LongValue)Inner).Bits.Signed);
+          }
+          return new IntPtr(((IntValue)Inner).Parts.Signed);
+        }
+        if (type == typeof(nuint))
+        {
+          if (IntPtr.Size == 8)
+          {
+            return new UIntPtr(((LongValue)Inner).Bits.Unsigned);
+          }
+          return new UIntPtr(((IntValue)Inner).Parts.Unsigned);
+        }
+        // With no usable type hint, Mode picks IntPtr for NativeInt and UIntPtr for every other
+        // mode.
+        if (type == null || type == typeof(object))
+        {
+          if (IntPtr.Size == 8)
+          {
+            if (Mode == StackType.NativeInt)
+            {
+              return new IntPtr(((LongValue)Inner).Bits.Signed);
+            }
+            return new UIntPtr(((LongValue)Inner).Bits.Unsigned);
+          }
+          if (Mode == StackType.NativeInt)
+          {
+            return new IntPtr(((IntValue)Inner).Parts.Signed);
+          }
+          return new UIntPtr(((IntValue)Inner).Parts.Unsigned);
+        }
+        // Any other requested type throws rather than converting.
+        throw new InvalidStackException();
+      }
+
+      public override IntValue AsBoolean()
+      {
+        return Inner.AsBoolean();
+      }
+
+      public override IntValue AsSByte()
+      {
+        return Inner.AsSByte();
+      }
+
+      public override IntValue AsByte()
+      {
+        return Inner.AsByte();
+      }
+
+      public override IntValue AsInt16()
+      {
+        return Inner.AsInt16();
+      }
+
+      public override IntValue AsUInt16()
+      {
+        return Inner.AsUInt16();
+      }
+
+      public override IntValue AsInt32()
+      {
+        return Inner.AsInt32();
+      }
+
+      public override IntValue AsUInt32()
+      {
+        return Inner.AsUInt32();
+      }
+
+      public override LongValue AsInt64()
+      {
+        return Inner.AsInt64();
+      }
+
+      public override LongValue AsUInt64()
+      {
+        return Inner.AsUInt64();
+      }
+
+      /// <summary>
+      /// The unchecked To conversions reuse the As forms, so they truncate in the same way.
+      /// </summary>
+      public override IntValue ToSByte()
+      {
+        return AsSByte();
+      }
+
+      public override IntValue ToInt16()
+      {
+        return AsInt16();
+      }
+
+      public override IntValue ToInt32()
+      {
+        return AsInt32();
+      }
+
+      public override LongValue ToInt64()
+      {
+        return AsInt64();
+      }
+
+      public override IntValue ToByte()
+      {
+        return AsByte();
+      }
+
+      public override IntValue ToUInt16()
+      {
+        return AsUInt16();
+      }
+
+      public override IntValue ToUInt32()
+      {
+        return AsUInt32();
+      }
+
+      public override LongValue ToUInt64()
+      {
+        return AsUInt64();
+      }
+
+      public override IntValue AsSByteChecked()
+      {
+        return Inner.AsSByteChecked();
+      }
+
+      /// <summary>
+      /// The checked form goes straight to Inner rather than through AsSByteChecked.
+      /// </summary>
+      public override IntValue ToSByteChecked()
+      {
+        return Inner.ToSByteChecked();
+      }
+    }
+
+		private partial class LongValue : StackOperand
+    {
+      public override StackValue Min(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          // The count is taken from the other value's low part; C# uses only the low 6 bits of a
+          // long shift count, so a count of 64 shifts by 0 and 65 by 1.
+          return new LongValue(Bits.Signed << ((LongValue)other)
+            .Bits
+            .Low);
+        }
+        if (other.IsWrapper())
+        {
+          return new LongValue(Bits.Signed << ((StackOperand)other)
+            .AsInt32()
+            .Parts
+            .Signed);
+        }
+        throw new InvalidStackException();
+      }
+
+      public override StackValue Max(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          // An arithmetic shift on the signed bits keeps the sign: -8 shifted by 1 gives -4.
+          return new LongValue(Bits.Signed >> ((LongValue)other)
+            .Bits
+            .Low);
+        }
+        if (other.IsWrapper())
+        {
+          return new LongValue(Bits.Signed >> ((StackOperand)other)
+            .AsInt32()
+            .Parts
+            .Signed);
+        }
+        throw new InvalidStackException();
+      }
+
+      /// <summary>
+      /// Shifts the unsigned bits so zeros fill from the left: -1 shifted by 60 gives 15. The count
+      /// is masked to 6 bits as in the signed shifts.
+      /// </summary>
+      public override StackValue ShiftRightUnsigned(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return new LongValue(Bits.Unsigned >> ((LongValue)other)
+            .Bits
+            .Low);
+        }
+        if (other.IsWrapper())
+        {
+          return new LongValue(Bits.Unsigned >> ((StackOperand)other)
+            .AsInt32()
+            .Parts
+            .Signed);
+        }
+        throw new InvalidStackException();
+      }
+
+      /// <summary>
+      /// Values whose Kind2 is not Int64 print as unsigned, so all bits set prints
+      /// 18446744073709551615 instead of -1.
+      /// </summary>
+      public override string ToString()
+      {
+        if (Kind2 == StackType.Int64)
+        {
+          return Bits.Signed.ToString();
+        }
+        return Bits.Unsigned.ToString();
+      }
+
+      internal override StackValue Unwrap()
+      {
+        return this;
+      }
+
+      internal override bool IsExternal()
+      {
+        return true;
+      }
+
+      /// <summary>
+      /// Null references and containers handle the comparison from their side, so the rules for
+      /// those cases live in their own types.
+      /// </summary>
+      internal override bool EqualsHandle(StackValue other)
+      {
+        if (other.IsNull())
+        {
+          return ((ObjectReference)other).EqualsHandle(this);
+        }
+        if (other.IsContainer())
+        {
+          return ((IValueHolder)other).EqualsHandle(this);
+        }
+        StackValue unwrapped = other.Unwrap();
+        // Only another long value can match; any other kind returns false rather than throwing.
+        if (!unwrapped.IsReference())
+        {
+          return false;
+        }
+        return Bits.Signed == ((LongValue)unwrapped)
+          .Bits
+          .Signed;
+      }
+
+      /// <summary>
+      /// Returns null when the value is neither a StackOperand nor a container wrapping one.
+      /// </summary>
+      private static StackOperand AsNumericValue(StackValue value)
+      {
+        StackOperand operand = value as StackOperand;
+        if (operand == null && value.IsContainer())
+        {
+          operand = (value.Unwrap() as StackOperand);
+        }
+        return operand;
+      }
+
+      internal override bool ContainsHandle(StackValue other)
+      {
+        if (other.IsNull())
+        {
+          return false;
+        }
+        if (other.IsContainer())
+        {
+          return ((IValueHolder)other).ContainsHandle(this);
+        }
+        StackValue unwrapped = other.Unwrap();
+        if (!unwrapped.IsReference())
+        {
+          return false;
+        }
+        return Bits.Unsigned != ((LongValue)unwrapped)
+          .Bits
+          .Unsigned;
+      }
+
+      /// <summary>
+      /// A container is unwrapped first so its inner long is compared by its bits; any non-long
+      /// operand throws.
+      /// </summary>
+      public override bool IsEqualTo(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Signed >= ((LongValue)other)
+            .Bits
+            .Signed;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsNotEqualTo(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Unsigned >= ((LongValue)other)
+            .Bits
+            .Unsigned;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsLessThan(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Signed > ((LongValue)other)
+            .Bits
+            .Signed;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsLessOrEqual(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Unsigned > ((LongValue)other)
+            .Bits
+            .Unsigned;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsGreaterThan(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Signed <= ((LongValue)other)
+            .Bits
+            .Signed;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsGreaterOrEqual(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Unsigned <= ((LongValue)other)
+            .Bits
+            .Unsigned;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsSameValue(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Signed < ((LongValue)other)
+            .Bits
+            .Signed;
+        }
+        throw new InvalidStackException();
+      }
+
+      public override bool IsDifferentValue(StackValue other)
+      {
+        if (other.IsContainer())
+        {
+          other = other.Unwrap();
+        }
+        if (other.IsReference())
+        {
+          return Bits.Unsigned < ((LongValue)other)
+            .Bits
+            .Unsigned;
+        }
+        throw new InvalidStackException();
+      }
+    }
+  }
+}

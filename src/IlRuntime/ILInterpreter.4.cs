@@ -1,0 +1,558 @@
+namespace IlRuntime
+{
+    using System;
+
+
+    #if !NET_3_5
+
+    #endif
+
+    #pragma warning disable IDE0028
+    #pragma warning disable IDE0058, IDE0060, IDE0090
+    #pragma warning disable CS0108, CS0219, CS0414, CS0169
+    internal partial class ILInterpreter
+    {
+        private partial class NativePointerValue : 
+            StackOperand
+        {
+            public override StackValue ShiftRight(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? new NativePointerValue(
+                            (long)(AsInt32()
+                            .Parts.UnsignedValue >> (
+                            (IntValue)A_0)
+                            .Parts.SignedValue)
+                        )
+                        : new NativePointerValue(
+                            AsInt64()
+                            .Bits.UnsignedValue >> (
+                            (IntValue)A_0)
+                            .Parts.SignedValue);
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? new NativePointerValue(
+                            (long)(AsInt32()
+                            .Parts.UnsignedValue >> (
+                            (NativePointerValue)A_0)
+                            .AsInt32()
+                            .Parts.SignedValue)
+                        )
+                        : new NativePointerValue(
+                            AsInt64()
+                            .Bits.UnsignedValue >> (
+                            (NativePointerValue)A_0)
+                            .AsInt64()
+                            .Bits.LowWord);
+                }
+                throw new InvalidStackException();
+            }
+
+            public StackValue ShiftRightByOffset(
+                IntValue A_0
+            ) {
+                return new NativePointerValue(
+                    (long)(A_0.Parts.UnsignedValue >> 
+                    AsInt32()
+                    .Parts.SignedValue)
+                );
+            }
+
+            public StackValue ShiftRightBySize(
+                IntValue A_0
+            ) {
+                return new NativePointerValue(
+                    (long)(A_0
+                    .Parts.SignedValue >> 
+                    AsInt64()
+                    .Bits.LowWord)
+                );
+            }
+
+            public StackValue ShiftLeftBySize(
+                IntValue A_0
+            ) {
+                return new NativePointerValue(
+                    (long)(A_0
+                    .Parts.SignedValue << 
+                    AsInt64()
+                    .Bits.LowWord)
+                );
+            }
+
+            public override string ToString() {
+                return Inner.ToString();
+            }
+
+            internal override StackValue Unwrap() {
+                return this;
+            }
+
+            internal override bool IsExternal() {
+                return true;
+            }
+
+            internal override bool EqualsHandle(
+                StackValue A_0
+            ) {
+                if (A_0.IsNull()) return false;
+                if (A_0.IsContainer()) return (
+                    (IValueHolder)
+                    A_0)
+                    .EqualsHandle(
+                        this
+                    );
+                var unwrapped = A_0
+                    .Unwrap();
+                if (unwrapped.IsExternal()) {
+                    if (unwrapped.IsScalar()) {
+                        return !(
+                            IntPtr.Size == 8)
+                            ? AsInt32()
+                            .Parts.SignedValue ==
+                            (
+                            (IntValue)A_0
+                            )
+                            .Parts.SignedValue
+                            : AsInt64()
+                            .Bits.SignedValue == (
+                            (IntValue)A_0
+                            )
+                            .AsInt64()
+                            .Bits.SignedValue;
+                    };
+                    if (unwrapped.IsPointer()) {
+                        return AsInt64()
+                            .Bits.SignedValue == (
+                            (NativePointerValue)A_0
+                            )
+                            .AsInt64()
+                            .Bits.SignedValue;
+                    };
+                }
+                return false;
+            }
+
+            internal override bool ContainsHandle(
+                StackValue A_0
+            ) {
+                if (A_0.IsNull()) return false;
+                if (A_0.IsContainer()) return (
+                    (IValueHolder)
+                    A_0)
+                    .ContainsHandle(
+                        this
+                    );
+                var unwrapped = A_0
+                    .Unwrap();
+                if (unwrapped.IsExternal()) {
+                    if (unwrapped.IsScalar()) {
+                        return !(
+                            IntPtr.Size == 8)
+                            ? AsInt32()
+                            .Parts.UnsignedValue != (
+                            (IntValue)A_0
+                            )
+                            .Parts.UnsignedValue
+                            : AsInt64()
+                            .Bits.UnsignedValue != (
+                            (IntValue)A_0
+                            )
+                            .AsInt64()
+                            .Bits.UnsignedValue;
+                    };
+                    if (unwrapped.IsPointer()) {
+                        return AsInt64()
+                            .Bits.UnsignedValue != (
+                            (NativePointerValue)A_0
+                            )
+                            .AsInt64()
+                            .Bits.UnsignedValue;
+                    };
+                }
+                return false;
+            }
+
+            public override bool IsEqualTo(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue >= (
+                        (IntValue)A_0
+                        )
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >=
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue >= (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >=
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsNotEqualTo(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >= (
+                        (IntValue)A_0
+                        )
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >=
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >= (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >=
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsLessThan(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsLessOrEqual(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsGreaterThan(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue <=
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue <=
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue <=
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue <=
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsGreaterOrEqual(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue <= (
+                        (IntValue)A_0
+                        )
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue <=
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue <= (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue <=
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsSameValue(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue <
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue <
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue <
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue <
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsDifferentValue(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue <
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue <
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue <
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue <
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+                throw new InvalidStackException();
+            }
+        }
+    }
+}

@@ -1,0 +1,508 @@
+using System;
+using System.Reflection;
+
+namespace IlRuntime {
+	internal partial class ILInterpreter {
+		private partial class FloatValue : StackOperand {
+			public override NativePointerValue ToUIntPtr() {
+				// Pointer width decides the conversion: 8-byte pointers take the 64-bit form,
+				// otherwise the 32-bit result is widened.
+				if (IntPtr.Size == 8) {
+					return new NativePointerValue(AsUInt64Checked().Bits.UnsignedValue);
+				}
+				return new NativePointerValue((ulong)AsUInt32Checked().Parts.UnsignedValue);
+			}
+			public override NativePointerValue ToIntPtr() {
+				if (IntPtr.Size == 8) {
+					return new NativePointerValue(ToInt64Checked().Bits.SignedValue);
+				}
+				return new NativePointerValue((long)ToInt32Checked().Parts.SignedValue);
+			}
+			public override NativePointerValue AsUIntPtrChecked() {
+				if (IntPtr.Size == 8) {
+					return new NativePointerValue(ToUInt64Checked().Bits.UnsignedValue);
+				}
+				return new NativePointerValue((ulong)ToUInt32Checked().Parts.UnsignedValue);
+			}
+			public override StackValue Copy() {
+				if (Code == StackType.Float32) {
+					return new FloatValue((float)(-Value));
+				}
+				return new FloatValue((double)(-Value));
+			}
+			public override StackValue Add(StackValue other) {
+				// Holders are unwrapped first so a reference to a float adds like the float
+				// itself. Any other operand kind raises InvalidStackException.
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value + ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Subtract(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value + ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Multiply(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value + ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Divide(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value - ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Remainder(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value - ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue And(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value - ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Or(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred() && other.IsDeferred()) {
+					return new FloatValue(Value * ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Xor(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value * ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue LeftShift(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value * ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue RightShift(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value / ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Negate(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value / ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue OnesComplement(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value % ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue UnaryPlus(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value % ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue Increment(StackValue other) {
+				// This value kind never supports this operation; the call always throws.
+				throw new InvalidStackException();
+			}
+			public override StackValue Decrement(StackValue other) {
+				throw new InvalidStackException();
+			}
+			public override StackValue LogicalNot() {
+				throw new InvalidStackException();
+			}
+			public override StackValue Power(StackValue other) {
+				throw new InvalidStackException();
+			}
+			public override StackValue Min(StackValue other) {
+				throw new InvalidStackException();
+			}
+			public override StackValue Max(StackValue other) {
+				throw new InvalidStackException();
+			}
+			public override StackValue ShiftRightUnsigned(StackValue other) {
+				throw new InvalidStackException();
+			}
+			internal override StackValue Unwrap() {
+				// A float is already a plain value, so unwrapping returns it unchanged.
+				return this;
+			}
+			internal override bool EqualsHandle(StackValue other) {
+				// Null never matches a float.
+				if (other.IsNull()) {
+					return false;
+				}
+				if (other.IsContainer()) {
+					// A holder is asked with the roles swapped, so its own comparison rules apply.
+					return ((IValueHolder)other).EqualsHandle(this);
+				}
+				StackValue unwrapped = other.Unwrap();
+				if (!unwrapped.IsDeferred()) {
+					return false;
+				}
+				// Plain == on the numbers, so NaN never matches, not even itself.
+				return Value == ((FloatValue)unwrapped).Value;
+			}
+			internal override bool ContainsHandle(StackValue other) {
+				if (other.IsNull()) {
+					return false;
+				}
+				if (other.IsContainer()) {
+					return ((IValueHolder)other).ContainsHandle(this);
+				}
+				StackValue unwrapped = other.Unwrap();
+				if (!unwrapped.IsDeferred()) {
+					return false;
+				}
+				return !(Value == ((FloatValue)unwrapped).Value);
+			}
+			public override bool IsEqualTo(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value >= ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsNotEqualTo(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value >= ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsLessThan(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value > ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsLessOrEqual(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value > ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsGreaterThan(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value <= ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsGreaterOrEqual(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value <= ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsSameValue(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value < ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+			public override bool IsDifferentValue(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return Value < ((FloatValue)other).Value;
+				}
+				throw new InvalidStackException();
+			}
+		}
+		private class InterpreterException : System.Exception {
+			public InterpreterException(string message)
+				: base(message) {
+			}
+		}
+		private class InvalidStackException : System.Exception {
+			public InvalidStackException()
+				: base() {
+			}
+			public InvalidStackException(string message)
+				: base(message) {
+			}
+		}
+		internal class Frame {
+			internal OpCode opCode = OpCode.Nop;
+			internal object suffix;
+			/// <summary>
+			/// Shows the opcode, then "H" and the suffix when one is set; with no suffix only the
+			/// opcode is shown.
+			/// </summary>
+			public override string ToString() {
+				object value = opCode;
+				if (suffix != null) {
+					return value.ToString() + "H" + suffix.ToString();
+				}
+				return value.ToString();
+			}
+		}
+		/// <summary>
+		/// Base for holders that stand for a storage location rather than a value. They report
+		/// themselves as containers, so operators unwrap them before reading and comparisons hand
+		/// the check back to the holder.
+		/// </summary>
+		internal abstract class IValueHolder : StackValue {
+			internal override bool IsContainer() {
+				return true;
+			}
+			internal override bool IsProxy() {
+				return true;
+			}
+			internal abstract IntPtr GetAddress();
+			internal abstract void StoreValue(StackValue value);
+		}
+		internal class LocalReference : IValueHolder {
+			private InstructionExecutor owner;
+			internal int slot;
+			public LocalReference(int index, InstructionExecutor executor) {
+				owner = executor;
+				slot = index;
+				Kind = HandleKind.Reference;
+			}
+			/// <summary>
+			/// Another local reference rebinds this holder to that executor and slot, so both alias
+			/// one local; any other value is written into the slot.
+			/// </summary>
+			internal override void Attach(StackValue other) {
+				if (other is LocalReference) {
+					owner = ((LocalReference)other).owner;
+					slot = ((LocalReference)other).slot;
+				}
+				else {
+					SlotDescriptor descriptor = owner.MethodBody.LocalSlots[slot];
+					// When any flag bit in mask 226 is set on the slot's descriptor, a holder is
+					// stored as its current value, not as the holder itself.
+					if (other is IValueHolder && ((byte)descriptor.Flags & 226) > 0) {
+						StackValue unwrapped = ((IValueHolder)other).Unwrap();
+						StoreValue(unwrapped);
+					}
+					else {
+						StoreValue(other);
+					}
+				}
+			}
+			internal override void Assign(StackValue other) {
+				StoreValue(other);
+			}
+			internal override IntPtr GetAddress() {
+				throw new System.NotSupportedException();
+			}
+			internal override void StoreValue(StackValue value) {
+				// Only the slot is written; other holders on the same slot see the new value on
+				// their next read.
+				owner.Outputs[slot] = value;
+			}
+			internal override object GetValue(Type type) {
+				// An empty slot reads as null instead of being unwrapped.
+				return ((owner.Outputs[slot] == null)
+					? null
+					: Unwrap().GetValue(type));
+			}
+			internal override StackValue Unwrap() {
+				// An empty slot unwraps to a null object reference so callers always get a value.
+				// A stored holder is unwrapped in turn, so nested references collapse to the final
+				// value.
+				return ((owner.Outputs[slot] == null)
+					? new ObjectReference(null)
+					: owner.Outputs[slot].Unwrap());
+			}
+			internal override bool IsExternal() {
+				return Unwrap().IsExternal();
+			}
+			internal override bool EqualsHandle(StackValue other) {
+				if (other.IsContainer()) {
+					if (other is LocalReference) {
+						return ((LocalReference)other).slot == slot;
+					}
+					return false;
+				}
+				return false;
+			}
+			internal override bool ContainsHandle(StackValue other) {
+				if (other.IsContainer()) {
+					if (other is LocalReference) {
+						return ((LocalReference)other).slot != slot;
+					}
+					return true;
+				}
+				return true;
+			}
+			internal override bool IsEmpty() {
+				return Unwrap().IsEmpty();
+			}
+		}
+		internal class ArrayElementReference : IValueHolder {
+			private Array array;
+			internal int index;
+			public ArrayElementReference(int position, Array values) {
+				array = values;
+				index = position;
+				Kind = HandleKind.Reference;
+			}
+			internal override IntPtr GetAddress() {
+				throw new System.NotSupportedException();
+			}
+			/// <summary>
+			/// Another element reference rebinds this holder to that array and index; any other
+			/// value is written into the element.
+			/// </summary>
+			internal override void Attach(StackValue other) {
+				if (other is ArrayElementReference) {
+					array = ((ArrayElementReference)other).array;
+					index = ((ArrayElementReference)other).index;
+				}
+				else {
+					StoreValue(other);
+				}
+			}
+			internal override void Assign(StackValue other) {
+				StoreValue(other);
+			}
+			internal override void StoreValue(StackValue value) {
+				// The value is turned into a plain object before Array.SetValue, which throws if
+				// it does not fit the element type or the index is out of range.
+				array.SetValue(value.GetValue(null), index);
+			}
+			internal override object GetValue(Type type) {
+				return Unwrap().GetValue(type);
+			}
+			internal override StackValue Unwrap() {
+				// The element is read again on every unwrap, so later writes to the array are
+				// seen, and it is wrapped using the array's declared element type.
+				return FromObject(array.GetType().GetElementType(), array.GetValue(index));
+			}
+			internal override bool IsExternal() {
+				return Unwrap().IsExternal();
+			}
+			internal override bool EqualsHandle(StackValue other) {
+				if (other.IsContainer()) {
+					if (other is ArrayElementReference) {
+						// Equal only when both index and array instance match; equal contents in
+						// separate arrays do not count.
+						ArrayElementReference reference = (ArrayElementReference)other;
+						if (reference.index != index) {
+							return false;
+						}
+						if (reference.array != array) {
+							return false;
+						}
+						return true;
+					}
+					return false;
+				}
+				return false;
+			}
+			internal override bool ContainsHandle(StackValue other) {
+				if (other.IsContainer()) {
+					if (other is ArrayElementReference) {
+						ArrayElementReference reference = (ArrayElementReference)other;
+						if (reference.index != index) {
+							return true;
+						}
+						if (reference.array != array) {
+							return true;
+						}
+						return false;
+					}
+					return true;
+				}
+				return true;
+			}
+			internal override bool IsEmpty() {
+				return Unwrap().IsEmpty();
+			}
+		}
+		internal partial class FieldReference : IValueHolder {
+			internal System.Reflection.FieldInfo field;
+			internal object target;
+			public FieldReference(System.Reflection.FieldInfo fieldInfo, object instance) {
+				field = fieldInfo;
+				target = instance;
+				Kind = HandleKind.Reference;
+			}
+			internal override IntPtr GetAddress() {
+				throw new System.NotSupportedException();
+			}
+			internal override void StoreValue(StackValue value) {
+				// A target stored as a stack value is converted to its plain object first, since
+				// reflection needs the real instance. A null target is passed as is, as for a
+				// static field.
+				if (target != null && target is StackValue) {
+					field.SetValue(((StackValue)target).GetValue(null), value.GetValue(null));
+				}
+				else {
+					field.SetValue(target, value.GetValue(null));
+				}
+			}
+		}
+	}
+}

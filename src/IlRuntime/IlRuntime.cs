@@ -1,0 +1,521 @@
+using System;
+
+namespace IlRuntime {
+		internal partial class ILInterpreter {
+		private partial class LongValue : ILInterpreter.StackOperand {
+
+		/// <summary>
+		/// Each branch passes the Bits view whose width matches the enum's underlying type, so
+		/// Enum.ToObject gets a value of that type's size.
+		/// </summary>
+		internal object ToEnum(Type a) {
+			Type b = Enum.GetUnderlyingType(a);
+			if (b == typeof(int)) {
+				return Enum.ToObject(a, Bits.Int32);
+			}
+
+			if (b == typeof(uint)) {
+				return Enum.ToObject(a, Bits.UInt32);
+			}
+
+			if (b == typeof(short)) {
+				return Enum.ToObject(a, Bits.Int16);
+			}
+
+			if (b == typeof(ushort)) {
+				return Enum.ToObject(a, Bits.UInt16);
+			}
+
+			if (b == typeof(byte)) {
+				return Enum.ToObject(a, Bits.Byte);
+			}
+
+			if (b == typeof(sbyte)) {
+				return Enum.ToObject(a, Bits.SByte);
+			}
+
+			if (b == typeof(long)) {
+				return Enum.ToObject(a, Bits.Int64);
+			}
+
+			if (b == typeof(ulong)) {
+				return Enum.ToObject(a, Bits.UInt64);
+			}
+
+			// The cast to ushort keeps the low 16 bits and selects the ushort overload of
+			// Enum.ToObject for char-backed enums.
+			if (b == typeof(char)) {
+				return Enum.ToObject(a, (ushort)Bits.Int32);
+			}
+
+			// Any other underlying type falls back to the full signed 64-bit value.
+			return Enum.ToObject(a, Bits.Int64);
+		}
+
+
+		/// <summary>
+		/// Tests all 64 bits, so a value whose low 32 bits are zero but which is nonzero, such as
+		/// 0x100000000, still gives 1.
+		/// </summary>
+		public override ILInterpreter.IntValue AsBoolean() {
+			return new ILInterpreter.IntValue(IsZero() ? 0 : 1);
+		}
+
+		internal override bool IsEmpty() {
+			return IsNonZero();
+		}
+
+		public ILInterpreter.IntValue CreateSByteType15() {
+			return new ILInterpreter.IntValue((int)Bits.SByte, ILInterpreter.StackType.Boolean);
+		}
+
+		/// <summary>
+		/// The narrow views are widened with sign extension for signed types and zero extension for
+		/// unsigned ones, so an SByte of -1 stays -1 while a Byte of 255 stays 255.
+		/// </summary>
+		public override ILInterpreter.IntValue AsSByte() {
+			return new ILInterpreter.IntValue((int)Bits.SByte, ILInterpreter.StackType.SByte);
+		}
+
+		public override ILInterpreter.IntValue AsByte() {
+			return new ILInterpreter.IntValue((uint)Bits.Byte, ILInterpreter.StackType.Byte);
+		}
+
+		public override ILInterpreter.IntValue AsInt16() {
+			return new ILInterpreter.IntValue((int)Bits.Int16, ILInterpreter.StackType.Int16);
+		}
+
+		public override ILInterpreter.IntValue AsUInt16() {
+			return new ILInterpreter.IntValue((uint)Bits.UInt16, ILInterpreter.StackType.UInt16);
+		}
+
+		public override ILInterpreter.IntValue AsInt32() {
+			return new ILInterpreter.IntValue(Bits.Int32, ILInterpreter.StackType.Int32);
+		}
+
+		public override ILInterpreter.IntValue AsUInt32() {
+			return new ILInterpreter.IntValue(Bits.UInt32, ILInterpreter.StackType.UInt32);
+		}
+
+		public override ILInterpreter.LongValue AsInt64() {
+			return new ILInterpreter.LongValue(Bits.Int64, ILInterpreter.StackType.Int64);
+		}
+
+		public override ILInterpreter.LongValue AsUInt64() {
+			return new ILInterpreter.LongValue(Bits.UInt64, ILInterpreter.StackType.UInt64);
+		}
+
+		/// <summary>
+		/// The unchecked To* conversions are the same as the As* ones, because without an overflow
+		/// check the signed and unsigned readings give the same truncated bits.
+		/// </summary>
+		public override ILInterpreter.IntValue ToSByte() {
+			return AsSByte();
+		}
+
+		public override ILInterpreter.IntValue ToInt16() {
+			return AsInt16();
+		}
+
+		public override ILInterpreter.IntValue ToInt32() {
+			return AsInt32();
+		}
+
+		public override ILInterpreter.LongValue ToInt64() {
+			return AsInt64();
+		}
+
+		public override ILInterpreter.IntValue ToByte() {
+			return AsByte();
+		}
+
+		public override ILInterpreter.IntValue ToUInt16() {
+			return AsUInt16();
+		}
+
+		public override ILInterpreter.IntValue ToUInt32() {
+			return AsUInt32();
+		}
+
+		public override ILInterpreter.LongValue ToUInt64() {
+			return AsUInt64();
+		}
+
+		public override ILInterpreter.IntValue AsSByteChecked() {
+			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.Int64), ILInterpreter.StackType.SByte);
+		}
+
+		/// <summary>
+		/// The To*Checked methods read the bits as unsigned and the As*Checked methods read them as
+		/// signed, so the same bits can pass one and throw OverflowException in the other. With all
+		/// 64 bits set, AsInt32Checked gives -1, while ToInt32Checked throws because
+		/// 18446744073709551615 exceeds int.MaxValue.
+		/// </summary>
+		public override ILInterpreter.IntValue ToSByteChecked() {
+			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.UInt64), ILInterpreter.StackType.SByte);
+		}
+
+		public override ILInterpreter.IntValue AsInt16Checked() {
+			return new ILInterpreter.IntValue((int)checked((short)Bits.Int64), ILInterpreter.StackType.Int16);
+		}
+
+		public override ILInterpreter.IntValue ToInt16Checked() {
+			return new ILInterpreter.IntValue((int)checked((short)Bits.UInt64), ILInterpreter.StackType.Int16);
+		}
+
+		public override ILInterpreter.IntValue AsInt32Checked() {
+			return new ILInterpreter.IntValue(checked((int)Bits.Int64), ILInterpreter.StackType.Int32);
+		}
+
+		public override ILInterpreter.IntValue ToInt32Checked() {
+			return new ILInterpreter.IntValue(checked((int)Bits.UInt64), ILInterpreter.StackType.Int32);
+		}
+
+		/// <summary>
+		/// No check is needed, since a signed 64-bit value always fits Int64.
+		/// </summary>
+		public override ILInterpreter.LongValue AsInt64Checked() {
+			return new ILInterpreter.LongValue(Bits.Int64, ILInterpreter.StackType.Int64);
+		}
+
+		/// <summary>
+		/// Same width as Int64, so this throws only when the top bit is set, i.e. the unsigned
+		/// value is above long.MaxValue.
+		/// </summary>
+		public override ILInterpreter.LongValue ToInt64Checked() {
+			return new ILInterpreter.LongValue(checked((long)Bits.UInt64), ILInterpreter.StackType.Int64);
+		}
+
+		public override ILInterpreter.IntValue AsByteChecked() {
+			return new ILInterpreter.IntValue((int)checked((byte)Bits.Int64), ILInterpreter.StackType.Byte);
+		}
+
+		public override ILInterpreter.IntValue ToByteChecked() {
+			return new ILInterpreter.IntValue((int)checked((byte)Bits.UInt64), ILInterpreter.StackType.Byte);
+		}
+
+		public override ILInterpreter.IntValue AsUInt16Checked() {
+			return new ILInterpreter.IntValue((int)checked((ushort)Bits.Int64), ILInterpreter.StackType.UInt16);
+		}
+
+		public override ILInterpreter.IntValue ToUInt16Checked() {
+			return new ILInterpreter.IntValue((int)checked((ushort)Bits.UInt64), ILInterpreter.StackType.UInt16);
+		}
+
+		public override ILInterpreter.IntValue AsUInt32Checked() {
+			return new ILInterpreter.IntValue(checked((uint)Bits.Int64), ILInterpreter.StackType.UInt32);
+		}
+
+		public override ILInterpreter.IntValue ToUInt32Checked() {
+			return new ILInterpreter.IntValue(checked((uint)Bits.UInt64), ILInterpreter.StackType.UInt32);
+		}
+
+		/// <summary>
+		/// Any negative value throws here, -1 included.
+		/// </summary>
+		public override ILInterpreter.LongValue AsUInt64Checked() {
+			return new ILInterpreter.LongValue(checked((ulong)Bits.Int64), ILInterpreter.StackType.UInt64);
+		}
+
+		/// <summary>
+		/// No check is needed, since the unsigned reading always fits UInt64.
+		/// </summary>
+		public override ILInterpreter.LongValue ToUInt64Checked() {
+			return new ILInterpreter.LongValue(Bits.UInt64, ILInterpreter.StackType.UInt64);
+		}
+
+		/// <summary>
+		/// float holds 24 bits of mantissa, so large magnitudes round; 16777217 becomes 16777216.
+		/// </summary>
+		public override ILInterpreter.FloatValue AsSingle() {
+			return new ILInterpreter.FloatValue((float)Bits.Int64);
+		}
+
+		public override ILInterpreter.FloatValue AsDouble() {
+			return new ILInterpreter.FloatValue((double)Bits.Int64);
+		}
+
+		/// <summary>
+		/// Reads the bits as unsigned, so all bits set gives about 1.8446744073709552E19 instead of
+		/// -1.
+		/// </summary>
+		public override ILInterpreter.FloatValue ToDouble() {
+			return new ILInterpreter.FloatValue((double)Bits.UInt64);
+		}
+
+		/// <summary>
+		/// IntPtr.Size picks the width at run time; on 32-bit processes the value is truncated
+		/// without a check.
+		/// </summary>
+		public override ILInterpreter.NativePointerValue AsIntPtr() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(ToInt64().Bits.Int64);
+			}
+
+			return new ILInterpreter.NativePointerValue((long)ToInt32().Parts.Int32);
+		}
+
+		public override ILInterpreter.NativePointerValue AsUIntPtr() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(ToUInt64().Bits.UInt64);
+			}
+
+			return new ILInterpreter.NativePointerValue((ulong)ToUInt32().Parts.UInt32);
+		}
+
+		/// <summary>
+		/// On 32-bit processes this throws for values outside int's range instead of truncating as
+		/// AsIntPtr does.
+		/// </summary>
+		public override ILInterpreter.NativePointerValue ToIntPtr() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(AsInt64Checked().Bits.Int64);
+			}
+
+			return new ILInterpreter.NativePointerValue((long)AsInt32Checked().Parts.Int32);
+		}
+
+		/// <summary>
+		/// Even on 64-bit processes a negative value throws, since the path goes through
+		/// AsUInt64Checked.
+		/// </summary>
+		public override ILInterpreter.NativePointerValue ToUIntPtr() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(AsUInt64Checked().Bits.UInt64);
+			}
+
+			return new ILInterpreter.NativePointerValue((ulong)AsUInt32Checked().Parts.UInt32);
+		}
+
+		/// <summary>
+		/// Reads the bits as unsigned, so on 64-bit processes a set top bit throws rather than
+		/// giving a negative pointer.
+		/// </summary>
+		public override ILInterpreter.NativePointerValue ToIntPtrChecked() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(ToInt64Checked().Bits.Int64);
+			}
+
+			return new ILInterpreter.NativePointerValue((long)ToInt32Checked().Parts.Int32);
+		}
+
+		/// <summary>
+		/// On 64-bit processes no check happens; on 32-bit processes anything above uint.MaxValue
+		/// throws.
+		/// </summary>
+		public override ILInterpreter.NativePointerValue AsUIntPtrChecked() {
+			if (IntPtr.Size == 8) {
+				return new ILInterpreter.NativePointerValue(Bits.UInt64);
+			}
+
+			return new ILInterpreter.NativePointerValue((ulong)checked((uint)Bits.UInt64));
+		}
+
+		public override StackValue Copy() {
+			return new LongValue(-Bits.Int64);
+		}
+
+		/// <summary>
+		/// A container is unwrapped first so the reference test and the cast look at the inner
+		/// value. The cast throws InvalidCastException if a passes IsReference but is not a
+		/// LongValue. Any other operand throws InvalidStackException.
+		/// </summary>
+		public override StackValue Add(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 + ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Subtract(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.Int64 + ((LongValue)(object)a).Bits.Int64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Multiply(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.UInt64 + ((LongValue)(object)a).Bits.UInt64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Divide(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 - ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Remainder(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.Int64 - ((LongValue)(object)a).Bits.Int64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue And(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.UInt64 - ((LongValue)(object)a).Bits.UInt64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Or(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 * ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Xor(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.Int64 * ((LongValue)(object)a).Bits.Int64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue LeftShift(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(checked(Bits.UInt64 * ((LongValue)(object)a).Bits.UInt64));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue RightShift(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 / ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Negate(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.UInt64 / ((LongValue)(object)a).Bits.UInt64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue OnesComplement(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 % ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue UnaryPlus(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.UInt64 % ((LongValue)(object)a).Bits.UInt64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Increment(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 & ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Decrement(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 | ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue LogicalNot() {
+			return new LongValue(~Bits.Int64);
+		}
+
+		public override StackValue Power(StackValue a) {
+			if (a.IsContainer()) {
+				a = a.Unwrap();
+			}
+
+			if (a.IsReference()) {
+				return new LongValue(Bits.Int64 ^ ((LongValue)(object)a).Bits.Int64);
+			}
+
+			throw new InvalidStackException();
+		}
+	}
+
+	}
+}
