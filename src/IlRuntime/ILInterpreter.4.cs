@@ -15,7 +15,7 @@ namespace IlRuntime
         private partial class NativePointerValue : 
             StackOperand
         {
-            public override StackValue ShiftRight(
+            public override StackValue ShiftRightUnsigned(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {

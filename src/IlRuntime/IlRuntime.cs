@@ -291,7 +291,7 @@ namespace IlRuntime {
 		/// Reads the bits as unsigned, so on 64-bit processes a set top bit throws rather than
 		/// giving a negative pointer.
 		/// </summary>
-		public override ILInterpreter.NativePointerValue ToIntPtrChecked() {
+		public override ILInterpreter.NativePointerValue AsIntPtrChecked() {
 			if (IntPtr.Size == 8) {
 				return new ILInterpreter.NativePointerValue(ToInt64Checked().Bits.Int64);
 			}

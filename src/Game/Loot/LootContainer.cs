@@ -1,0 +1,7 @@
+namespace Game.Loot
+{
+    internal class LootContainer
+    {
+        public float openTime;
+    }
+}
