@@ -218,7 +218,7 @@ namespace IlRuntime {
 					other = other.Unwrap();
 				}
 				if (other.IsDeferred()) {
-					return Value >= ((FloatValue)other).Value;
+					return !(Value < ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
 			}
@@ -236,7 +236,7 @@ namespace IlRuntime {
 					other = other.Unwrap();
 				}
 				if (other.IsDeferred()) {
-					return Value > ((FloatValue)other).Value;
+					return !(Value <= ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
 			}
@@ -254,7 +254,7 @@ namespace IlRuntime {
 					other = other.Unwrap();
 				}
 				if (other.IsDeferred()) {
-					return Value <= ((FloatValue)other).Value;
+					return !(Value > ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
 			}
@@ -272,7 +272,7 @@ namespace IlRuntime {
 					other = other.Unwrap();
 				}
 				if (other.IsDeferred()) {
-					return Value < ((FloatValue)other).Value;
+					return !(Value >= ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
 			}
