@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace IlRuntime
+{
+    internal partial class ILInterpreter
+    {
+        /// <summary>
+        /// Runs a method's IL as MethodBase.Invoke would run the method: the result comes back as
+        /// an object, and by-ref arguments are written back into arguments.
+        /// </summary>
+        internal static object Invoke(MethodBase method, object target, object[] arguments)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            int first = method.IsStatic ? 0 : 1;
+            StackValue[] entries = new StackValue[first + parameters.Length];
+            if (!method.IsStatic)
+            {
+                entries[0] = StackValue.FromObject(method.DeclaringType, target);
+            }
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                entries[first + i] = StackValue.FromObject(parameters[i].ParameterType, arguments[i]);
+            }
+            StackValue result = new InstructionExecutor(new MethodBody(method), entries).Run();
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                if (parameters[i].ParameterType.IsByRef)
+                {
+                    arguments[i] = entries[first + i].GetValue(null);
+                }
+            }
+            MethodInfo info = method as MethodInfo;
+            if (info == null || info.ReturnType == typeof(void))
+            {
+                return null;
+            }
+            return result.GetValue(info.ReturnType);
+        }
+
+        /// <summary>
+        /// Holds a method's frames, its arguments, its locals (Outputs) and the evaluation stack,
+        /// and runs the frames. Each instruction is the call of the stack entries' method that
+        /// stands for it; an instruction it does not run throws InterpreterException.
+        /// </summary>
+        internal class InstructionExecutor
+        {
+            internal MethodBody MethodBody;
+            internal StackValue[] Outputs;
+            private StackValue[] arguments;
+            private Stack<StackValue> stack = new Stack<StackValue>();
+
+            internal InstructionExecutor(MethodBody body, StackValue[] arguments)
+            {
+                MethodBody = body;
+                Outputs = new StackValue[body.LocalSlots.Length];
+                this.arguments = arguments;
+            }
+
+            private void Binary(Func<StackOperand, StackValue, StackValue> operation)
+            {
+                StackValue right = stack.Pop();
+                stack.Push(operation((StackOperand)stack.Pop(), right));
+            }
+
+            private void Unary(Func<StackOperand, StackValue> operation)
+            {
+                stack.Push(operation((StackOperand)stack.Pop()));
+            }
+
+            /// <summary>
+            /// ceq, cgt and clt have no target and push what the comparison gives; a
+            /// compare-and-branch goes to its target when the comparison holds.
+            /// </summary>
+            private void Decide(Frame frame, ref int next, Func<StackValue, StackValue, bool> comparison)
+            {
+                StackValue right = stack.Pop();
+                bool holds = comparison(stack.Pop(), right);
+                if (frame.suffix == null)
+                {
+                    stack.Push(new IntValue(holds));
+                }
+                else if (holds)
+                {
+                    next = (int)frame.suffix;
+                }
+            }
+
+            internal StackValue Run()
+            {
+                int next = 0;
+                while (true)
+                {
+                    Frame frame = MethodBody.Frames[next++];
+                    switch (frame.opCode)
+                    {
+                        case OpCode.Nop:
+                            break;
+                        case OpCode.Ldarg_0:
+                        case OpCode.Ldarg_1:
+                        case OpCode.Ldarg_2:
+                        case OpCode.Ldarg_3:
+                            stack.Push(arguments[frame.opCode - OpCode.Ldarg_0]);
+                            break;
+                        case OpCode.Ldarg_S:
+                        case OpCode.Ldarg:
+                            stack.Push(arguments[(int)frame.suffix]);
+                            break;
+                        case OpCode.Starg_S:
+                        case OpCode.Starg:
+                            arguments[(int)frame.suffix] = stack.Pop();
+                            break;
+                        case OpCode.Ldloc_0:
+                        case OpCode.Ldloc_1:
+                        case OpCode.Ldloc_2:
+                        case OpCode.Ldloc_3:
+                            stack.Push(Outputs[frame.opCode - OpCode.Ldloc_0]);
+                            break;
+                        case OpCode.Ldloc_S:
+                        case OpCode.Ldloc:
+                            stack.Push(Outputs[(int)frame.suffix]);
+                            break;
+                        case OpCode.Stloc_0:
+                        case OpCode.Stloc_1:
+                        case OpCode.Stloc_2:
+                        case OpCode.Stloc_3:
+                            Outputs[frame.opCode - OpCode.Stloc_0] = stack.Pop();
+                            break;
+                        case OpCode.Stloc_S:
+                        case OpCode.Stloc:
+                            Outputs[(int)frame.suffix] = stack.Pop();
+                            break;
+                        case OpCode.Ldc_I4_M1:
+                        case OpCode.Ldc_I4_0:
+                        case OpCode.Ldc_I4_1:
+                        case OpCode.Ldc_I4_2:
+                        case OpCode.Ldc_I4_3:
+                        case OpCode.Ldc_I4_4:
+                        case OpCode.Ldc_I4_5:
+                        case OpCode.Ldc_I4_6:
+                        case OpCode.Ldc_I4_7:
+                        case OpCode.Ldc_I4_8:
+                            stack.Push(new IntValue(frame.opCode - OpCode.Ldc_I4_0));
+                            break;
+                        case OpCode.Ldc_I4_S:
+                        case OpCode.Ldc_I4:
+                            stack.Push(new IntValue((int)frame.suffix));
+                            break;
+                        case OpCode.Ldc_I8:
+                            stack.Push(new LongValue((long)frame.suffix));
+                            break;
+                        case OpCode.Ldc_R4:
+                            stack.Push(new FloatValue((float)frame.suffix));
+                            break;
+                        case OpCode.Ldc_R8:
+                            stack.Push(new FloatValue((double)frame.suffix));
+                            break;
+                        case OpCode.Dup:
+                            StackValue top = stack.Peek();
+                            stack.Push(top is StackOperand ? ((StackOperand)top).Duplicate() : top);
+                            break;
+                        case OpCode.Pop:
+                            stack.Pop();
+                            break;
+                        case OpCode.Add:
+                            Binary((left, right) => left.Add(right));
+                            break;
+                        case OpCode.Add_Ovf:
+                            Binary((left, right) => left.Subtract(right));
+                            break;
+                        case OpCode.Add_Ovf_Un:
+                            Binary((left, right) => left.Multiply(right));
+                            break;
+                        case OpCode.Sub:
+                            Binary((left, right) => left.Divide(right));
+                            break;
+                        case OpCode.Sub_Ovf:
+                            Binary((left, right) => left.Remainder(right));
+                            break;
+                        case OpCode.Sub_Ovf_Un:
+                            Binary((left, right) => left.And(right));
+                            break;
+                        case OpCode.Mul:
+                            Binary((left, right) => left.Or(right));
+                            break;
+                        case OpCode.Mul_Ovf:
+                            Binary((left, right) => left.Xor(right));
+                            break;
+                        case OpCode.Mul_Ovf_Un:
+                            Binary((left, right) => left.LeftShift(right));
+                            break;
+                        case OpCode.Div:
+                            Binary((left, right) => left.RightShift(right));
+                            break;
+                        case OpCode.Div_Un:
+                            Binary((left, right) => left.Negate(right));
+                            break;
+                        case OpCode.Rem:
+                            Binary((left, right) => left.OnesComplement(right));
+                            break;
+                        case OpCode.Rem_Un:
+                            Binary((left, right) => left.UnaryPlus(right));
+                            break;
+                        case OpCode.And:
+                            Binary((left, right) => left.Increment(right));
+                            break;
+                        case OpCode.Or:
+                            Binary((left, right) => left.Decrement(right));
+                            break;
+                        case OpCode.Xor:
+                            Binary((left, right) => left.Power(right));
+                            break;
+                        case OpCode.Shl:
+                            Binary((left, right) => left.Min(right));
+                            break;
+                        case OpCode.Shr:
+                            Binary((left, right) => left.Max(right));
+                            break;
+                        case OpCode.Shr_Un:
+                            Binary((left, right) => left.ShiftRightUnsigned(right));
+                            break;
+                        case OpCode.Neg:
+                            Unary(value => value.Copy());
+                            break;
+                        case OpCode.Not:
+                            Unary(value => value.LogicalNot());
+                            break;
+                        case OpCode.Conv_I1:
+                            Unary(value => value.AsSByte());
+                            break;
+                        case OpCode.Conv_U1:
+                            Unary(value => value.AsByte());
+                            break;
+                        case OpCode.Conv_I2:
+                            Unary(value => value.AsInt16());
+                            break;
+                        case OpCode.Conv_U2:
+                            Unary(value => value.AsUInt16());
+                            break;
+                        case OpCode.Conv_I4:
+                            Unary(value => value.AsInt32());
+                            break;
+                        case OpCode.Conv_U4:
+                            Unary(value => value.AsUInt32());
+                            break;
+                        case OpCode.Conv_I8:
+                            Unary(value => value.AsInt64());
+                            break;
+                        case OpCode.Conv_U8:
+                            Unary(value => value.AsUInt64());
+                            break;
+                        case OpCode.Conv_I:
+                            Unary(value => value.AsIntPtr());
+                            break;
+                        case OpCode.Conv_U:
+                            Unary(value => value.AsUIntPtr());
+                            break;
+                        case OpCode.Conv_R4:
+                            Unary(value => value.AsSingle());
+                            break;
+                        case OpCode.Conv_R8:
+                            Unary(value => value.AsDouble());
+                            break;
+                        case OpCode.Conv_R_Un:
+                            Unary(value => value.ToDouble());
+                            break;
+                        case OpCode.Conv_Ovf_I1:
+                            Unary(value => value.AsSByteChecked());
+                            break;
+                        case OpCode.Conv_Ovf_I1_Un:
+                            Unary(value => value.ToSByteChecked());
+                            break;
+                        case OpCode.Conv_Ovf_U1:
+                            Unary(value => value.AsByteChecked());
+                            break;
+                        case OpCode.Conv_Ovf_U1_Un:
+                            Unary(value => value.ToByteChecked());
+                            break;
+                        case OpCode.Conv_Ovf_I2:
+                            Unary(value => value.AsInt16Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I2_Un:
+                            Unary(value => value.ToInt16Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U2:
+                            Unary(value => value.AsUInt16Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U2_Un:
+                            Unary(value => value.ToUInt16Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I4:
+                            Unary(value => value.AsInt32Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I4_Un:
+                            Unary(value => value.ToInt32Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U4:
+                            Unary(value => value.AsUInt32Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U4_Un:
+                            Unary(value => value.ToUInt32Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I8:
+                            Unary(value => value.AsInt64Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I8_Un:
+                            Unary(value => value.ToInt64Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U8:
+                            Unary(value => value.AsUInt64Checked());
+                            break;
+                        case OpCode.Conv_Ovf_U8_Un:
+                            Unary(value => value.ToUInt64Checked());
+                            break;
+                        case OpCode.Conv_Ovf_I:
+                            Unary(value => value.ToIntPtr());
+                            break;
+                        case OpCode.Conv_Ovf_U:
+                            Unary(value => value.ToUIntPtr());
+                            break;
+                        case OpCode.Conv_Ovf_I_Un:
+                            Unary(value => value.AsIntPtrChecked());
+                            break;
+                        case OpCode.Conv_Ovf_U_Un:
+                            Unary(value => value.AsUIntPtrChecked());
+                            break;
+                        case OpCode.Br_S:
+                        case OpCode.Br:
+                            next = (int)frame.suffix;
+                            break;
+                        case OpCode.Brtrue_S:
+                        case OpCode.Brtrue:
+                            if (stack.Pop().IsEmpty())
+                            {
+                                next = (int)frame.suffix;
+                            }
+                            break;
+                        case OpCode.Brfalse_S:
+                        case OpCode.Brfalse:
+                            if (!stack.Pop().IsEmpty())
+                            {
+                                next = (int)frame.suffix;
+                            }
+                            break;
+                        case OpCode.Beq_S:
+                        case OpCode.Beq:
+                        case OpCode.Ceq:
+                            Decide(frame, ref next, (left, right) => left.EqualsHandle(right));
+                            break;
+                        case OpCode.Bne_Un_S:
+                        case OpCode.Bne_Un:
+                            Decide(frame, ref next, (left, right) => left.ContainsHandle(right));
+                            break;
+                        case OpCode.Bge_S:
+                        case OpCode.Bge:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsEqualTo(right));
+                            break;
+                        case OpCode.Bge_Un_S:
+                        case OpCode.Bge_Un:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsNotEqualTo(right));
+                            break;
+                        case OpCode.Bgt_S:
+                        case OpCode.Bgt:
+                        case OpCode.Cgt:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessThan(right));
+                            break;
+                        case OpCode.Bgt_Un_S:
+                        case OpCode.Bgt_Un:
+                        case OpCode.Cgt_Un:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessOrEqual(right));
+                            break;
+                        case OpCode.Ble_S:
+                        case OpCode.Ble:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterThan(right));
+                            break;
+                        case OpCode.Ble_Un_S:
+                        case OpCode.Ble_Un:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterOrEqual(right));
+                            break;
+                        case OpCode.Blt_S:
+                        case OpCode.Blt:
+                        case OpCode.Clt:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsSameValue(right));
+                            break;
+                        case OpCode.Blt_Un_S:
+                        case OpCode.Blt_Un:
+                        case OpCode.Clt_Un:
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsDifferentValue(right));
+                            break;
+                        case OpCode.Ret:
+                            return stack.Count > 0 ? stack.Pop() : null;
+                        default:
+                            throw new InterpreterException(frame.ToString());
+                    }
+                }
+            }
+        }
+    }
+}
