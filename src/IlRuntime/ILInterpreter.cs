@@ -186,7 +186,7 @@ namespace IlRuntime
 			/// </summary>
 			public override ILInterpreter.IntValue AsBoolean()
 			{
-				return new ILInterpreter.IntValue((!this.IsZero()) ? 1 : 0);
+				return new ILInterpreter.IntValue(!this.IsZero());
 			}
 
 			internal override bool IsEmpty()
