@@ -32,6 +32,11 @@ namespace Example
             return (a + b) / 2.0;
         }
 
+        private static string Binary(int a)
+        {
+            return "0b" + Convert.ToString(a, 2).PadLeft(16, '0');
+        }
+
         private static void Show(string name, object native, params object[] arguments)
         {
             MethodInfo method = typeof(Program).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static);
@@ -46,6 +51,7 @@ namespace Example
             Show(nameof(Gcd), Gcd(a, b), a, b);
             Show(nameof(Cube), Cube(a), (long)a);
             Show(nameof(Average), Average(a, b), a, b);
+            Show(nameof(Binary), Binary(a), a);
 
             LootContainer container = new LootContainer { openTime = 12.5f };
             LootContainerSnapshot snapshot = new LootContainerSnapshot(container);

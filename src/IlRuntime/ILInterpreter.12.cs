@@ -87,6 +87,96 @@ namespace IlRuntime
                 }
             }
 
+            /// <summary>
+            /// The stack kinds of the types a number can be stored as.
+            /// </summary>
+            private static readonly Dictionary<Type, StackType> StoredKinds = new Dictionary<Type, StackType>
+            {
+                { typeof(bool), StackType.Boolean },
+                { typeof(char), StackType.Char },
+                { typeof(sbyte), StackType.SByte },
+                { typeof(byte), StackType.Byte },
+                { typeof(short), StackType.Int16 },
+                { typeof(ushort), StackType.UInt16 },
+                { typeof(int), StackType.Int32 },
+                { typeof(uint), StackType.UInt32 },
+                { typeof(long), StackType.Int64 },
+                { typeof(ulong), StackType.UInt64 },
+                { typeof(float), StackType.Float32 },
+                { typeof(double), StackType.Float64 },
+                { typeof(IntPtr), StackType.NativeInt },
+                { typeof(UIntPtr), StackType.NativeUInt }
+            };
+
+            /// <summary>
+            /// A number stored into a typed location is first brought to that type (an enum's
+            /// underlying one); any other entry is stored as it is.
+            /// </summary>
+            private static StackValue Fit(StackValue value, Type type)
+            {
+                StackType kind;
+                if (value is StackOperand && StoredKinds.TryGetValue(type.IsEnum ? Enum.GetUnderlyingType(type) : type, out kind))
+                {
+                    return ((StackOperand)value).ConvertTo(kind);
+                }
+                return value;
+            }
+
+            private static int Index(StackValue value)
+            {
+                return ((StackOperand)value).AsInt32().Parts.Int32Value;
+            }
+
+            /// <summary>
+            /// Stores the value on top of the stack through the address beneath it.
+            /// </summary>
+            private void StoreIndirect(Type type)
+            {
+                StackValue value = stack.Pop();
+                stack.Pop().Attach(Fit(value, type));
+            }
+
+            /// <summary>
+            /// Calls a CLR method or constructor through reflection: each argument is read as its
+            /// parameter's type, an argument passed by reference gets the value the call left, and
+            /// the result is wrapped as the return type.
+            /// </summary>
+            private void Call(MethodBase method, bool create)
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                StackValue[] entries = new StackValue[parameters.Length];
+                object[] values = new object[parameters.Length];
+                for (int i = parameters.Length - 1; i >= 0; i--)
+                {
+                    entries[i] = stack.Pop();
+                    values[i] = entries[i].GetValue(parameters[i].ParameterType);
+                }
+                object result;
+                Type type;
+                if (create)
+                {
+                    result = ((ConstructorInfo)method).Invoke(BindingFlags.DoNotWrapExceptions, null, values, null);
+                    type = method.DeclaringType;
+                }
+                else
+                {
+                    object target = method.IsStatic ? null : stack.Pop().GetValue(method.DeclaringType);
+                    result = method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, values, null);
+                    type = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
+                }
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    if (parameters[i].ParameterType.IsByRef)
+                    {
+                        entries[i].Attach(StackValue.FromObject(parameters[i].ParameterType.GetElementType(), values[i]));
+                    }
+                }
+                if (type != typeof(void))
+                {
+                    stack.Push(StackValue.FromObject(type, result));
+                }
+            }
+
             internal StackValue Run()
             {
                 int next = 0;
@@ -387,6 +477,125 @@ namespace IlRuntime
                         case OpCode.Blt_Un:
                         case OpCode.Clt_Un:
                             Decide(frame, ref next, (left, right) => ((StackOperand)left).IsDifferentValue(right));
+                            break;
+                        case OpCode.Ldloca_S:
+                        case OpCode.Ldloca:
+                            stack.Push(new LocalReference((int)frame.suffix, this));
+                            break;
+                        case OpCode.Ldind_I1:
+                        case OpCode.Ldind_U1:
+                        case OpCode.Ldind_I2:
+                        case OpCode.Ldind_U2:
+                        case OpCode.Ldind_I4:
+                        case OpCode.Ldind_U4:
+                        case OpCode.Ldind_I8:
+                        case OpCode.Ldind_I:
+                        case OpCode.Ldind_R4:
+                        case OpCode.Ldind_R8:
+                        case OpCode.Ldind_Ref:
+                            stack.Push(stack.Pop().Unwrap());
+                            break;
+                        case OpCode.Stind_I1:
+                            StoreIndirect(typeof(sbyte));
+                            break;
+                        case OpCode.Stind_I2:
+                            StoreIndirect(typeof(short));
+                            break;
+                        case OpCode.Stind_I4:
+                            StoreIndirect(typeof(int));
+                            break;
+                        case OpCode.Stind_I8:
+                            StoreIndirect(typeof(long));
+                            break;
+                        case OpCode.Stind_R4:
+                            StoreIndirect(typeof(float));
+                            break;
+                        case OpCode.Stind_R8:
+                            StoreIndirect(typeof(double));
+                            break;
+                        case OpCode.Stind_I:
+                            StoreIndirect(typeof(IntPtr));
+                            break;
+                        case OpCode.Stind_Ref:
+                            StoreIndirect(typeof(object));
+                            break;
+                        case OpCode.Newarr:
+                            stack.Push(new ObjectReference(Array.CreateInstance((Type)frame.suffix, Index(stack.Pop()))));
+                            break;
+                        case OpCode.Ldlen:
+                            stack.Push(new NativePointerValue((long)((Array)stack.Pop().GetValue(null)).Length));
+                            break;
+                        case OpCode.Ldelema:
+                        case OpCode.Ldelem_I1:
+                        case OpCode.Ldelem_U1:
+                        case OpCode.Ldelem_I2:
+                        case OpCode.Ldelem_U2:
+                        case OpCode.Ldelem_I4:
+                        case OpCode.Ldelem_U4:
+                        case OpCode.Ldelem_I8:
+                        case OpCode.Ldelem_I:
+                        case OpCode.Ldelem_R4:
+                        case OpCode.Ldelem_R8:
+                        case OpCode.Ldelem_Ref:
+                        case OpCode.Ldelem:
+                            int index = Index(stack.Pop());
+                            ArrayElementReference element = new ArrayElementReference(index, (Array)stack.Pop().GetValue(null));
+                            stack.Push(frame.opCode == OpCode.Ldelema ? element : element.Unwrap());
+                            break;
+                        case OpCode.Stelem_I:
+                        case OpCode.Stelem_I1:
+                        case OpCode.Stelem_I2:
+                        case OpCode.Stelem_I4:
+                        case OpCode.Stelem_I8:
+                        case OpCode.Stelem_R4:
+                        case OpCode.Stelem_R8:
+                        case OpCode.Stelem_Ref:
+                        case OpCode.Stelem:
+                            StackValue item = stack.Pop();
+                            index = Index(stack.Pop());
+                            Array array = (Array)stack.Pop().GetValue(null);
+                            new ArrayElementReference(index, array).StoreValue(Fit(item, array.GetType().GetElementType()));
+                            break;
+                        case OpCode.Ldfld:
+                            stack.Push(new FieldReference((FieldInfo)frame.suffix, stack.Pop()).Unwrap());
+                            break;
+                        case OpCode.Ldsfld:
+                            stack.Push(new FieldReference((FieldInfo)frame.suffix, null).Unwrap());
+                            break;
+                        case OpCode.Ldflda:
+                            stack.Push(new FieldReference((FieldInfo)frame.suffix, stack.Pop()));
+                            break;
+                        case OpCode.Ldsflda:
+                            stack.Push(new FieldReference((FieldInfo)frame.suffix, null));
+                            break;
+                        case OpCode.Stfld:
+                        case OpCode.Stsfld:
+                            FieldInfo field = (FieldInfo)frame.suffix;
+                            item = Fit(stack.Pop(), field.FieldType);
+                            new FieldReference(field, field.IsStatic ? null : stack.Pop()).StoreValue(item);
+                            break;
+                        case OpCode.Ldnull:
+                            stack.Push(new ObjectReference(null));
+                            break;
+                        case OpCode.Ldstr:
+                            stack.Push(new StringValue((string)frame.suffix));
+                            break;
+                        case OpCode.Ldtoken:
+                            stack.Push(new ObjectReference(frame.suffix));
+                            break;
+                        case OpCode.Box:
+                            stack.Push(new ObjectReference(stack.Pop(), (Type)frame.suffix));
+                            break;
+                        case OpCode.Unbox_Any:
+                            Type type = (Type)frame.suffix;
+                            stack.Push(StackValue.FromObject(type, stack.Pop().GetValue(type)));
+                            break;
+                        case OpCode.Call:
+                        case OpCode.Callvirt:
+                            Call((MethodBase)frame.suffix, false);
+                            break;
+                        case OpCode.Newobj:
+                            Call((MethodBase)frame.suffix, true);
                             break;
                         case OpCode.Ret:
                             return stack.Count > 0 ? stack.Pop() : null;

@@ -92,8 +92,6 @@ namespace IlRuntime
                         return AsInt32();
                     case StackType.UInt32:
                         return AsUInt32();
-                    case StackType.IntPtr:
-                        return AsIntPtr();
                     default:
                         throw new Exception(ArithmeticFault.InvalidConversion.ToString());
                 }
@@ -156,7 +154,7 @@ namespace IlRuntime
 
             public override IntValue AsBoolean()
             {
-                return new IntValue(IsZero() ? 0 : 1);
+                return new IntValue(IsNonZero());
             }
 
             public override StackValue ConvertTo(StackType type)
