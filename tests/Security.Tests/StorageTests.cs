@@ -109,6 +109,28 @@ namespace Security.Tests
         public void CallsTakeAndReturnStringsNullsEnumsAndBoxedValues()
         {
             Assert.Equal(Calls("ada", 2), Run(nameof(Calls), "ada", 2));
+            Assert.Equal(Next(DayOfWeek.Saturday), Run(nameof(Next), DayOfWeek.Saturday));
+        }
+
+        private static int Identity(object a, object b, string s)
+        {
+            return (a == b ? 1 : 0) + (s == null ? 2 : 0) + (a != null ? 4 : 0);
+        }
+
+        [Fact]
+        public void ObjectsCompareByIdentityAndAgainstNull()
+        {
+            object box = 5;
+            Assert.Equal(Identity(box, box, null), Run(nameof(Identity), box, box, null));
+            Assert.Equal(Identity(5, 5, "s"), Run(nameof(Identity), 5, 5, "s"));
+            Assert.Equal(Identity(null, box, null), Run(nameof(Identity), null, box, null));
+        }
+
+        [Fact]
+        public void AnArgumentOfAnotherTypeThanItsParameterIsRefused()
+        {
+            Assert.Throws<InvalidCastException>(() => Run(nameof(LocalAddress), 7L));
+            Assert.Throws<InvalidCastException>(() => Run(nameof(LocalAddress), new object[] { null }));
         }
 
         private static string Tokens()
