@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace IlRuntime
 {
@@ -125,6 +126,23 @@ namespace IlRuntime
             private static int Index(StackValue value)
             {
                 return ((StackOperand)value).AsInt32().Parts.Int32Value;
+            }
+
+            /// <summary>
+            /// Reads the value at the address on top of the stack: a native pointer's memory is read
+            /// as the instruction's type, any other address gives the value it holds.
+            /// </summary>
+            private void LoadIndirect(Type type)
+            {
+                StackValue address = stack.Pop();
+                if (type != null && address.IsPointer())
+                {
+                    stack.Push(StackValue.FromObject(type, Marshal.PtrToStructure(((NativePointerValue)address).GetNativeInt(), type)));
+                }
+                else
+                {
+                    stack.Push(address.Unwrap());
+                }
             }
 
             /// <summary>
@@ -483,17 +501,37 @@ namespace IlRuntime
                             stack.Push(new LocalReference((int)frame.suffix, this));
                             break;
                         case OpCode.Ldind_I1:
+                            LoadIndirect(typeof(sbyte));
+                            break;
                         case OpCode.Ldind_U1:
+                            LoadIndirect(typeof(byte));
+                            break;
                         case OpCode.Ldind_I2:
+                            LoadIndirect(typeof(short));
+                            break;
                         case OpCode.Ldind_U2:
+                            LoadIndirect(typeof(ushort));
+                            break;
                         case OpCode.Ldind_I4:
+                            LoadIndirect(typeof(int));
+                            break;
                         case OpCode.Ldind_U4:
+                            LoadIndirect(typeof(uint));
+                            break;
                         case OpCode.Ldind_I8:
+                            LoadIndirect(typeof(long));
+                            break;
                         case OpCode.Ldind_I:
+                            LoadIndirect(typeof(IntPtr));
+                            break;
                         case OpCode.Ldind_R4:
+                            LoadIndirect(typeof(float));
+                            break;
                         case OpCode.Ldind_R8:
+                            LoadIndirect(typeof(double));
+                            break;
                         case OpCode.Ldind_Ref:
-                            stack.Push(stack.Pop().Unwrap());
+                            LoadIndirect(null);
                             break;
                         case OpCode.Stind_I1:
                             StoreIndirect(typeof(sbyte));

@@ -166,10 +166,18 @@ namespace Security.Tests
             *((byte*)address + 4) = 7;
         }
 
+        private static unsafe long Peek(nint address)
+        {
+            *(int*)address += 5;
+            return *(long*)address + *((byte*)address + 9) + *(short*)(address + 10);
+        }
+
         [Fact]
-        public void AnIntAndAByteAreWrittenThroughANativePointer()
+        public void NativeMemoryIsWrittenAndReadThroughAPointer()
         {
             IntPtr memory = Marshal.AllocHGlobal(8);
+            IntPtr native = Marshal.AllocHGlobal(16);
+            IntPtr interpreted = Marshal.AllocHGlobal(16);
             try
             {
                 Marshal.WriteInt64(memory, -1L);
@@ -177,10 +185,19 @@ namespace Security.Tests
                 Assert.Equal(123456, Marshal.ReadInt32(memory));
                 Assert.Equal(7, Marshal.ReadByte(memory, 4));
                 Assert.Equal(0xFF, Marshal.ReadByte(memory, 5));
+                for (int i = 0; i < 16; i++)
+                {
+                    Marshal.WriteByte(native, i, (byte)(i + 1));
+                    Marshal.WriteByte(interpreted, i, (byte)(i + 1));
+                }
+                Assert.Equal(Peek(native), Run(nameof(Peek), interpreted));
+                Assert.Equal(Marshal.ReadInt64(native), Marshal.ReadInt64(interpreted));
             }
             finally
             {
                 Marshal.FreeHGlobal(memory);
+                Marshal.FreeHGlobal(native);
+                Marshal.FreeHGlobal(interpreted);
             }
         }
     }
