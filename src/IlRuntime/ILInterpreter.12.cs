@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace IlRuntime
@@ -155,6 +156,25 @@ namespace IlRuntime
             }
 
             /// <summary>
+            /// An address of a value type: what is done through it is done on a copy of the value,
+            /// which is then stored back through the address.
+            /// </summary>
+            private static bool InPlace(StackValue receiver, Type type)
+            {
+                return receiver.IsContainer() && type.IsValueType;
+            }
+
+            /// <summary>
+            /// The object a call or a field write works on: a copy of the value at an address of a
+            /// value type, else the object itself.
+            /// </summary>
+            private static object Receive(StackValue receiver, Type type)
+            {
+                object target = receiver.GetValue(type);
+                return InPlace(receiver, type) ? RuntimeHelpers.GetObjectValue(target) : target;
+            }
+
+            /// <summary>
             /// Calls a CLR method or constructor through reflection: each argument is read as its
             /// parameter's type, an argument passed by reference gets the value the call left, and
             /// the result is wrapped as the return type.
@@ -176,10 +196,21 @@ namespace IlRuntime
                     result = ((ConstructorInfo)method).Invoke(BindingFlags.DoNotWrapExceptions, null, values, null);
                     type = method.DeclaringType;
                 }
+                else if (method.IsConstructor && InPlace(stack.Peek(), method.DeclaringType))
+                {
+                    stack.Pop().Attach(StackValue.FromObject(method.DeclaringType, ((ConstructorInfo)method).Invoke(BindingFlags.DoNotWrapExceptions, null, values, null)));
+                    result = null;
+                    type = typeof(void);
+                }
                 else
                 {
-                    object target = method.IsStatic ? null : stack.Pop().GetValue(method.DeclaringType);
+                    StackValue receiver = method.IsStatic ? null : stack.Pop();
+                    object target = receiver == null ? null : Receive(receiver, method.DeclaringType);
                     result = method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, values, null);
+                    if (receiver != null && InPlace(receiver, method.DeclaringType))
+                    {
+                        receiver.Attach(StackValue.FromObject(method.DeclaringType, target));
+                    }
                     type = method is MethodInfo ? ((MethodInfo)method).ReturnType : typeof(void);
                 }
                 for (int i = 0; i < parameters.Length; i++)
@@ -610,7 +641,15 @@ namespace IlRuntime
                         case OpCode.Stsfld:
                             FieldInfo field = (FieldInfo)frame.suffix;
                             item = Fit(stack.Pop(), field.FieldType);
-                            new FieldReference(field, field.IsStatic ? null : stack.Pop()).StoreValue(item);
+                            StackValue owner = field.IsStatic ? null : stack.Pop();
+                            if (owner != null && InPlace(owner, field.DeclaringType))
+                            {
+                                object copy = Receive(owner, field.DeclaringType);
+                                new FieldReference(field, copy).StoreValue(item);
+                                owner.Attach(StackValue.FromObject(field.DeclaringType, copy));
+                                break;
+                            }
+                            new FieldReference(field, owner).StoreValue(item);
                             break;
                         case OpCode.Ldnull:
                             stack.Push(new ObjectReference(null));

@@ -112,6 +112,47 @@ namespace Security.Tests
             Assert.Equal(Next(DayOfWeek.Saturday), Run(nameof(Next), DayOfWeek.Saturday));
         }
 
+        private struct Point
+        {
+            public int X, Y;
+
+            public Point(int x, int y)
+            {
+                X = x;
+                Y = y;
+            }
+
+            public void Move(int step)
+            {
+                X += step;
+                Y -= step;
+            }
+
+            public int Sum() => X + Y;
+        }
+
+        private static int Structs(Point given, Point[] points)
+        {
+            Point built = new Point(10, 20);
+            built.Move(3);
+            Point copy = given;
+            copy.Move(1);
+            copy.X += 5;
+            points[0].Move(1);
+            points[1].X = 7;
+            DateTime day = new DateTime(2024, 1, 1);
+            return built.X * 100 + copy.Sum() * 10 + given.X + points[0].X * 1000 + points[1].X * 10000 + day.AddDays(40).Day * 100000;
+        }
+
+        [Fact]
+        public void AValueTypeIsBuiltAndChangedAtItsAddressAndItsCopiesStayApart()
+        {
+            Point[] native = { new Point(1, 2), new Point(3, 4) };
+            Point[] interpreted = { new Point(1, 2), new Point(3, 4) };
+            Assert.Equal(Structs(new Point(1, 2), native), Run(nameof(Structs), new Point(1, 2), interpreted));
+            Assert.Equal(native, interpreted);
+        }
+
         private static int Identity(object a, object b, string s)
         {
             return (a == b ? 1 : 0) + (s == null ? 2 : 0) + (a != null ? 4 : 0);
