@@ -381,7 +381,7 @@ namespace IlRuntime {
 			internal override bool EqualsHandle(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is LocalReference) {
-						return ((LocalReference)other).slot == slot;
+						return ((LocalReference)other).slot == slot && ((LocalReference)other).owner == owner;
 					}
 					return false;
 				}
@@ -390,7 +390,7 @@ namespace IlRuntime {
 			internal override bool ContainsHandle(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is LocalReference) {
-						return ((LocalReference)other).slot != slot;
+						return ((LocalReference)other).slot != slot || ((LocalReference)other).owner != owner;
 					}
 					return true;
 				}
