@@ -24,7 +24,7 @@ namespace IlRuntime {
 				}
 				return new NativePointerValue((ulong)ToUInt32Checked().Parts.UnsignedValue);
 			}
-			public override StackValue Copy() {
+			public override StackValue Negate() {
 				if (Code == StackType.Float32) {
 					return new FloatValue((float)(-Value));
 				}
@@ -41,52 +41,52 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
+			public override StackValue AddChecked(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value + ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue AddCheckedUnsigned(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value + ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
 			public override StackValue Subtract(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
 				if (other.IsDeferred()) {
-					return new FloatValue(Value + ((FloatValue)other).Value);
+					return new FloatValue(Value - ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue SubtractChecked(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value - ((FloatValue)other).Value);
+				}
+				throw new InvalidStackException();
+			}
+			public override StackValue SubtractCheckedUnsigned(StackValue other) {
+				if (other.IsContainer()) {
+					other = other.Unwrap();
+				}
+				if (other.IsDeferred()) {
+					return new FloatValue(Value - ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
 			}
 			public override StackValue Multiply(StackValue other) {
-				if (other.IsContainer()) {
-					other = other.Unwrap();
-				}
-				if (other.IsDeferred()) {
-					return new FloatValue(Value + ((FloatValue)other).Value);
-				}
-				throw new InvalidStackException();
-			}
-			public override StackValue Divide(StackValue other) {
-				if (other.IsContainer()) {
-					other = other.Unwrap();
-				}
-				if (other.IsDeferred()) {
-					return new FloatValue(Value - ((FloatValue)other).Value);
-				}
-				throw new InvalidStackException();
-			}
-			public override StackValue Remainder(StackValue other) {
-				if (other.IsContainer()) {
-					other = other.Unwrap();
-				}
-				if (other.IsDeferred()) {
-					return new FloatValue(Value - ((FloatValue)other).Value);
-				}
-				throw new InvalidStackException();
-			}
-			public override StackValue And(StackValue other) {
-				if (other.IsContainer()) {
-					other = other.Unwrap();
-				}
-				if (other.IsDeferred()) {
-					return new FloatValue(Value - ((FloatValue)other).Value);
-				}
-				throw new InvalidStackException();
-			}
-			public override StackValue Or(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -95,7 +95,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue Xor(StackValue other) {
+			public override StackValue MultiplyChecked(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -104,7 +104,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue LeftShift(StackValue other) {
+			public override StackValue MultiplyCheckedUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -113,7 +113,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue RightShift(StackValue other) {
+			public override StackValue Divide(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -122,7 +122,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue Negate(StackValue other) {
+			public override StackValue DivideUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -131,7 +131,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue OnesComplement(StackValue other) {
+			public override StackValue Remainder(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -140,7 +140,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue UnaryPlus(StackValue other) {
+			public override StackValue RemainderUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -149,23 +149,23 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override StackValue Increment(StackValue other) {
+			public override StackValue And(StackValue other) {
 				// This value kind never supports this operation; the call always throws.
 				throw new InvalidStackException();
 			}
-			public override StackValue Decrement(StackValue other) {
+			public override StackValue Or(StackValue other) {
 				throw new InvalidStackException();
 			}
-			public override StackValue LogicalNot() {
+			public override StackValue Not() {
 				throw new InvalidStackException();
 			}
-			public override StackValue Power(StackValue other) {
+			public override StackValue Xor(StackValue other) {
 				throw new InvalidStackException();
 			}
-			public override StackValue Min(StackValue other) {
+			public override StackValue ShiftLeft(StackValue other) {
 				throw new InvalidStackException();
 			}
-			public override StackValue Max(StackValue other) {
+			public override StackValue ShiftRight(StackValue other) {
 				throw new InvalidStackException();
 			}
 			public override StackValue ShiftRightUnsigned(StackValue other) {
@@ -175,14 +175,14 @@ namespace IlRuntime {
 				// A float is already a plain value, so unwrapping returns it unchanged.
 				return this;
 			}
-			internal override bool EqualsHandle(StackValue other) {
+			internal override bool IsEqual(StackValue other) {
 				// Null never matches a float.
 				if (other.IsNull()) {
 					return false;
 				}
 				if (other.IsContainer()) {
 					// A holder is asked with the roles swapped, so its own comparison rules apply.
-					return ((IValueHolder)other).EqualsHandle(this);
+					return ((IValueHolder)other).IsEqual(this);
 				}
 				StackValue unwrapped = other.Unwrap();
 				if (!unwrapped.IsDeferred()) {
@@ -191,12 +191,12 @@ namespace IlRuntime {
 				// Plain == on the numbers, so NaN never matches, not even itself.
 				return Value == ((FloatValue)unwrapped).Value;
 			}
-			internal override bool ContainsHandle(StackValue other) {
+			internal override bool IsNotEqual(StackValue other) {
 				if (other.IsNull()) {
 					return false;
 				}
 				if (other.IsContainer()) {
-					return ((IValueHolder)other).ContainsHandle(this);
+					return ((IValueHolder)other).IsNotEqual(this);
 				}
 				StackValue unwrapped = other.Unwrap();
 				if (!unwrapped.IsDeferred()) {
@@ -204,7 +204,7 @@ namespace IlRuntime {
 				}
 				return !(Value == ((FloatValue)unwrapped).Value);
 			}
-			public override bool IsEqualTo(StackValue other) {
+			public override bool IsGreaterOrEqual(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -213,7 +213,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsNotEqualTo(StackValue other) {
+			public override bool IsGreaterOrEqualUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -222,7 +222,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsLessThan(StackValue other) {
+			public override bool IsGreaterThan(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -231,7 +231,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsLessOrEqual(StackValue other) {
+			public override bool IsGreaterThanUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -240,7 +240,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsGreaterThan(StackValue other) {
+			public override bool IsLessOrEqual(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -249,7 +249,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsGreaterOrEqual(StackValue other) {
+			public override bool IsLessOrEqualUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -258,7 +258,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsSameValue(StackValue other) {
+			public override bool IsLessThan(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -267,7 +267,7 @@ namespace IlRuntime {
 				}
 				throw new InvalidStackException();
 			}
-			public override bool IsDifferentValue(StackValue other) {
+			public override bool IsLessThanUnsigned(StackValue other) {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
@@ -378,7 +378,7 @@ namespace IlRuntime {
 			internal override bool IsExternal() {
 				return Unwrap().IsExternal();
 			}
-			internal override bool EqualsHandle(StackValue other) {
+			internal override bool IsEqual(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is LocalReference) {
 						return ((LocalReference)other).slot == slot && ((LocalReference)other).owner == owner;
@@ -387,7 +387,7 @@ namespace IlRuntime {
 				}
 				return false;
 			}
-			internal override bool ContainsHandle(StackValue other) {
+			internal override bool IsNotEqual(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is LocalReference) {
 						return ((LocalReference)other).slot != slot || ((LocalReference)other).owner != owner;
@@ -396,8 +396,8 @@ namespace IlRuntime {
 				}
 				return true;
 			}
-			internal override bool IsEmpty() {
-				return Unwrap().IsEmpty();
+			internal override bool IsTrue() {
+				return Unwrap().IsTrue();
 			}
 		}
 		internal class ArrayElementReference : IValueHolder {
@@ -443,7 +443,7 @@ namespace IlRuntime {
 			internal override bool IsExternal() {
 				return Unwrap().IsExternal();
 			}
-			internal override bool EqualsHandle(StackValue other) {
+			internal override bool IsEqual(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is ArrayElementReference) {
 						// Equal only when both index and array instance match; equal contents in
@@ -461,7 +461,7 @@ namespace IlRuntime {
 				}
 				return false;
 			}
-			internal override bool ContainsHandle(StackValue other) {
+			internal override bool IsNotEqual(StackValue other) {
 				if (other.IsContainer()) {
 					if (other is ArrayElementReference) {
 						ArrayElementReference reference = (ArrayElementReference)other;
@@ -477,8 +477,8 @@ namespace IlRuntime {
 				}
 				return true;
 			}
-			internal override bool IsEmpty() {
-				return Unwrap().IsEmpty();
+			internal override bool IsTrue() {
+				return Unwrap().IsTrue();
 			}
 		}
 		internal partial class FieldReference : IValueHolder {

@@ -306,64 +306,64 @@ namespace IlRuntime
                             Binary((left, right) => left.Add(right));
                             break;
                         case OpCode.Add_Ovf:
-                            Binary((left, right) => left.Subtract(right));
+                            Binary((left, right) => left.AddChecked(right));
                             break;
                         case OpCode.Add_Ovf_Un:
-                            Binary((left, right) => left.Multiply(right));
+                            Binary((left, right) => left.AddCheckedUnsigned(right));
                             break;
                         case OpCode.Sub:
-                            Binary((left, right) => left.Divide(right));
+                            Binary((left, right) => left.Subtract(right));
                             break;
                         case OpCode.Sub_Ovf:
-                            Binary((left, right) => left.Remainder(right));
+                            Binary((left, right) => left.SubtractChecked(right));
                             break;
                         case OpCode.Sub_Ovf_Un:
-                            Binary((left, right) => left.And(right));
+                            Binary((left, right) => left.SubtractCheckedUnsigned(right));
                             break;
                         case OpCode.Mul:
-                            Binary((left, right) => left.Or(right));
+                            Binary((left, right) => left.Multiply(right));
                             break;
                         case OpCode.Mul_Ovf:
-                            Binary((left, right) => left.Xor(right));
+                            Binary((left, right) => left.MultiplyChecked(right));
                             break;
                         case OpCode.Mul_Ovf_Un:
-                            Binary((left, right) => left.LeftShift(right));
+                            Binary((left, right) => left.MultiplyCheckedUnsigned(right));
                             break;
                         case OpCode.Div:
-                            Binary((left, right) => left.RightShift(right));
+                            Binary((left, right) => left.Divide(right));
                             break;
                         case OpCode.Div_Un:
-                            Binary((left, right) => left.Negate(right));
+                            Binary((left, right) => left.DivideUnsigned(right));
                             break;
                         case OpCode.Rem:
-                            Binary((left, right) => left.OnesComplement(right));
+                            Binary((left, right) => left.Remainder(right));
                             break;
                         case OpCode.Rem_Un:
-                            Binary((left, right) => left.UnaryPlus(right));
+                            Binary((left, right) => left.RemainderUnsigned(right));
                             break;
                         case OpCode.And:
-                            Binary((left, right) => left.Increment(right));
+                            Binary((left, right) => left.And(right));
                             break;
                         case OpCode.Or:
-                            Binary((left, right) => left.Decrement(right));
+                            Binary((left, right) => left.Or(right));
                             break;
                         case OpCode.Xor:
-                            Binary((left, right) => left.Power(right));
+                            Binary((left, right) => left.Xor(right));
                             break;
                         case OpCode.Shl:
-                            Binary((left, right) => left.Min(right));
+                            Binary((left, right) => left.ShiftLeft(right));
                             break;
                         case OpCode.Shr:
-                            Binary((left, right) => left.Max(right));
+                            Binary((left, right) => left.ShiftRight(right));
                             break;
                         case OpCode.Shr_Un:
                             Binary((left, right) => left.ShiftRightUnsigned(right));
                             break;
                         case OpCode.Neg:
-                            Unary(value => value.Copy());
+                            Unary(value => value.Negate());
                             break;
                         case OpCode.Not:
-                            Unary(value => value.LogicalNot());
+                            Unary(value => value.Not());
                             break;
                         case OpCode.Conv_I1:
                             Unary(value => value.AsSByte());
@@ -470,14 +470,14 @@ namespace IlRuntime
                             break;
                         case OpCode.Brtrue_S:
                         case OpCode.Brtrue:
-                            if (stack.Pop().IsEmpty())
+                            if (stack.Pop().IsTrue())
                             {
                                 next = (int)frame.suffix;
                             }
                             break;
                         case OpCode.Brfalse_S:
                         case OpCode.Brfalse:
-                            if (!stack.Pop().IsEmpty())
+                            if (!stack.Pop().IsTrue())
                             {
                                 next = (int)frame.suffix;
                             }
@@ -485,47 +485,47 @@ namespace IlRuntime
                         case OpCode.Beq_S:
                         case OpCode.Beq:
                         case OpCode.Ceq:
-                            Decide(frame, ref next, (left, right) => left.EqualsHandle(right));
+                            Decide(frame, ref next, (left, right) => left.IsEqual(right));
                             break;
                         case OpCode.Bne_Un_S:
                         case OpCode.Bne_Un:
-                            Decide(frame, ref next, (left, right) => left.ContainsHandle(right));
+                            Decide(frame, ref next, (left, right) => left.IsNotEqual(right));
                             break;
                         case OpCode.Bge_S:
                         case OpCode.Bge:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsEqualTo(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterOrEqual(right));
                             break;
                         case OpCode.Bge_Un_S:
                         case OpCode.Bge_Un:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsNotEqualTo(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterOrEqualUnsigned(right));
                             break;
                         case OpCode.Bgt_S:
                         case OpCode.Bgt:
                         case OpCode.Cgt:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessThan(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterThan(right));
                             break;
                         case OpCode.Bgt_Un_S:
                         case OpCode.Bgt_Un:
                         case OpCode.Cgt_Un:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessOrEqual(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterThanUnsigned(right));
                             break;
                         case OpCode.Ble_S:
                         case OpCode.Ble:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterThan(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessOrEqual(right));
                             break;
                         case OpCode.Ble_Un_S:
                         case OpCode.Ble_Un:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsGreaterOrEqual(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessOrEqualUnsigned(right));
                             break;
                         case OpCode.Blt_S:
                         case OpCode.Blt:
                         case OpCode.Clt:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsSameValue(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessThan(right));
                             break;
                         case OpCode.Blt_Un_S:
                         case OpCode.Blt_Un:
                         case OpCode.Clt_Un:
-                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsDifferentValue(right));
+                            Decide(frame, ref next, (left, right) => ((StackOperand)left).IsLessThanUnsigned(right));
                             break;
                         case OpCode.Ldloca_S:
                         case OpCode.Ldloca:

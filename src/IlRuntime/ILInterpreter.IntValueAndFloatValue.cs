@@ -147,7 +147,7 @@ namespace IlRuntime
                 return !IsZero();
             }
 
-            internal override bool IsEmpty()
+            internal override bool IsTrue()
             {
                 return IsNonZero();
             }

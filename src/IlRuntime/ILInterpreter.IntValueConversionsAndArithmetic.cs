@@ -189,7 +189,7 @@ namespace IlRuntime
 				return new ILInterpreter.IntValue(!this.IsZero());
 			}
 
-			internal override bool IsEmpty()
+			internal override bool IsTrue()
 			{
 				return this.IsNonZero();
 			}
@@ -471,7 +471,7 @@ namespace IlRuntime
 				return new ILInterpreter.NativePointerValue((ulong)this.ToUInt32Checked().Parts.UInt32Value);
 			}
 
-			public override ILInterpreter.StackValue Copy()
+			public override ILInterpreter.StackValue Negate()
 			{
 				ILInterpreter.StackType kind = this.Kind3;
 				bool flag = kind == ILInterpreter.StackType.SByte || kind == ILInterpreter.StackType.Int16 || kind == ILInterpreter.StackType.Int32 || kind == ILInterpreter.StackType.Boolean || kind == ILInterpreter.StackType.Char;
@@ -514,7 +514,7 @@ namespace IlRuntime
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Subtract(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue AddChecked(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -529,12 +529,12 @@ namespace IlRuntime
 				bool flag3 = a.IsPointer();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).Subtract(this);
+					return ((ILInterpreter.NativePointerValue)((object)a)).AddChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Multiply(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue AddCheckedUnsigned(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -549,12 +549,12 @@ namespace IlRuntime
 				bool flag3 = a.IsPointer();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).Multiply(this);
+					return ((ILInterpreter.NativePointerValue)((object)a)).AddCheckedUnsigned(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Divide(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue Subtract(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -574,7 +574,7 @@ namespace IlRuntime
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Remainder(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue SubtractChecked(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -594,7 +594,7 @@ namespace IlRuntime
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue And(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue SubtractCheckedUnsigned(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -609,12 +609,12 @@ namespace IlRuntime
 				bool flag3 = a.IsPointer();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractFromChecked(this);
+					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractCheckedUnsignedFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Or(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue Multiply(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -629,12 +629,12 @@ namespace IlRuntime
 				bool flag3 = a.IsPointer();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).Or(this);
+					return ((ILInterpreter.NativePointerValue)((object)a)).Multiply(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Xor(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue MultiplyChecked(ILInterpreter.StackValue a)
 			{
 				bool flag = a.IsContainer();
 				if (flag)
@@ -649,7 +649,7 @@ namespace IlRuntime
 				bool flag3 = a.IsPointer();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).Xor(this);
+					return ((ILInterpreter.NativePointerValue)((object)a)).MultiplyChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}

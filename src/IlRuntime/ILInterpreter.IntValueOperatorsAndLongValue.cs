@@ -6,7 +6,7 @@ namespace IlRuntime
     {
         private partial class IntValue : StackOperand
         {
-            public override StackValue LeftShift(StackValue other)
+            public override StackValue MultiplyCheckedUnsigned(StackValue other)
             {
                 // Containers are unwrapped first so that the scalar and pointer tests below see
                 // the held value, not the holder. Every binary operator in this class follows the
@@ -23,14 +23,14 @@ namespace IlRuntime
                 // argument, so pointer rules decide the result type.
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).LeftShift(this);
+                    return ((NativePointerValue)other).MultiplyCheckedUnsigned(this);
                 }
                 // Any operand that is neither an integer scalar nor a pointer, even after
                 // unwrapping, is not a valid stack operand here.
                 throw new InvalidStackException();
             }
 
-            public override StackValue RightShift(StackValue other)
+            public override StackValue Divide(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -47,7 +47,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override StackValue Negate(StackValue other)
+            public override StackValue DivideUnsigned(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -59,12 +59,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).DivideFromUnsigned(this);
+                    return ((NativePointerValue)other).DivideUnsignedFrom(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue OnesComplement(StackValue other)
+            public override StackValue Remainder(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -81,7 +81,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override StackValue UnaryPlus(StackValue other)
+            public override StackValue RemainderUnsigned(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -93,12 +93,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).RemainderFromUnsigned(this);
+                    return ((NativePointerValue)other).RemainderUnsignedFrom(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue Increment(StackValue other)
+            public override StackValue And(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -110,12 +110,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).Increment(this);
+                    return ((NativePointerValue)other).And(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue Decrement(StackValue other)
+            public override StackValue Or(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -127,17 +127,17 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).Decrement(this);
+                    return ((NativePointerValue)other).Or(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue LogicalNot()
+            public override StackValue Not()
             {
                 return new IntValue(~Parts.Signed);
             }
 
-            public override StackValue Power(StackValue other)
+            public override StackValue Xor(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -149,12 +149,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).Power(this);
+                    return ((NativePointerValue)other).Xor(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue Min(StackValue other)
+            public override StackValue ShiftLeft(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -166,12 +166,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).ShiftLeftBySize(this);
+                    return ((NativePointerValue)other).ShiftLeftFrom(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override StackValue Max(StackValue other)
+            public override StackValue ShiftRight(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -183,7 +183,7 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).ShiftRightBySize(this);
+                    return ((NativePointerValue)other).ShiftRightFrom(this);
                 }
                 throw new InvalidStackException();
             }
@@ -204,7 +204,7 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).ShiftRightByOffset(this);
+                    return ((NativePointerValue)other).ShiftRightUnsignedFrom(this);
                 }
                 throw new InvalidStackException();
             }
@@ -246,15 +246,15 @@ namespace IlRuntime
             /// comparison themselves before anything is unwrapped. The IsNull branch casts to
             /// ObjectReference, so every null value must be one.
             /// </summary>
-            internal override bool EqualsHandle(StackValue other)
+            internal override bool IsEqual(StackValue other)
             {
                 if (other.IsNull())
                 {
-                    return ((ObjectReference)other).EqualsHandle(this);
+                    return ((ObjectReference)other).IsEqual(this);
                 }
                 if (other.IsContainer())
                 {
-                    return ((IValueHolder)other).EqualsHandle(this);
+                    return ((IValueHolder)other).IsEqual(this);
                 }
                 StackValue target = other.Unwrap();
                 // Values that are not external, and references, never equal an integer.
@@ -272,7 +272,7 @@ namespace IlRuntime
                     return Parts.Signed == ((IntValue)target).Parts.Signed;
                 }
                 // The only remaining case is a pointer, which decides equality itself.
-                return ((NativePointerValue)target).EqualsHandle(this);
+                return ((NativePointerValue)target).IsEqual(this);
             }
 
             private static StackOperand AsIntegerScalar(StackValue value)
@@ -285,7 +285,7 @@ namespace IlRuntime
                 return operand;
             }
 
-            internal override bool ContainsHandle(StackValue other)
+            internal override bool IsNotEqual(StackValue other)
             {
                 if (other.IsNull())
                 {
@@ -293,7 +293,7 @@ namespace IlRuntime
                 }
                 if (other.IsContainer())
                 {
-                    return ((IValueHolder)other).ContainsHandle(this);
+                    return ((IValueHolder)other).IsNotEqual(this);
                 }
                 StackValue target = other.Unwrap();
                 if (!target.IsExternal())
@@ -308,10 +308,10 @@ namespace IlRuntime
                 {
                     return Parts.Unsigned != ((IntValue)target).Parts.Unsigned;
                 }
-                return ((NativePointerValue)target).ContainsHandle(this);
+                return ((NativePointerValue)target).IsNotEqual(this);
             }
 
-            public override bool IsEqualTo(StackValue other)
+            public override bool IsGreaterOrEqual(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -323,12 +323,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsGreaterThan(this);
+                    return ((NativePointerValue)other).IsLessOrEqual(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override bool IsNotEqualTo(StackValue other)
+            public override bool IsGreaterOrEqualUnsigned(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -340,41 +340,7 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsGreaterOrEqual(this);
-                }
-                throw new InvalidStackException();
-            }
-
-            public override bool IsLessThan(StackValue other)
-            {
-                if (other.IsContainer())
-                {
-                    other = other.Unwrap();
-                }
-                if (other.IsScalar())
-                {
-                    return Parts.Signed > ((IntValue)other).Parts.Signed;
-                }
-                if (other.IsPointer())
-                {
-                    return ((NativePointerValue)other).IsSameValue(this);
-                }
-                throw new InvalidStackException();
-            }
-
-            public override bool IsLessOrEqual(StackValue other)
-            {
-                if (other.IsContainer())
-                {
-                    other = other.Unwrap();
-                }
-                if (other.IsScalar())
-                {
-                    return Parts.Unsigned > ((IntValue)other).Parts.Unsigned;
-                }
-                if (other.IsPointer())
-                {
-                    return ((NativePointerValue)other).IsDifferentValue(this);
+                    return ((NativePointerValue)other).IsLessOrEqualUnsigned(this);
                 }
                 throw new InvalidStackException();
             }
@@ -387,16 +353,50 @@ namespace IlRuntime
                 }
                 if (other.IsScalar())
                 {
-                    return Parts.Signed <= ((IntValue)other).Parts.Signed;
+                    return Parts.Signed > ((IntValue)other).Parts.Signed;
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsEqualTo(this);
+                    return ((NativePointerValue)other).IsLessThan(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override bool IsGreaterOrEqual(StackValue other)
+            public override bool IsGreaterThanUnsigned(StackValue other)
+            {
+                if (other.IsContainer())
+                {
+                    other = other.Unwrap();
+                }
+                if (other.IsScalar())
+                {
+                    return Parts.Unsigned > ((IntValue)other).Parts.Unsigned;
+                }
+                if (other.IsPointer())
+                {
+                    return ((NativePointerValue)other).IsLessThanUnsigned(this);
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsLessOrEqual(StackValue other)
+            {
+                if (other.IsContainer())
+                {
+                    other = other.Unwrap();
+                }
+                if (other.IsScalar())
+                {
+                    return Parts.Signed <= ((IntValue)other).Parts.Signed;
+                }
+                if (other.IsPointer())
+                {
+                    return ((NativePointerValue)other).IsGreaterOrEqual(this);
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsLessOrEqualUnsigned(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -408,12 +408,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsNotEqualTo(this);
+                    return ((NativePointerValue)other).IsGreaterOrEqualUnsigned(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override bool IsSameValue(StackValue other)
+            public override bool IsLessThan(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -425,12 +425,12 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsLessThan(this);
+                    return ((NativePointerValue)other).IsGreaterThan(this);
                 }
                 throw new InvalidStackException();
             }
 
-            public override bool IsDifferentValue(StackValue other)
+            public override bool IsLessThanUnsigned(StackValue other)
             {
                 if (other.IsContainer())
                 {
@@ -442,7 +442,7 @@ namespace IlRuntime
                 }
                 if (other.IsPointer())
                 {
-                    return ((NativePointerValue)other).IsLessOrEqual(this);
+                    return ((NativePointerValue)other).IsGreaterThanUnsigned(this);
                 }
                 throw new InvalidStackException();
             }

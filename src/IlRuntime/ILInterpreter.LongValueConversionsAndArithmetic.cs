@@ -61,7 +61,7 @@ namespace IlRuntime {
 			return new ILInterpreter.IntValue(IsZero() ? 0 : 1);
 		}
 
-		internal override bool IsEmpty() {
+		internal override bool IsTrue() {
 			return IsNonZero();
 		}
 
@@ -311,7 +311,7 @@ namespace IlRuntime {
 			return new ILInterpreter.NativePointerValue((ulong)checked((uint)Bits.UInt64));
 		}
 
-		public override StackValue Copy() {
+		public override StackValue Negate() {
 			return new LongValue(-Bits.Int64);
 		}
 
@@ -332,7 +332,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Subtract(StackValue a) {
+		public override StackValue AddChecked(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -344,7 +344,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Multiply(StackValue a) {
+		public override StackValue AddCheckedUnsigned(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -356,7 +356,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Divide(StackValue a) {
+		public override StackValue Subtract(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -368,7 +368,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Remainder(StackValue a) {
+		public override StackValue SubtractChecked(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -380,7 +380,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue And(StackValue a) {
+		public override StackValue SubtractCheckedUnsigned(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -392,7 +392,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Or(StackValue a) {
+		public override StackValue Multiply(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -404,7 +404,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Xor(StackValue a) {
+		public override StackValue MultiplyChecked(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -416,7 +416,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue LeftShift(StackValue a) {
+		public override StackValue MultiplyCheckedUnsigned(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -428,7 +428,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue RightShift(StackValue a) {
+		public override StackValue Divide(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -440,7 +440,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Negate(StackValue a) {
+		public override StackValue DivideUnsigned(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -452,7 +452,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue OnesComplement(StackValue a) {
+		public override StackValue Remainder(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -464,7 +464,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue UnaryPlus(StackValue a) {
+		public override StackValue RemainderUnsigned(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -476,7 +476,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Increment(StackValue a) {
+		public override StackValue And(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -488,7 +488,7 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Decrement(StackValue a) {
+		public override StackValue Or(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}
@@ -500,11 +500,11 @@ namespace IlRuntime {
 			throw new InvalidStackException();
 		}
 
-		public override StackValue LogicalNot() {
+		public override StackValue Not() {
 			return new LongValue(~Bits.Int64);
 		}
 
-		public override StackValue Power(StackValue a) {
+		public override StackValue Xor(StackValue a) {
 			if (a.IsContainer()) {
 				a = a.Unwrap();
 			}

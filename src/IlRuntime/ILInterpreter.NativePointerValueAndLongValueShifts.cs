@@ -306,7 +306,7 @@ namespace IlRuntime
         return !IsZero();
       }
 
-      internal override bool IsEmpty()
+      internal override bool IsTrue()
       {
         return IsNonZero();
       }
@@ -513,7 +513,7 @@ namespace IlRuntime
 
 		private partial class LongValue : StackOperand
     {
-      public override StackValue Min(StackValue other)
+      public override StackValue ShiftLeft(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -537,7 +537,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override StackValue Max(StackValue other)
+      public override StackValue ShiftRight(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -613,15 +613,15 @@ namespace IlRuntime
       /// Null references and containers handle the comparison from their side, so the rules for
       /// those cases live in their own types.
       /// </summary>
-      internal override bool EqualsHandle(StackValue other)
+      internal override bool IsEqual(StackValue other)
       {
         if (other.IsNull())
         {
-          return ((ObjectReference)other).EqualsHandle(this);
+          return ((ObjectReference)other).IsEqual(this);
         }
         if (other.IsContainer())
         {
-          return ((IValueHolder)other).EqualsHandle(this);
+          return ((IValueHolder)other).IsEqual(this);
         }
         StackValue unwrapped = other.Unwrap();
         // Only another long value can match; any other kind returns false rather than throwing.
@@ -647,7 +647,7 @@ namespace IlRuntime
         return operand;
       }
 
-      internal override bool ContainsHandle(StackValue other)
+      internal override bool IsNotEqual(StackValue other)
       {
         if (other.IsNull())
         {
@@ -655,7 +655,7 @@ namespace IlRuntime
         }
         if (other.IsContainer())
         {
-          return ((IValueHolder)other).ContainsHandle(this);
+          return ((IValueHolder)other).IsNotEqual(this);
         }
         StackValue unwrapped = other.Unwrap();
         if (!unwrapped.IsReference())
@@ -671,7 +671,7 @@ namespace IlRuntime
       /// A container is unwrapped first so its inner long is compared by its bits; any non-long
       /// operand throws.
       /// </summary>
-      public override bool IsEqualTo(StackValue other)
+      public override bool IsGreaterOrEqual(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -686,7 +686,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsNotEqualTo(StackValue other)
+      public override bool IsGreaterOrEqualUnsigned(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -701,7 +701,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsLessThan(StackValue other)
+      public override bool IsGreaterThan(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -716,7 +716,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsLessOrEqual(StackValue other)
+      public override bool IsGreaterThanUnsigned(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -731,7 +731,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsGreaterThan(StackValue other)
+      public override bool IsLessOrEqual(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -746,7 +746,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsGreaterOrEqual(StackValue other)
+      public override bool IsLessOrEqualUnsigned(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -761,7 +761,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsSameValue(StackValue other)
+      public override bool IsLessThan(StackValue other)
       {
         if (other.IsContainer())
         {
@@ -776,7 +776,7 @@ namespace IlRuntime
         throw new InvalidStackException();
       }
 
-      public override bool IsDifferentValue(StackValue other)
+      public override bool IsLessThanUnsigned(StackValue other)
       {
         if (other.IsContainer())
         {

@@ -59,7 +59,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public StackValue ShiftRightByOffset(
+            public StackValue ShiftRightUnsignedFrom(
                 IntValue A_0
             ) {
                 return new NativePointerValue(
@@ -69,7 +69,7 @@ namespace IlRuntime
                 );
             }
 
-            public StackValue ShiftRightBySize(
+            public StackValue ShiftRightFrom(
                 IntValue A_0
             ) {
                 return new NativePointerValue(
@@ -80,7 +80,7 @@ namespace IlRuntime
                 );
             }
 
-            public StackValue ShiftLeftBySize(
+            public StackValue ShiftLeftFrom(
                 IntValue A_0
             ) {
                 return new NativePointerValue(
@@ -103,14 +103,14 @@ namespace IlRuntime
                 return true;
             }
 
-            internal override bool EqualsHandle(
+            internal override bool IsEqual(
                 StackValue A_0
             ) {
                 if (A_0.IsNull()) return false;
                 if (A_0.IsContainer()) return (
                     (IValueHolder)
                     A_0)
-                    .EqualsHandle(
+                    .IsEqual(
                         this
                     );
                 var unwrapped = A_0
@@ -144,14 +144,14 @@ namespace IlRuntime
                 return false;
             }
 
-            internal override bool ContainsHandle(
+            internal override bool IsNotEqual(
                 StackValue A_0
             ) {
                 if (A_0.IsNull()) return false;
                 if (A_0.IsContainer()) return (
                     (IValueHolder)
                     A_0)
-                    .ContainsHandle(
+                    .IsNotEqual(
                         this
                     );
                 var unwrapped = A_0
@@ -184,7 +184,7 @@ namespace IlRuntime
                 return false;
             }
 
-            public override bool IsEqualTo(
+            public override bool IsGreaterOrEqual(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {
@@ -229,7 +229,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override bool IsNotEqualTo(
+            public override bool IsGreaterOrEqualUnsigned(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {
@@ -265,100 +265,6 @@ namespace IlRuntime
                         .Parts.UnsignedValue
                         : AsInt64()
                         .Bits.UnsignedValue >=
-                        (
-                        (NativePointerValue)A_0
-                        )
-                        .AsInt64()
-                        .Bits.UnsignedValue;
-                }
-                throw new InvalidStackException();
-            }
-
-            public override bool IsLessThan(
-                StackValue A_0
-            ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
-                }
-                if (A_0.IsScalar()) {
-                    return !(
-                        IntPtr.Size == 8
-                        )
-                        ? AsInt32()
-                        .Parts.SignedValue >
-                        (
-                        (IntValue)A_0
-                        )
-                        .Parts.SignedValue
-                        : AsInt64()
-                        .Bits.SignedValue >
-                        (
-                        (IntValue)A_0
-                        )
-                        .AsInt64()
-                        .Bits.SignedValue;
-                }
-
-                if (A_0.IsPointer()) {
-                    return !(
-                        IntPtr.Size == 8
-                        )
-                        ? AsInt32()
-                        .Parts.SignedValue >
-                        (
-                        (NativePointerValue)A_0
-                        )
-                        .AsInt32()
-                        .Parts.SignedValue
-                        : AsInt64()
-                        .Bits.SignedValue >
-                        (
-                        (NativePointerValue)A_0
-                        )
-                        .AsInt64()
-                        .Bits.SignedValue;
-                }
-                throw new InvalidStackException();
-            }
-
-            public override bool IsLessOrEqual(
-                StackValue A_0
-            ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
-                }
-                if (A_0.IsScalar()) {
-                    return !(
-                        IntPtr.Size == 8
-                        )
-                        ? AsInt32()
-                        .Parts.UnsignedValue >
-                        (
-                        (IntValue)A_0
-                        )
-                        .Parts.UnsignedValue
-                        : AsInt64()
-                        .Bits.UnsignedValue >
-                        (
-                        (IntValue)A_0
-                        )
-                        .AsInt64()
-                        .Bits.UnsignedValue;
-                }
-
-                if (A_0.IsPointer()) {
-                    return !(
-                        IntPtr.Size == 8
-                        )
-                        ? AsInt32()
-                        .Parts.UnsignedValue >
-                        (
-                        (NativePointerValue)A_0
-                        )
-                        .AsInt32()
-                        .Parts.UnsignedValue
-                        : AsInt64()
-                        .Bits.UnsignedValue >
                         (
                         (NativePointerValue)A_0
                         )
@@ -379,6 +285,100 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
+                        .Parts.SignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.SignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.SignedValue
+                        : AsInt64()
+                        .Bits.SignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.SignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsGreaterThanUnsigned(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >
+                        (
+                        (IntValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+
+                if (A_0.IsPointer()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
+                        .Parts.UnsignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt32()
+                        .Parts.UnsignedValue
+                        : AsInt64()
+                        .Bits.UnsignedValue >
+                        (
+                        (NativePointerValue)A_0
+                        )
+                        .AsInt64()
+                        .Bits.UnsignedValue;
+                }
+                throw new InvalidStackException();
+            }
+
+            public override bool IsLessOrEqual(
+                StackValue A_0
+            ) {
+                if (A_0.IsContainer()) {
+                    A_0 = A_0.Unwrap();
+                }
+                if (A_0.IsScalar()) {
+                    return !(
+                        IntPtr.Size == 8
+                        )
+                        ? AsInt32()
                         .Parts.SignedValue <=
                         (
                         (IntValue)A_0
@@ -415,7 +415,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override bool IsGreaterOrEqual(
+            public override bool IsLessOrEqualUnsigned(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {
@@ -460,7 +460,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override bool IsSameValue(
+            public override bool IsLessThan(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {
@@ -507,7 +507,7 @@ namespace IlRuntime
                 throw new InvalidStackException();
             }
 
-            public override bool IsDifferentValue(
+            public override bool IsLessThanUnsigned(
                 StackValue A_0
             ) {
                 if (A_0.IsContainer()) {

@@ -155,9 +155,9 @@ namespace IlRuntime
                 return new NativePointerValue((long)((IntValue)result).Parts.Signed);
             }
 
-            public override StackValue Copy()
+            public override StackValue Negate()
             {
-                return Wrap(Inner.Copy());
+                return Wrap(Inner.Negate());
             }
 
             public override StackValue Add(StackValue other)
@@ -165,9 +165,29 @@ namespace IlRuntime
                 return Wrap(Inner.Add(Widen(other)));
             }
 
+            public override StackValue AddChecked(StackValue other)
+            {
+                return Wrap(Inner.AddChecked(Widen(other)));
+            }
+
+            public override StackValue AddCheckedUnsigned(StackValue other)
+            {
+                return Wrap(Inner.AddCheckedUnsigned(Widen(other)));
+            }
+
             public override StackValue Subtract(StackValue other)
             {
                 return Wrap(Inner.Subtract(Widen(other)));
+            }
+
+            public override StackValue SubtractChecked(StackValue other)
+            {
+                return Wrap(Inner.SubtractChecked(Widen(other)));
+            }
+
+            public override StackValue SubtractCheckedUnsigned(StackValue other)
+            {
+                return Wrap(Inner.SubtractCheckedUnsigned(Widen(other)));
             }
 
             public override StackValue Multiply(StackValue other)
@@ -175,14 +195,34 @@ namespace IlRuntime
                 return Wrap(Inner.Multiply(Widen(other)));
             }
 
+            public override StackValue MultiplyChecked(StackValue other)
+            {
+                return Wrap(Inner.MultiplyChecked(Widen(other)));
+            }
+
+            public override StackValue MultiplyCheckedUnsigned(StackValue other)
+            {
+                return Wrap(Inner.MultiplyCheckedUnsigned(Widen(other)));
+            }
+
             public override StackValue Divide(StackValue other)
             {
                 return Wrap(Inner.Divide(Widen(other)));
             }
 
+            public override StackValue DivideUnsigned(StackValue other)
+            {
+                return Wrap(Inner.DivideUnsigned(Widen(other)));
+            }
+
             public override StackValue Remainder(StackValue other)
             {
                 return Wrap(Inner.Remainder(Widen(other)));
+            }
+
+            public override StackValue RemainderUnsigned(StackValue other)
+            {
+                return Wrap(Inner.RemainderUnsigned(Widen(other)));
             }
 
             public override StackValue And(StackValue other)
@@ -195,64 +235,24 @@ namespace IlRuntime
                 return Wrap(Inner.Or(Widen(other)));
             }
 
+            public override StackValue Not()
+            {
+                return Wrap(Inner.Not());
+            }
+
             public override StackValue Xor(StackValue other)
             {
                 return Wrap(Inner.Xor(Widen(other)));
             }
 
-            public override StackValue LeftShift(StackValue other)
+            public override StackValue ShiftLeft(StackValue other)
             {
-                return Wrap(Inner.LeftShift(Widen(other)));
+                return Wrap(Inner.ShiftLeft(Widen(other)));
             }
 
-            public override StackValue RightShift(StackValue other)
+            public override StackValue ShiftRight(StackValue other)
             {
-                return Wrap(Inner.RightShift(Widen(other)));
-            }
-
-            public override StackValue Negate(StackValue other)
-            {
-                return Wrap(Inner.Negate(Widen(other)));
-            }
-
-            public override StackValue OnesComplement(StackValue other)
-            {
-                return Wrap(Inner.OnesComplement(Widen(other)));
-            }
-
-            public override StackValue UnaryPlus(StackValue other)
-            {
-                return Wrap(Inner.UnaryPlus(Widen(other)));
-            }
-
-            public override StackValue Increment(StackValue other)
-            {
-                return Wrap(Inner.Increment(Widen(other)));
-            }
-
-            public override StackValue Decrement(StackValue other)
-            {
-                return Wrap(Inner.Decrement(Widen(other)));
-            }
-
-            public override StackValue LogicalNot()
-            {
-                return Wrap(Inner.LogicalNot());
-            }
-
-            public override StackValue Power(StackValue other)
-            {
-                return Wrap(Inner.Power(Widen(other)));
-            }
-
-            public override StackValue Min(StackValue other)
-            {
-                return Wrap(Inner.Min(Widen(other)));
-            }
-
-            public override StackValue Max(StackValue other)
-            {
-                return Wrap(Inner.Max(Widen(other)));
+                return Wrap(Inner.ShiftRight(Widen(other)));
             }
 
             /// <summary>
@@ -261,37 +261,37 @@ namespace IlRuntime
             /// </summary>
             public StackValue SubtractFrom(IntValue other)
             {
-                return Wrap(Widen(other).Divide(Inner));
+                return Wrap(Widen(other).Subtract(Inner));
             }
 
             public StackValue SubtractCheckedFrom(IntValue other)
             {
-                return Wrap(Widen(other).Remainder(Inner));
+                return Wrap(Widen(other).SubtractChecked(Inner));
             }
 
-            public StackValue SubtractFromChecked(IntValue other)
+            public StackValue SubtractCheckedUnsignedFrom(IntValue other)
             {
-                return Wrap(Widen(other).And(Inner));
+                return Wrap(Widen(other).SubtractCheckedUnsigned(Inner));
             }
 
             public StackValue DivideFrom(IntValue other)
             {
-                return Wrap(Widen(other).RightShift(Inner));
+                return Wrap(Widen(other).Divide(Inner));
             }
 
-            public StackValue DivideFromUnsigned(IntValue other)
+            public StackValue DivideUnsignedFrom(IntValue other)
             {
-                return Wrap(Widen(other).Negate(Inner));
+                return Wrap(Widen(other).DivideUnsigned(Inner));
             }
 
             public StackValue RemainderFrom(IntValue other)
             {
-                return Wrap(Widen(other).OnesComplement(Inner));
+                return Wrap(Widen(other).Remainder(Inner));
             }
 
-            public StackValue RemainderFromUnsigned(IntValue other)
+            public StackValue RemainderUnsignedFrom(IntValue other)
             {
-                return Wrap(Widen(other).UnaryPlus(Inner));
+                return Wrap(Widen(other).RemainderUnsigned(Inner));
             }
         }
 
@@ -354,7 +354,7 @@ namespace IlRuntime
             /// <summary>
             /// Equal only when both the field and the object it belongs to match.
             /// </summary>
-            internal override bool EqualsHandle(StackValue other)
+            internal override bool IsEqual(StackValue other)
             {
                 if (other is FieldReference)
                 {
@@ -364,14 +364,14 @@ namespace IlRuntime
                 return false;
             }
 
-            internal override bool ContainsHandle(StackValue other)
+            internal override bool IsNotEqual(StackValue other)
             {
-                return !EqualsHandle(other);
+                return !IsEqual(other);
             }
 
-            internal override bool IsEmpty()
+            internal override bool IsTrue()
             {
-                return Unwrap().IsEmpty();
+                return Unwrap().IsTrue();
             }
         }
 
@@ -391,25 +391,25 @@ namespace IlRuntime
             /// As for ObjectReference, a container does the check itself and otherwise the
             /// objects are compared by reference.
             /// </summary>
-            internal override bool EqualsHandle(StackValue other)
+            internal override bool IsEqual(StackValue other)
             {
                 if (other.IsContainer())
                 {
-                    return ((IValueHolder)other).EqualsHandle(this);
+                    return ((IValueHolder)other).IsEqual(this);
                 }
                 return GetValue(null) == other.GetValue(null);
             }
 
-            internal override bool ContainsHandle(StackValue other)
+            internal override bool IsNotEqual(StackValue other)
             {
                 if (other.IsContainer())
                 {
-                    return ((IValueHolder)other).ContainsHandle(this);
+                    return ((IValueHolder)other).IsNotEqual(this);
                 }
                 return GetValue(null) != other.GetValue(null);
             }
 
-            internal override bool IsEmpty()
+            internal override bool IsTrue()
             {
                 return Text != null;
             }

@@ -493,11 +493,11 @@ namespace IlRuntime
             /// A container argument handles the comparison itself. Otherwise the objects are
             /// compared by reference, so two separately boxed 5s compare unequal.
             /// </summary>
-            internal override bool EqualsHandle(StackValue a)
+            internal override bool IsEqual(StackValue a)
             {
                 if (a.IsContainer())
                 {
-                    return ((IValueHolder)a).EqualsHandle(this);
+                    return ((IValueHolder)a).IsEqual(this);
                 }
 
                 object obj = GetValue(null);
@@ -508,11 +508,11 @@ namespace IlRuntime
             /// <summary>
             /// A container argument is asked to do the check itself.
             /// </summary>
-            internal override bool ContainsHandle(StackValue a)
+            internal override bool IsNotEqual(StackValue a)
             {
                 if (a.IsContainer())
                 {
-                    return ((IValueHolder)a).ContainsHandle(this);
+                    return ((IValueHolder)a).IsNotEqual(this);
                 }
 
                 object obj = GetValue(null);
@@ -535,7 +535,7 @@ namespace IlRuntime
                 return inner.Unwrap();
             }
 
-            internal override bool IsEmpty()
+            internal override bool IsTrue()
             {
                 if (Value == null)
                 {

@@ -29,11 +29,11 @@ namespace IlRuntime
 
             internal abstract StackValue Unwrap();
 
-            internal abstract bool EqualsHandle(StackValue other);
+            internal abstract bool IsEqual(StackValue other);
 
-            internal abstract bool ContainsHandle(StackValue other);
+            internal abstract bool IsNotEqual(StackValue other);
 
-            internal abstract bool IsEmpty();
+            internal abstract bool IsTrue();
 
             internal virtual bool IsContainer()
             {
@@ -158,8 +158,9 @@ namespace IlRuntime
 
         /// <summary>
         /// A number on the stack: the conversions, operators and ordered comparisons that
-        /// IntValue, LongValue, FloatValue and NativePointerValue share. The IL instruction each
-        /// name stands for is not the one its name says; the bodies in the number classes tell.
+        /// IntValue, LongValue, FloatValue and NativePointerValue share, each named after its IL
+        /// instruction. An Unsigned form is the instruction's .un one: unsigned for integers,
+        /// unordered for floats.
         /// </summary>
         private abstract class StackOperand : StackValue
         {
@@ -255,63 +256,63 @@ namespace IlRuntime
 
             public abstract NativePointerValue AsUIntPtrChecked();
 
-            public abstract StackValue Copy();
+            public abstract StackValue Negate();
 
             public abstract StackValue Add(StackValue other);
 
+            public abstract StackValue AddChecked(StackValue other);
+
+            public abstract StackValue AddCheckedUnsigned(StackValue other);
+
             public abstract StackValue Subtract(StackValue other);
+
+            public abstract StackValue SubtractChecked(StackValue other);
+
+            public abstract StackValue SubtractCheckedUnsigned(StackValue other);
 
             public abstract StackValue Multiply(StackValue other);
 
+            public abstract StackValue MultiplyChecked(StackValue other);
+
+            public abstract StackValue MultiplyCheckedUnsigned(StackValue other);
+
             public abstract StackValue Divide(StackValue other);
 
+            public abstract StackValue DivideUnsigned(StackValue other);
+
             public abstract StackValue Remainder(StackValue other);
+
+            public abstract StackValue RemainderUnsigned(StackValue other);
 
             public abstract StackValue And(StackValue other);
 
             public abstract StackValue Or(StackValue other);
 
+            public abstract StackValue Not();
+
             public abstract StackValue Xor(StackValue other);
 
-            public abstract StackValue LeftShift(StackValue other);
+            public abstract StackValue ShiftLeft(StackValue other);
 
-            public abstract StackValue RightShift(StackValue other);
-
-            public abstract StackValue Negate(StackValue other);
-
-            public abstract StackValue OnesComplement(StackValue other);
-
-            public abstract StackValue UnaryPlus(StackValue other);
-
-            public abstract StackValue Increment(StackValue other);
-
-            public abstract StackValue Decrement(StackValue other);
-
-            public abstract StackValue LogicalNot();
-
-            public abstract StackValue Power(StackValue other);
-
-            public abstract StackValue Min(StackValue other);
-
-            public abstract StackValue Max(StackValue other);
+            public abstract StackValue ShiftRight(StackValue other);
 
             public abstract StackValue ShiftRightUnsigned(StackValue other);
 
-            public abstract bool IsEqualTo(StackValue other);
+            public abstract bool IsGreaterOrEqual(StackValue other);
 
-            public abstract bool IsNotEqualTo(StackValue other);
-
-            public abstract bool IsLessThan(StackValue other);
-
-            public abstract bool IsLessOrEqual(StackValue other);
+            public abstract bool IsGreaterOrEqualUnsigned(StackValue other);
 
             public abstract bool IsGreaterThan(StackValue other);
 
-            public abstract bool IsGreaterOrEqual(StackValue other);
+            public abstract bool IsGreaterThanUnsigned(StackValue other);
 
-            public abstract bool IsSameValue(StackValue other);
+            public abstract bool IsLessOrEqual(StackValue other);
 
-            public abstract bool IsDifferentValue(StackValue other);
+            public abstract bool IsLessOrEqualUnsigned(StackValue other);
+
+            public abstract bool IsLessThan(StackValue other);
+
+            public abstract bool IsLessThanUnsigned(StackValue other);
         }
 
         /// <summary>
@@ -368,19 +369,19 @@ namespace IlRuntime
                 return Unwrap().IsExternal();
             }
 
-            internal override bool EqualsHandle(StackValue other)
+            internal override bool IsEqual(StackValue other)
             {
                 return other == this;
             }
 
-            internal override bool ContainsHandle(StackValue other)
+            internal override bool IsNotEqual(StackValue other)
             {
                 return other != this;
             }
 
-            internal override bool IsEmpty()
+            internal override bool IsTrue()
             {
-                return Unwrap().IsEmpty();
+                return Unwrap().IsTrue();
             }
         }
     }
