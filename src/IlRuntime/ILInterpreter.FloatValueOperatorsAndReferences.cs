@@ -36,7 +36,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value + ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -45,7 +45,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value + ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -54,7 +54,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value + ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -63,7 +63,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value - ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -72,7 +72,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value - ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -81,7 +81,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value - ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -90,7 +90,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred() && other.IsDeferred()) {
+				if (other.IsFloat() && other.IsFloat()) {
 					return new FloatValue(Value * ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -99,7 +99,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value * ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -108,7 +108,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value * ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -117,7 +117,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value / ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -126,7 +126,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value / ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -135,7 +135,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value % ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -144,7 +144,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return new FloatValue(Value % ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -177,7 +177,7 @@ namespace IlRuntime {
 			}
 			internal override bool IsEqual(StackValue other) {
 				// Null never matches a float.
-				if (other.IsNull()) {
+				if (other.IsObject()) {
 					return false;
 				}
 				if (other.IsContainer()) {
@@ -185,21 +185,21 @@ namespace IlRuntime {
 					return ((IValueHolder)other).IsEqual(this);
 				}
 				StackValue unwrapped = other.Unwrap();
-				if (!unwrapped.IsDeferred()) {
+				if (!unwrapped.IsFloat()) {
 					return false;
 				}
 				// Plain == on the numbers, so NaN never matches, not even itself.
 				return Value == ((FloatValue)unwrapped).Value;
 			}
 			internal override bool IsNotEqual(StackValue other) {
-				if (other.IsNull()) {
+				if (other.IsObject()) {
 					return false;
 				}
 				if (other.IsContainer()) {
 					return ((IValueHolder)other).IsNotEqual(this);
 				}
 				StackValue unwrapped = other.Unwrap();
-				if (!unwrapped.IsDeferred()) {
+				if (!unwrapped.IsFloat()) {
 					return false;
 				}
 				return !(Value == ((FloatValue)unwrapped).Value);
@@ -208,7 +208,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return Value >= ((FloatValue)other).Value;
 				}
 				throw new InvalidStackException();
@@ -217,7 +217,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return !(Value < ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -226,7 +226,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return Value > ((FloatValue)other).Value;
 				}
 				throw new InvalidStackException();
@@ -235,7 +235,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return !(Value <= ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -244,7 +244,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return Value <= ((FloatValue)other).Value;
 				}
 				throw new InvalidStackException();
@@ -253,7 +253,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return !(Value > ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -262,7 +262,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return Value < ((FloatValue)other).Value;
 				}
 				throw new InvalidStackException();
@@ -271,7 +271,7 @@ namespace IlRuntime {
 				if (other.IsContainer()) {
 					other = other.Unwrap();
 				}
-				if (other.IsDeferred()) {
+				if (other.IsFloat()) {
 					return !(Value >= ((FloatValue)other).Value);
 				}
 				throw new InvalidStackException();
@@ -314,7 +314,7 @@ namespace IlRuntime {
 			internal override bool IsContainer() {
 				return true;
 			}
-			internal override bool IsProxy() {
+			internal override bool IsAddress() {
 				return true;
 			}
 			internal abstract IntPtr GetAddress();
@@ -375,8 +375,8 @@ namespace IlRuntime {
 					? new ObjectReference(null)
 					: owner.Outputs[slot].Unwrap());
 			}
-			internal override bool IsExternal() {
-				return Unwrap().IsExternal();
+			internal override bool IsInteger() {
+				return Unwrap().IsInteger();
 			}
 			internal override bool IsEqual(StackValue other) {
 				if (other.IsContainer()) {
@@ -440,8 +440,8 @@ namespace IlRuntime {
 				// seen, and it is wrapped using the array's declared element type.
 				return FromObject(array.GetType().GetElementType(), array.GetValue(index));
 			}
-			internal override bool IsExternal() {
-				return Unwrap().IsExternal();
+			internal override bool IsInteger() {
+				return Unwrap().IsInteger();
 			}
 			internal override bool IsEqual(StackValue other) {
 				if (other.IsContainer()) {

@@ -136,7 +136,7 @@ namespace IlRuntime
             private void LoadIndirect(Type type)
             {
                 StackValue address = stack.Pop();
-                if (type != null && address.IsPointer())
+                if (type != null && address.IsNativeInt())
                 {
                     stack.Push(StackValue.FromObject(type, Marshal.PtrToStructure(((NativePointerValue)address).GetNativeInt(), type)));
                 }

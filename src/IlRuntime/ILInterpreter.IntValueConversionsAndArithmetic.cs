@@ -496,15 +496,15 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				// A scalar operand is cast straight to IntValue, so only an IntValue may report
-				// itself as scalar here.
-				bool flag2 = a.IsScalar();
+				// An int32 operand is cast straight to IntValue, so only an IntValue may report
+				// itself as int32 here.
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					// Unchecked addition wraps, so int.MaxValue + 1 gives int.MinValue.
 					return new ILInterpreter.IntValue(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					// A pointer operand takes over the work, with this value passed as its
@@ -521,12 +521,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).AddChecked(this);
@@ -541,12 +541,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value + ((ILInterpreter.IntValue)((object)a)).Parts.UInt32Value));
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).AddCheckedUnsigned(this);
@@ -561,12 +561,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractFrom(this);
@@ -581,12 +581,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractCheckedFrom(this);
@@ -601,12 +601,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value - ((ILInterpreter.IntValue)((object)a)).Parts.UInt32Value));
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractCheckedUnsignedFrom(this);
@@ -621,12 +621,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).Multiply(this);
@@ -641,12 +641,12 @@ namespace IlRuntime
 				{
 					a = a.Unwrap();
 				}
-				bool flag2 = a.IsScalar();
+				bool flag2 = a.IsInt32();
 				if (flag2)
 				{
 					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsPointer();
+				bool flag3 = a.IsNativeInt();
 				if (flag3)
 				{
 					return ((ILInterpreter.NativePointerValue)((object)a)).MultiplyChecked(this);

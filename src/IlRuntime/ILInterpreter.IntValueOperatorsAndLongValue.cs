@@ -8,24 +8,24 @@ namespace IlRuntime
         {
             public override StackValue MultiplyCheckedUnsigned(StackValue other)
             {
-                // Containers are unwrapped first so that the scalar and pointer tests below see
+                // Containers are unwrapped first so that the int32 and native int tests below see
                 // the held value, not the holder. Every binary operator in this class follows the
                 // same order.
                 if (other.IsContainer())
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(checked(Parts.Unsigned * ((IntValue)other).Parts.Unsigned));
                 }
                 // A pointer on the right handles the mixed case itself and gets this value as its
                 // argument, so pointer rules decide the result type.
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).MultiplyCheckedUnsigned(this);
                 }
-                // Any operand that is neither an integer scalar nor a pointer, even after
+                // Any operand that is neither an int32 nor a native int, even after
                 // unwrapping, is not a valid stack operand here.
                 throw new InvalidStackException();
             }
@@ -36,11 +36,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed / ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).DivideFrom(this);
                 }
@@ -53,11 +53,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Unsigned / ((IntValue)other).Parts.Unsigned);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).DivideUnsignedFrom(this);
                 }
@@ -70,11 +70,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed % ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).RemainderFrom(this);
                 }
@@ -87,11 +87,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Unsigned % ((IntValue)other).Parts.Unsigned);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).RemainderUnsignedFrom(this);
                 }
@@ -104,11 +104,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed & ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).And(this);
                 }
@@ -121,11 +121,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed | ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).Or(this);
                 }
@@ -143,11 +143,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed ^ ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).Xor(this);
                 }
@@ -160,11 +160,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed << ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).ShiftLeftFrom(this);
                 }
@@ -177,11 +177,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Signed >> ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).ShiftRightFrom(this);
                 }
@@ -198,11 +198,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return new IntValue(Parts.Unsigned >> ((IntValue)other).Parts.Signed);
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).ShiftRightUnsignedFrom(this);
                 }
@@ -236,19 +236,19 @@ namespace IlRuntime
                 return this;
             }
 
-            internal override bool IsExternal()
+            internal override bool IsInteger()
             {
                 return true;
             }
 
             /// <summary>
-            /// The order of these tests matters. Null and container operands each handle the
-            /// comparison themselves before anything is unwrapped. The IsNull branch casts to
-            /// ObjectReference, so every null value must be one.
+            /// The order of these tests matters. Object and container operands each handle the
+            /// comparison themselves before anything is unwrapped. The IsObject branch casts to
+            /// ObjectReference, so every object entry must be one.
             /// </summary>
             internal override bool IsEqual(StackValue other)
             {
-                if (other.IsNull())
+                if (other.IsObject())
                 {
                     return ((ObjectReference)other).IsEqual(this);
                 }
@@ -257,17 +257,17 @@ namespace IlRuntime
                     return ((IValueHolder)other).IsEqual(this);
                 }
                 StackValue target = other.Unwrap();
-                // Values that are not external, and references, never equal an integer.
-                if (!target.IsExternal())
+                // Values that are not integers, and int64 values, never equal an int32.
+                if (!target.IsInteger())
                 {
                     return false;
                 }
-                if (target.IsReference())
+                if (target.IsInt64())
                 {
                     return false;
                 }
-                // Scalars compare through the signed view only.
-                if (target.IsScalar())
+                // Int32 values compare through the signed view only.
+                if (target.IsInt32())
                 {
                     return Parts.Signed == ((IntValue)target).Parts.Signed;
                 }
@@ -287,7 +287,7 @@ namespace IlRuntime
 
             internal override bool IsNotEqual(StackValue other)
             {
-                if (other.IsNull())
+                if (other.IsObject())
                 {
                     return false;
                 }
@@ -296,15 +296,15 @@ namespace IlRuntime
                     return ((IValueHolder)other).IsNotEqual(this);
                 }
                 StackValue target = other.Unwrap();
-                if (!target.IsExternal())
+                if (!target.IsInteger())
                 {
                     return false;
                 }
-                if (target.IsReference())
+                if (target.IsInt64())
                 {
                     return false;
                 }
-                if (target.IsScalar())
+                if (target.IsInt32())
                 {
                     return Parts.Unsigned != ((IntValue)target).Parts.Unsigned;
                 }
@@ -317,11 +317,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Signed >= ((IntValue)other).Parts.Signed;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsLessOrEqual(this);
                 }
@@ -334,11 +334,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Unsigned >= ((IntValue)other).Parts.Unsigned;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsLessOrEqualUnsigned(this);
                 }
@@ -351,11 +351,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Signed > ((IntValue)other).Parts.Signed;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsLessThan(this);
                 }
@@ -368,11 +368,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Unsigned > ((IntValue)other).Parts.Unsigned;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsLessThanUnsigned(this);
                 }
@@ -385,11 +385,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Signed <= ((IntValue)other).Parts.Signed;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsGreaterOrEqual(this);
                 }
@@ -402,11 +402,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Unsigned <= ((IntValue)other).Parts.Unsigned;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsGreaterOrEqualUnsigned(this);
                 }
@@ -419,11 +419,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Signed < ((IntValue)other).Parts.Signed;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsGreaterThan(this);
                 }
@@ -436,11 +436,11 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (other.IsScalar())
+                if (other.IsInt32())
                 {
                     return Parts.Unsigned < ((IntValue)other).Parts.Unsigned;
                 }
-                if (other.IsPointer())
+                if (other.IsNativeInt())
                 {
                     return ((NativePointerValue)other).IsGreaterThanUnsigned(this);
                 }

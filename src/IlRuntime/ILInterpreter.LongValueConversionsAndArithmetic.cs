@@ -317,7 +317,7 @@ namespace IlRuntime {
 
 		/// <summary>
 		/// A container is unwrapped first so the reference test and the cast look at the inner
-		/// value. The cast throws InvalidCastException if a passes IsReference but is not a
+		/// value. The cast throws InvalidCastException if a passes IsInt64 but is not a
 		/// LongValue. Any other operand throws InvalidStackException.
 		/// </summary>
 		public override StackValue Add(StackValue a) {
@@ -325,7 +325,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 + ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -337,7 +337,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.Int64 + ((LongValue)(object)a).Bits.Int64));
 			}
 
@@ -349,7 +349,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.UInt64 + ((LongValue)(object)a).Bits.UInt64));
 			}
 
@@ -361,7 +361,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 - ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -373,7 +373,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.Int64 - ((LongValue)(object)a).Bits.Int64));
 			}
 
@@ -385,7 +385,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.UInt64 - ((LongValue)(object)a).Bits.UInt64));
 			}
 
@@ -397,7 +397,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 * ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -409,7 +409,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.Int64 * ((LongValue)(object)a).Bits.Int64));
 			}
 
@@ -421,7 +421,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(checked(Bits.UInt64 * ((LongValue)(object)a).Bits.UInt64));
 			}
 
@@ -433,7 +433,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 / ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -445,7 +445,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.UInt64 / ((LongValue)(object)a).Bits.UInt64);
 			}
 
@@ -457,7 +457,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 % ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -469,7 +469,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.UInt64 % ((LongValue)(object)a).Bits.UInt64);
 			}
 
@@ -481,7 +481,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 & ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -493,7 +493,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 | ((LongValue)(object)a).Bits.Int64);
 			}
 
@@ -509,7 +509,7 @@ namespace IlRuntime {
 				a = a.Unwrap();
 			}
 
-			if (a.IsReference()) {
+			if (a.IsInt64()) {
 				return new LongValue(Bits.Int64 ^ ((LongValue)(object)a).Bits.Int64);
 			}
 

@@ -16,7 +16,7 @@ namespace IlRuntime
       /// </summary>
       internal void CopyFrom(StackValue source)
       {
-        if (source.IsPointer())
+        if (source.IsNativeInt())
         {
           Inner = ((NativePointerValue)source).Inner;
           Mode = ((NativePointerValue)source).Mode;
@@ -35,7 +35,7 @@ namespace IlRuntime
       {
         // A pointer source stores the source's own address value at the target address, at full
         // native width.
-        if (source.IsPointer())
+        if (source.IsNativeInt())
         {
           if (IntPtr.Size == 8)
           {
@@ -311,7 +311,7 @@ namespace IlRuntime
         return IsNonZero();
       }
 
-      internal override bool IsProxy()
+      internal override bool IsAddress()
       {
         return true;
       }
@@ -519,7 +519,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           // The count is taken from the other value's low part; C# uses only the low 6 bits of a
           // long shift count, so a count of 64 shifts by 0 and 65 by 1.
@@ -527,7 +527,7 @@ namespace IlRuntime
             .Bits
             .Low);
         }
-        if (other.IsWrapper())
+        if (other.IsInt32OrNativeInt())
         {
           return new LongValue(Bits.Signed << ((StackOperand)other)
             .AsInt32()
@@ -543,14 +543,14 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           // An arithmetic shift on the signed bits keeps the sign: -8 shifted by 1 gives -4.
           return new LongValue(Bits.Signed >> ((LongValue)other)
             .Bits
             .Low);
         }
-        if (other.IsWrapper())
+        if (other.IsInt32OrNativeInt())
         {
           return new LongValue(Bits.Signed >> ((StackOperand)other)
             .AsInt32()
@@ -570,13 +570,13 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return new LongValue(Bits.Unsigned >> ((LongValue)other)
             .Bits
             .Low);
         }
-        if (other.IsWrapper())
+        if (other.IsInt32OrNativeInt())
         {
           return new LongValue(Bits.Unsigned >> ((StackOperand)other)
             .AsInt32()
@@ -604,7 +604,7 @@ namespace IlRuntime
         return this;
       }
 
-      internal override bool IsExternal()
+      internal override bool IsInteger()
       {
         return true;
       }
@@ -615,7 +615,7 @@ namespace IlRuntime
       /// </summary>
       internal override bool IsEqual(StackValue other)
       {
-        if (other.IsNull())
+        if (other.IsObject())
         {
           return ((ObjectReference)other).IsEqual(this);
         }
@@ -625,7 +625,7 @@ namespace IlRuntime
         }
         StackValue unwrapped = other.Unwrap();
         // Only another long value can match; any other kind returns false rather than throwing.
-        if (!unwrapped.IsReference())
+        if (!unwrapped.IsInt64())
         {
           return false;
         }
@@ -649,7 +649,7 @@ namespace IlRuntime
 
       internal override bool IsNotEqual(StackValue other)
       {
-        if (other.IsNull())
+        if (other.IsObject())
         {
           return false;
         }
@@ -658,7 +658,7 @@ namespace IlRuntime
           return ((IValueHolder)other).IsNotEqual(this);
         }
         StackValue unwrapped = other.Unwrap();
-        if (!unwrapped.IsReference())
+        if (!unwrapped.IsInt64())
         {
           return false;
         }
@@ -677,7 +677,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Signed >= ((LongValue)other)
             .Bits
@@ -692,7 +692,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Unsigned >= ((LongValue)other)
             .Bits
@@ -707,7 +707,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Signed > ((LongValue)other)
             .Bits
@@ -722,7 +722,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Unsigned > ((LongValue)other)
             .Bits
@@ -737,7 +737,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Signed <= ((LongValue)other)
             .Bits
@@ -752,7 +752,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Unsigned <= ((LongValue)other)
             .Bits
@@ -767,7 +767,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Signed < ((LongValue)other)
             .Bits
@@ -782,7 +782,7 @@ namespace IlRuntime
         {
           other = other.Unwrap();
         }
-        if (other.IsReference())
+        if (other.IsInt64())
         {
           return Bits.Unsigned < ((LongValue)other)
             .Bits

@@ -21,7 +21,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -38,7 +38,7 @@ namespace IlRuntime
                             .Parts.SignedValue);
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -99,14 +99,14 @@ namespace IlRuntime
                 return this;
             }
 
-            internal override bool IsExternal() {
+            internal override bool IsInteger() {
                 return true;
             }
 
             internal override bool IsEqual(
                 StackValue A_0
             ) {
-                if (A_0.IsNull()) return false;
+                if (A_0.IsObject()) return false;
                 if (A_0.IsContainer()) return (
                     (IValueHolder)
                     A_0)
@@ -115,8 +115,8 @@ namespace IlRuntime
                     );
                 var unwrapped = A_0
                     .Unwrap();
-                if (unwrapped.IsExternal()) {
-                    if (unwrapped.IsScalar()) {
+                if (unwrapped.IsInteger()) {
+                    if (unwrapped.IsInt32()) {
                         return !(
                             IntPtr.Size == 8)
                             ? AsInt32()
@@ -132,7 +132,7 @@ namespace IlRuntime
                             .AsInt64()
                             .Bits.SignedValue;
                     };
-                    if (unwrapped.IsPointer()) {
+                    if (unwrapped.IsNativeInt()) {
                         return AsInt64()
                             .Bits.SignedValue == (
                             (NativePointerValue)A_0
@@ -147,7 +147,7 @@ namespace IlRuntime
             internal override bool IsNotEqual(
                 StackValue A_0
             ) {
-                if (A_0.IsNull()) return false;
+                if (A_0.IsObject()) return false;
                 if (A_0.IsContainer()) return (
                     (IValueHolder)
                     A_0)
@@ -156,8 +156,8 @@ namespace IlRuntime
                     );
                 var unwrapped = A_0
                     .Unwrap();
-                if (unwrapped.IsExternal()) {
-                    if (unwrapped.IsScalar()) {
+                if (unwrapped.IsInteger()) {
+                    if (unwrapped.IsInt32()) {
                         return !(
                             IntPtr.Size == 8)
                             ? AsInt32()
@@ -172,7 +172,7 @@ namespace IlRuntime
                             .AsInt64()
                             .Bits.UnsignedValue;
                     };
-                    if (unwrapped.IsPointer()) {
+                    if (unwrapped.IsNativeInt()) {
                         return AsInt64()
                             .Bits.UnsignedValue != (
                             (NativePointerValue)A_0
@@ -190,7 +190,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -208,7 +208,7 @@ namespace IlRuntime
                         .Bits.SignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -235,7 +235,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -253,7 +253,7 @@ namespace IlRuntime
                         .Bits.UnsignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -280,7 +280,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -299,7 +299,7 @@ namespace IlRuntime
                         .Bits.SignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -327,7 +327,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -346,7 +346,7 @@ namespace IlRuntime
                         .Bits.UnsignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -374,7 +374,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -393,7 +393,7 @@ namespace IlRuntime
                         .Bits.SignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -421,7 +421,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -439,7 +439,7 @@ namespace IlRuntime
                         .Bits.UnsignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -466,7 +466,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -485,7 +485,7 @@ namespace IlRuntime
                         .Bits.SignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -513,7 +513,7 @@ namespace IlRuntime
                 if (A_0.IsContainer()) {
                     A_0 = A_0.Unwrap();
                 }
-                if (A_0.IsScalar()) {
+                if (A_0.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
@@ -532,7 +532,7 @@ namespace IlRuntime
                         .Bits.UnsignedValue;
                 }
 
-                if (A_0.IsPointer()) {
+                if (A_0.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )

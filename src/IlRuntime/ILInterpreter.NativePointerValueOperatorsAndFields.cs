@@ -132,7 +132,7 @@ namespace IlRuntime
                 {
                     other = other.Unwrap();
                 }
-                if (!other.IsScalar() && !other.IsPointer())
+                if (!other.IsInt32() && !other.IsNativeInt())
                 {
                     throw new InvalidStackException();
                 }
@@ -346,9 +346,9 @@ namespace IlRuntime
                 return FromObject(field.FieldType, field.GetValue(Instance()));
             }
 
-            internal override bool IsExternal()
+            internal override bool IsInteger()
             {
-                return Unwrap().IsExternal();
+                return Unwrap().IsInteger();
             }
 
             /// <summary>

@@ -40,12 +40,12 @@ namespace IlRuntime
                 return false;
             }
 
-            internal virtual bool IsProxy()
+            internal virtual bool IsAddress()
             {
                 return false;
             }
 
-            internal virtual bool IsExternal()
+            internal virtual bool IsInteger()
             {
                 return false;
             }
@@ -53,7 +53,7 @@ namespace IlRuntime
             /// <summary>
             /// An IntValue.
             /// </summary>
-            internal bool IsScalar()
+            internal bool IsInt32()
             {
                 return Kind == HandleKind.Integer;
             }
@@ -61,7 +61,7 @@ namespace IlRuntime
             /// <summary>
             /// A LongValue.
             /// </summary>
-            internal bool IsReference()
+            internal bool IsInt64()
             {
                 return Kind == HandleKind.Long;
             }
@@ -69,7 +69,7 @@ namespace IlRuntime
             /// <summary>
             /// A FloatValue.
             /// </summary>
-            internal bool IsDeferred()
+            internal bool IsFloat()
             {
                 return Kind == HandleKind.Float;
             }
@@ -77,7 +77,7 @@ namespace IlRuntime
             /// <summary>
             /// A NativePointerValue of either native kind.
             /// </summary>
-            internal bool IsPointer()
+            internal bool IsNativeInt()
             {
                 return Kind == HandleKind.NativeInt || Kind == HandleKind.NativeUInt;
             }
@@ -85,15 +85,15 @@ namespace IlRuntime
             /// <summary>
             /// An int32 or a native int, the kinds a long may be shifted by.
             /// </summary>
-            internal bool IsWrapper()
+            internal bool IsInt32OrNativeInt()
             {
-                return IsScalar() || IsPointer();
+                return IsInt32() || IsNativeInt();
             }
 
             /// <summary>
             /// An ObjectReference, whatever it holds; a StringValue is not one.
             /// </summary>
-            internal bool IsNull()
+            internal bool IsObject()
             {
                 return Kind == HandleKind.Object;
             }
@@ -364,9 +364,9 @@ namespace IlRuntime
                 return value.Unwrap();
             }
 
-            internal override bool IsExternal()
+            internal override bool IsInteger()
             {
-                return Unwrap().IsExternal();
+                return Unwrap().IsInteger();
             }
 
             internal override bool IsEqual(StackValue other)
