@@ -8,24 +8,24 @@ namespace IlRuntime {
 				// Pointer width decides the conversion: 8-byte pointers take the 64-bit form,
 				// otherwise the 32-bit result is widened.
 				if (IntPtr.Size == 8) {
-					return new NativePointerValue(AsUInt64Checked().Bits.UnsignedValue);
+					return new NativePointerValue(AsUInt64Checked().Bits.UInt64Value);
 				}
-				return new NativePointerValue((ulong)AsUInt32Checked().Parts.UnsignedValue);
+				return new NativePointerValue((ulong)AsUInt32Checked().Parts.UInt32Value);
 			}
 			public override NativePointerValue ToIntPtr() {
 				if (IntPtr.Size == 8) {
-					return new NativePointerValue(ToInt64Checked().Bits.SignedValue);
+					return new NativePointerValue(ToInt64Checked().Bits.Int64Value);
 				}
-				return new NativePointerValue((long)ToInt32Checked().Parts.SignedValue);
+				return new NativePointerValue((long)ToInt32Checked().Parts.Int32Value);
 			}
 			public override NativePointerValue AsUIntPtrChecked() {
 				if (IntPtr.Size == 8) {
-					return new NativePointerValue(ToUInt64Checked().Bits.UnsignedValue);
+					return new NativePointerValue(ToUInt64Checked().Bits.UInt64Value);
 				}
-				return new NativePointerValue((ulong)ToUInt32Checked().Parts.UnsignedValue);
+				return new NativePointerValue((ulong)ToUInt32Checked().Parts.UInt32Value);
 			}
 			public override StackValue Negate() {
-				if (Code == StackType.Float32) {
+				if (TypeTag == StackType.Float32) {
 					return new FloatValue((float)(-Value));
 				}
 				return new FloatValue((double)(-Value));
@@ -292,15 +292,15 @@ namespace IlRuntime {
 		}
 		internal class Frame {
 			internal OpCode opCode = OpCode.Nop;
-			internal object suffix;
+			internal object operand;
 			/// <summary>
-			/// Shows the opcode, then "H" and the suffix when one is set; with no suffix only the
+			/// Shows the opcode, then "H" and the operand when one is set; with no operand only the
 			/// opcode is shown.
 			/// </summary>
 			public override string ToString() {
 				object value = opCode;
-				if (suffix != null) {
-					return value.ToString() + "H" + suffix.ToString();
+				if (operand != null) {
+					return value.ToString() + "H" + operand.ToString();
 				}
 				return value.ToString();
 			}
@@ -359,11 +359,11 @@ namespace IlRuntime {
 			internal override void StoreValue(StackValue value) {
 				// Only the slot is written; other holders on the same slot see the new value on
 				// their next read.
-				owner.Outputs[slot] = value;
+				owner.Locals[slot] = value;
 			}
 			internal override object GetValue(Type type) {
 				// An empty slot reads as null instead of being unwrapped.
-				return ((owner.Outputs[slot] == null)
+				return ((owner.Locals[slot] == null)
 					? null
 					: Unwrap().GetValue(type));
 			}
@@ -371,9 +371,9 @@ namespace IlRuntime {
 				// An empty slot unwraps to a null object reference so callers always get a value.
 				// A stored holder is unwrapped in turn, so nested references collapse to the final
 				// value.
-				return ((owner.Outputs[slot] == null)
+				return ((owner.Locals[slot] == null)
 					? new ObjectReference(null)
-					: owner.Outputs[slot].Unwrap());
+					: owner.Locals[slot].Unwrap());
 			}
 			internal override bool IsInteger() {
 				return Unwrap().IsInteger();

@@ -42,21 +42,21 @@ namespace IlRuntime
         }
 
         /// <summary>
-        /// Holds a method's frames, its arguments, its locals (Outputs) and the evaluation stack,
+        /// Holds a method's frames, its arguments, its locals (Locals) and the evaluation stack,
         /// and runs the frames. Each instruction is the call of the stack entries' method that
         /// stands for it; an instruction it does not run throws InterpreterException.
         /// </summary>
         internal class InstructionExecutor
         {
             internal MethodBody MethodBody;
-            internal StackValue[] Outputs;
+            internal StackValue[] Locals;
             private StackValue[] arguments;
             private Stack<StackValue> stack = new Stack<StackValue>();
 
             internal InstructionExecutor(MethodBody body, StackValue[] arguments)
             {
                 MethodBody = body;
-                Outputs = new StackValue[body.LocalSlots.Length];
+                Locals = new StackValue[body.LocalSlots.Length];
                 this.arguments = arguments;
             }
 
@@ -79,13 +79,13 @@ namespace IlRuntime
             {
                 StackValue right = stack.Pop();
                 bool holds = comparison(stack.Pop(), right);
-                if (frame.suffix == null)
+                if (frame.operand == null)
                 {
                     stack.Push(new IntValue(holds));
                 }
                 else if (holds)
                 {
-                    next = (int)frame.suffix;
+                    next = (int)frame.operand;
                 }
             }
 
@@ -244,31 +244,31 @@ namespace IlRuntime
                             break;
                         case OpCode.Ldarg_S:
                         case OpCode.Ldarg:
-                            stack.Push(arguments[(int)frame.suffix]);
+                            stack.Push(arguments[(int)frame.operand]);
                             break;
                         case OpCode.Starg_S:
                         case OpCode.Starg:
-                            arguments[(int)frame.suffix] = stack.Pop();
+                            arguments[(int)frame.operand] = stack.Pop();
                             break;
                         case OpCode.Ldloc_0:
                         case OpCode.Ldloc_1:
                         case OpCode.Ldloc_2:
                         case OpCode.Ldloc_3:
-                            stack.Push(Outputs[frame.opCode - OpCode.Ldloc_0]);
+                            stack.Push(Locals[frame.opCode - OpCode.Ldloc_0]);
                             break;
                         case OpCode.Ldloc_S:
                         case OpCode.Ldloc:
-                            stack.Push(Outputs[(int)frame.suffix]);
+                            stack.Push(Locals[(int)frame.operand]);
                             break;
                         case OpCode.Stloc_0:
                         case OpCode.Stloc_1:
                         case OpCode.Stloc_2:
                         case OpCode.Stloc_3:
-                            Outputs[frame.opCode - OpCode.Stloc_0] = stack.Pop();
+                            Locals[frame.opCode - OpCode.Stloc_0] = stack.Pop();
                             break;
                         case OpCode.Stloc_S:
                         case OpCode.Stloc:
-                            Outputs[(int)frame.suffix] = stack.Pop();
+                            Locals[(int)frame.operand] = stack.Pop();
                             break;
                         case OpCode.Ldc_I4_M1:
                         case OpCode.Ldc_I4_0:
@@ -284,16 +284,16 @@ namespace IlRuntime
                             break;
                         case OpCode.Ldc_I4_S:
                         case OpCode.Ldc_I4:
-                            stack.Push(new IntValue((int)frame.suffix));
+                            stack.Push(new IntValue((int)frame.operand));
                             break;
                         case OpCode.Ldc_I8:
-                            stack.Push(new LongValue((long)frame.suffix));
+                            stack.Push(new LongValue((long)frame.operand));
                             break;
                         case OpCode.Ldc_R4:
-                            stack.Push(new FloatValue((float)frame.suffix));
+                            stack.Push(new FloatValue((float)frame.operand));
                             break;
                         case OpCode.Ldc_R8:
-                            stack.Push(new FloatValue((double)frame.suffix));
+                            stack.Push(new FloatValue((double)frame.operand));
                             break;
                         case OpCode.Dup:
                             StackValue top = stack.Peek();
@@ -466,20 +466,20 @@ namespace IlRuntime
                             break;
                         case OpCode.Br_S:
                         case OpCode.Br:
-                            next = (int)frame.suffix;
+                            next = (int)frame.operand;
                             break;
                         case OpCode.Brtrue_S:
                         case OpCode.Brtrue:
                             if (stack.Pop().IsTrue())
                             {
-                                next = (int)frame.suffix;
+                                next = (int)frame.operand;
                             }
                             break;
                         case OpCode.Brfalse_S:
                         case OpCode.Brfalse:
                             if (!stack.Pop().IsTrue())
                             {
-                                next = (int)frame.suffix;
+                                next = (int)frame.operand;
                             }
                             break;
                         case OpCode.Beq_S:
@@ -529,7 +529,7 @@ namespace IlRuntime
                             break;
                         case OpCode.Ldloca_S:
                         case OpCode.Ldloca:
-                            stack.Push(new LocalReference((int)frame.suffix, this));
+                            stack.Push(new LocalReference((int)frame.operand, this));
                             break;
                         case OpCode.Ldind_I1:
                             LoadIndirect(typeof(sbyte));
@@ -589,7 +589,7 @@ namespace IlRuntime
                             StoreIndirect(typeof(object));
                             break;
                         case OpCode.Newarr:
-                            stack.Push(new ObjectReference(Array.CreateInstance((Type)frame.suffix, Index(stack.Pop()))));
+                            stack.Push(new ObjectReference(Array.CreateInstance((Type)frame.operand, Index(stack.Pop()))));
                             break;
                         case OpCode.Ldlen:
                             stack.Push(new NativePointerValue((long)((Array)stack.Pop().GetValue(null)).Length));
@@ -626,20 +626,20 @@ namespace IlRuntime
                             new ArrayElementReference(index, array).StoreValue(Fit(item, array.GetType().GetElementType()));
                             break;
                         case OpCode.Ldfld:
-                            stack.Push(new FieldReference((FieldInfo)frame.suffix, stack.Pop()).Unwrap());
+                            stack.Push(new FieldReference((FieldInfo)frame.operand, stack.Pop()).Unwrap());
                             break;
                         case OpCode.Ldsfld:
-                            stack.Push(new FieldReference((FieldInfo)frame.suffix, null).Unwrap());
+                            stack.Push(new FieldReference((FieldInfo)frame.operand, null).Unwrap());
                             break;
                         case OpCode.Ldflda:
-                            stack.Push(new FieldReference((FieldInfo)frame.suffix, stack.Pop()));
+                            stack.Push(new FieldReference((FieldInfo)frame.operand, stack.Pop()));
                             break;
                         case OpCode.Ldsflda:
-                            stack.Push(new FieldReference((FieldInfo)frame.suffix, null));
+                            stack.Push(new FieldReference((FieldInfo)frame.operand, null));
                             break;
                         case OpCode.Stfld:
                         case OpCode.Stsfld:
-                            FieldInfo field = (FieldInfo)frame.suffix;
+                            FieldInfo field = (FieldInfo)frame.operand;
                             item = Fit(stack.Pop(), field.FieldType);
                             StackValue owner = field.IsStatic ? null : stack.Pop();
                             if (owner != null && InPlace(owner, field.DeclaringType))
@@ -655,24 +655,24 @@ namespace IlRuntime
                             stack.Push(new ObjectReference(null));
                             break;
                         case OpCode.Ldstr:
-                            stack.Push(new StringValue((string)frame.suffix));
+                            stack.Push(new StringValue((string)frame.operand));
                             break;
                         case OpCode.Ldtoken:
-                            stack.Push(new ObjectReference(frame.suffix));
+                            stack.Push(new ObjectReference(frame.operand));
                             break;
                         case OpCode.Box:
-                            stack.Push(new ObjectReference(stack.Pop(), (Type)frame.suffix));
+                            stack.Push(new ObjectReference(stack.Pop(), (Type)frame.operand));
                             break;
                         case OpCode.Unbox_Any:
-                            Type type = (Type)frame.suffix;
+                            Type type = (Type)frame.operand;
                             stack.Push(StackValue.FromObject(type, stack.Pop().GetValue(type)));
                             break;
                         case OpCode.Call:
                         case OpCode.Callvirt:
-                            Call((MethodBase)frame.suffix, false);
+                            Call((MethodBase)frame.operand, false);
                             break;
                         case OpCode.Newobj:
-                            Call((MethodBase)frame.suffix, true);
+                            Call((MethodBase)frame.operand, true);
                             break;
                         case OpCode.Ret:
                             return stack.Count > 0 ? stack.Pop() : null;

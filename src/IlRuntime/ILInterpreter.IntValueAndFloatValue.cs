@@ -7,7 +7,7 @@ namespace IlRuntime
         private partial class IntValue : StackOperand
         {
             public Bits32 Parts;
-            public StackType Kind3;
+            public StackType TypeTag;
 
             public IntValue(int value) : this(value, StackType.Int32)
             {
@@ -25,14 +25,14 @@ namespace IlRuntime
             {
                 Kind = HandleKind.Integer;
                 Parts.Int32Value = value;
-                Kind3 = type;
+                TypeTag = type;
             }
 
             public IntValue(uint value, StackType type)
             {
                 Kind = HandleKind.Integer;
                 Parts.UInt32Value = value;
-                Kind3 = type;
+                TypeTag = type;
             }
 
             public IntValue(bool value) : this(value ? 1 : 0, StackType.Boolean)
@@ -45,7 +45,7 @@ namespace IlRuntime
             internal override void Attach(StackValue other)
             {
                 Parts = ((IntValue)other).Parts;
-                Kind3 = ((IntValue)other).Kind3;
+                TypeTag = ((IntValue)other).TypeTag;
             }
 
             internal override void Assign(StackValue other)
@@ -55,7 +55,7 @@ namespace IlRuntime
 
             public override StackOperand Duplicate()
             {
-                return new IntValue(Parts.Int32Value, Kind3);
+                return new IntValue(Parts.Int32Value, TypeTag);
             }
 
             public override bool IsZero()
@@ -101,26 +101,26 @@ namespace IlRuntime
         private partial class FloatValue : StackOperand
         {
             public double Value;
-            public StackType Code;
+            public StackType TypeTag;
 
             public FloatValue(float value)
             {
                 Kind = HandleKind.Float;
                 Value = value;
-                Code = StackType.Float32;
+                TypeTag = StackType.Float32;
             }
 
             public FloatValue(double value)
             {
                 Kind = HandleKind.Float;
                 Value = value;
-                Code = StackType.Float64;
+                TypeTag = StackType.Float64;
             }
 
             internal override void Attach(StackValue other)
             {
                 Value = ((FloatValue)other).Value;
-                Code = ((FloatValue)other).Code;
+                TypeTag = ((FloatValue)other).TypeTag;
             }
 
             internal override void Assign(StackValue other)
@@ -130,7 +130,7 @@ namespace IlRuntime
 
             public override StackOperand Duplicate()
             {
-                if (Code == StackType.Float32)
+                if (TypeTag == StackType.Float32)
                 {
                     return new FloatValue((float)Value);
                 }
@@ -189,7 +189,7 @@ namespace IlRuntime
             }
 
             /// <summary>
-            /// With no useful type asked for, Code decides whether a float or a double is boxed.
+            /// With no useful type asked for, TypeTag decides whether a float or a double is boxed.
             /// </summary>
             internal override object GetValue(Type type)
             {
@@ -199,7 +199,7 @@ namespace IlRuntime
                 }
                 if (type == null || type == typeof(object))
                 {
-                    if (Code == StackType.Float32)
+                    if (TypeTag == StackType.Float32)
                     {
                         return (float)Value;
                     }
@@ -398,27 +398,27 @@ namespace IlRuntime
             {
                 if (IntPtr.Size == 8)
                 {
-                    return new NativePointerValue(AsInt64().Bits.SignedValue);
+                    return new NativePointerValue(AsInt64().Bits.Int64Value);
                 }
-                return new NativePointerValue((long)AsInt32().Parts.SignedValue);
+                return new NativePointerValue((long)AsInt32().Parts.Int32Value);
             }
 
             public override NativePointerValue AsUIntPtr()
             {
                 if (IntPtr.Size == 8)
                 {
-                    return new NativePointerValue(AsUInt64().Bits.UnsignedValue);
+                    return new NativePointerValue(AsUInt64().Bits.UInt64Value);
                 }
-                return new NativePointerValue((ulong)AsUInt32().Parts.UnsignedValue);
+                return new NativePointerValue((ulong)AsUInt32().Parts.UInt32Value);
             }
 
             public override NativePointerValue AsIntPtrChecked()
             {
                 if (IntPtr.Size == 8)
                 {
-                    return new NativePointerValue(AsInt64Checked().Bits.SignedValue);
+                    return new NativePointerValue(AsInt64Checked().Bits.Int64Value);
                 }
-                return new NativePointerValue((long)AsInt32Checked().Parts.SignedValue);
+                return new NativePointerValue((long)AsInt32Checked().Parts.Int32Value);
             }
         }
     }

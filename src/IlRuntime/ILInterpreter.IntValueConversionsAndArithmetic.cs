@@ -22,7 +22,7 @@ namespace IlRuntime
 				bool flag2 = a == null || a == typeof(object);
 				if (flag2)
 				{
-					ILInterpreter.StackType kind = this.Kind3;
+					ILInterpreter.StackType kind = this.TypeTag;
 					switch (kind)
 					{
 					case ILInterpreter.StackType.Int32:
@@ -414,7 +414,7 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.ToInt64().Bits.Signed);
+					return new ILInterpreter.NativePointerValue(this.ToInt64().Bits.Int64Value);
 				}
 				// In a 32-bit process the value is passed through as a 32-bit signed value.
 				return new ILInterpreter.NativePointerValue((long)this.ToInt32().Parts.Int32Value);
@@ -425,7 +425,7 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.ToUInt64().Bits.Unsigned);
+					return new ILInterpreter.NativePointerValue(this.ToUInt64().Bits.UInt64Value);
 				}
 				// In a 32-bit process the value is zero-extended from 32 bits.
 				return new ILInterpreter.NativePointerValue((ulong)this.ToUInt32().Parts.UInt32Value);
@@ -436,7 +436,7 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.AsInt64Checked().Bits.Signed);
+					return new ILInterpreter.NativePointerValue(this.AsInt64Checked().Bits.Int64Value);
 				}
 				return new ILInterpreter.NativePointerValue((long)this.AsInt32Checked().Parts.Int32Value);
 			}
@@ -446,7 +446,7 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.AsUInt64Checked().Bits.Unsigned);
+					return new ILInterpreter.NativePointerValue(this.AsUInt64Checked().Bits.UInt64Value);
 				}
 				return new ILInterpreter.NativePointerValue((ulong)this.AsUInt32Checked().Parts.UInt32Value);
 			}
@@ -456,7 +456,7 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.ToInt64Checked().Bits.Signed);
+					return new ILInterpreter.NativePointerValue(this.ToInt64Checked().Bits.Int64Value);
 				}
 				return new ILInterpreter.NativePointerValue((long)this.ToInt32Checked().Parts.Int32Value);
 			}
@@ -466,14 +466,14 @@ namespace IlRuntime
 				bool flag = IntPtr.Size == 8;
 				if (flag)
 				{
-					return new ILInterpreter.NativePointerValue(this.ToUInt64Checked().Bits.Unsigned);
+					return new ILInterpreter.NativePointerValue(this.ToUInt64Checked().Bits.UInt64Value);
 				}
 				return new ILInterpreter.NativePointerValue((ulong)this.ToUInt32Checked().Parts.UInt32Value);
 			}
 
 			public override ILInterpreter.StackValue Negate()
 			{
-				ILInterpreter.StackType kind = this.Kind3;
+				ILInterpreter.StackType kind = this.TypeTag;
 				bool flag = kind == ILInterpreter.StackType.SByte || kind == ILInterpreter.StackType.Int16 || kind == ILInterpreter.StackType.Int32 || kind == ILInterpreter.StackType.Boolean || kind == ILInterpreter.StackType.Char;
 				ILInterpreter.StackValue result;
 				if (flag)

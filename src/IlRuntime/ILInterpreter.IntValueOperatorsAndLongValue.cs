@@ -17,7 +17,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(checked(Parts.Unsigned * ((IntValue)other).Parts.Unsigned));
+                    return new IntValue(checked(Parts.UInt32Value * ((IntValue)other).Parts.UInt32Value));
                 }
                 // A pointer on the right handles the mixed case itself and gets this value as its
                 // argument, so pointer rules decide the result type.
@@ -38,7 +38,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed / ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value / ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -55,7 +55,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Unsigned / ((IntValue)other).Parts.Unsigned);
+                    return new IntValue(Parts.UInt32Value / ((IntValue)other).Parts.UInt32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -72,7 +72,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed % ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value % ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -89,7 +89,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Unsigned % ((IntValue)other).Parts.Unsigned);
+                    return new IntValue(Parts.UInt32Value % ((IntValue)other).Parts.UInt32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -106,7 +106,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed & ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value & ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -123,7 +123,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed | ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value | ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -134,7 +134,7 @@ namespace IlRuntime
 
             public override StackValue Not()
             {
-                return new IntValue(~Parts.Signed);
+                return new IntValue(~Parts.Int32Value);
             }
 
             public override StackValue Xor(StackValue other)
@@ -145,7 +145,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed ^ ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value ^ ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -162,7 +162,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed << ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value << ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -179,7 +179,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Signed >> ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.Int32Value >> ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -200,7 +200,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return new IntValue(Parts.Unsigned >> ((IntValue)other).Parts.Signed);
+                    return new IntValue(Parts.UInt32Value >> ((IntValue)other).Parts.Int32Value);
                 }
                 if (other.IsNativeInt())
                 {
@@ -215,15 +215,15 @@ namespace IlRuntime
             /// </summary>
             public override string ToString()
             {
-                switch (Kind3)
+                switch (TypeTag)
                 {
                     case StackType.SByte:
                     case StackType.Int16:
                     case StackType.Int32:
                     case StackType.Boolean:
-                        return Parts.Signed.ToString();
+                        return Parts.Int32Value.ToString();
                     default:
-                        return Parts.Unsigned.ToString();
+                        return Parts.UInt32Value.ToString();
                 }
             }
 
@@ -269,7 +269,7 @@ namespace IlRuntime
                 // Int32 values compare through the signed view only.
                 if (target.IsInt32())
                 {
-                    return Parts.Signed == ((IntValue)target).Parts.Signed;
+                    return Parts.Int32Value == ((IntValue)target).Parts.Int32Value;
                 }
                 // The only remaining case is a pointer, which decides equality itself.
                 return ((NativePointerValue)target).IsEqual(this);
@@ -306,7 +306,7 @@ namespace IlRuntime
                 }
                 if (target.IsInt32())
                 {
-                    return Parts.Unsigned != ((IntValue)target).Parts.Unsigned;
+                    return Parts.UInt32Value != ((IntValue)target).Parts.UInt32Value;
                 }
                 return ((NativePointerValue)target).IsNotEqual(this);
             }
@@ -319,7 +319,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Signed >= ((IntValue)other).Parts.Signed;
+                    return Parts.Int32Value >= ((IntValue)other).Parts.Int32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -336,7 +336,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Unsigned >= ((IntValue)other).Parts.Unsigned;
+                    return Parts.UInt32Value >= ((IntValue)other).Parts.UInt32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -353,7 +353,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Signed > ((IntValue)other).Parts.Signed;
+                    return Parts.Int32Value > ((IntValue)other).Parts.Int32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -370,7 +370,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Unsigned > ((IntValue)other).Parts.Unsigned;
+                    return Parts.UInt32Value > ((IntValue)other).Parts.UInt32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -387,7 +387,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Signed <= ((IntValue)other).Parts.Signed;
+                    return Parts.Int32Value <= ((IntValue)other).Parts.Int32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -404,7 +404,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Unsigned <= ((IntValue)other).Parts.Unsigned;
+                    return Parts.UInt32Value <= ((IntValue)other).Parts.UInt32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -421,7 +421,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Signed < ((IntValue)other).Parts.Signed;
+                    return Parts.Int32Value < ((IntValue)other).Parts.Int32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -438,7 +438,7 @@ namespace IlRuntime
                 }
                 if (other.IsInt32())
                 {
-                    return Parts.Unsigned < ((IntValue)other).Parts.Unsigned;
+                    return Parts.UInt32Value < ((IntValue)other).Parts.UInt32Value;
                 }
                 if (other.IsNativeInt())
                 {
@@ -451,7 +451,7 @@ namespace IlRuntime
         private partial class LongValue : StackOperand
         {
             public Bits64 Bits;
-            public StackType Kind2;
+            public StackType TypeTag;
 
             /// <summary>
             /// Copies the payload and the type tag from another LongValue. Kind is left unchanged.
@@ -460,7 +460,7 @@ namespace IlRuntime
             internal override void Attach(StackValue other)
             {
                 Bits = ((LongValue)other).Bits;
-                Kind2 = ((LongValue)other).Kind2;
+                TypeTag = ((LongValue)other).TypeTag;
             }
 
             /// <summary>
@@ -475,7 +475,7 @@ namespace IlRuntime
             {
                 Kind = HandleKind.Long;
                 Bits.Int64Value = value;
-                Kind2 = StackType.Int64;
+                TypeTag = StackType.Int64;
             }
 
             /// <summary>
@@ -486,7 +486,7 @@ namespace IlRuntime
             {
                 Kind = source.Kind;
                 Bits.Int64Value = source.Bits.Int64Value;
-                Kind2 = source.Kind2;
+                TypeTag = source.TypeTag;
             }
 
             public override StackOperand Duplicate()
@@ -502,14 +502,14 @@ namespace IlRuntime
             {
                 Kind = HandleKind.Long;
                 Bits.Int64Value = value;
-                Kind2 = type;
+                TypeTag = type;
             }
 
             public LongValue(ulong value)
             {
                 Kind = HandleKind.Long;
                 Bits.UInt64Value = value;
-                Kind2 = StackType.UInt64;
+                TypeTag = StackType.UInt64;
             }
 
             /// <summary>
@@ -520,7 +520,7 @@ namespace IlRuntime
             {
                 Kind = HandleKind.Long;
                 Bits.UInt64Value = value;
-                Kind2 = type;
+                TypeTag = type;
             }
 
             /// <summary>
@@ -529,7 +529,7 @@ namespace IlRuntime
             /// </summary>
             public override bool IsZero()
             {
-                if (Kind2 == StackType.Int64)
+                if (TypeTag == StackType.Int64)
                 {
                     return Bits.Int64Value == 0L;
                 }
@@ -557,7 +557,7 @@ namespace IlRuntime
                         return AsBoolean();
                     // Char goes through its own helper instead of the UInt16 path.
                     case StackType.Char:
-                        return CreateSByteType15();
+                        return AsChar();
                     case StackType.SByte:
                         return AsSByte();
                     case StackType.Byte:
@@ -594,7 +594,7 @@ namespace IlRuntime
                 // boxed.
                 if (type == null || type == typeof(object))
                 {
-                    switch (Kind2)
+                    switch (TypeTag)
                     {
                         case StackType.Int64:
                             return Bits.Int64Value;

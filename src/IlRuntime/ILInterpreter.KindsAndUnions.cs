@@ -78,34 +78,20 @@ namespace IlRuntime
         }
 
         /// <summary>
-        /// One 64-bit value read under several names; every name stands at offset 0, so a narrow
-        /// name reads the low bits.
+        /// One 64-bit value read as each integer type; every view stands at offset 0, so a narrow
+        /// view reads the low bits.
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
         internal struct Bits64
         {
             [FieldOffset(0)] public long Int64Value;
-            [FieldOffset(0)] public long Int64;
-            [FieldOffset(0)] public long Signed;
-            [FieldOffset(0)] public long SignedValue;
             [FieldOffset(0)] public ulong UInt64Value;
-            [FieldOffset(0)] public ulong UInt64;
-            [FieldOffset(0)] public ulong Unsigned;
-            [FieldOffset(0)] public ulong UnsignedValue;
             [FieldOffset(0)] public int Int32Value;
-            [FieldOffset(0)] public int Int32;
-            [FieldOffset(0)] public int Low;
-            [FieldOffset(0)] public int LowWord;
             [FieldOffset(0)] public uint UInt32Value;
-            [FieldOffset(0)] public uint UInt32;
             [FieldOffset(0)] public short Int16Value;
-            [FieldOffset(0)] public short Int16;
             [FieldOffset(0)] public ushort UInt16Value;
-            [FieldOffset(0)] public ushort UInt16;
             [FieldOffset(0)] public sbyte SByteValue;
-            [FieldOffset(0)] public sbyte SByte;
             [FieldOffset(0)] public byte ByteValue;
-            [FieldOffset(0)] public byte Byte;
         }
 
         /// <summary>
@@ -115,13 +101,7 @@ namespace IlRuntime
         internal struct Bits32
         {
             [FieldOffset(0)] public int Int32Value;
-            [FieldOffset(0)] public int Int32;
-            [FieldOffset(0)] public int Signed;
-            [FieldOffset(0)] public int SignedValue;
             [FieldOffset(0)] public uint UInt32Value;
-            [FieldOffset(0)] public uint UInt32;
-            [FieldOffset(0)] public uint Unsigned;
-            [FieldOffset(0)] public uint UnsignedValue;
             [FieldOffset(0)] public short Int16Value;
             [FieldOffset(0)] public ushort UInt16Value;
             [FieldOffset(0)] public sbyte SByteValue;

@@ -11,45 +11,45 @@ namespace IlRuntime {
 		internal object ToEnum(Type a) {
 			Type b = Enum.GetUnderlyingType(a);
 			if (b == typeof(int)) {
-				return Enum.ToObject(a, Bits.Int32);
+				return Enum.ToObject(a, Bits.Int32Value);
 			}
 
 			if (b == typeof(uint)) {
-				return Enum.ToObject(a, Bits.UInt32);
+				return Enum.ToObject(a, Bits.UInt32Value);
 			}
 
 			if (b == typeof(short)) {
-				return Enum.ToObject(a, Bits.Int16);
+				return Enum.ToObject(a, Bits.Int16Value);
 			}
 
 			if (b == typeof(ushort)) {
-				return Enum.ToObject(a, Bits.UInt16);
+				return Enum.ToObject(a, Bits.UInt16Value);
 			}
 
 			if (b == typeof(byte)) {
-				return Enum.ToObject(a, Bits.Byte);
+				return Enum.ToObject(a, Bits.ByteValue);
 			}
 
 			if (b == typeof(sbyte)) {
-				return Enum.ToObject(a, Bits.SByte);
+				return Enum.ToObject(a, Bits.SByteValue);
 			}
 
 			if (b == typeof(long)) {
-				return Enum.ToObject(a, Bits.Int64);
+				return Enum.ToObject(a, Bits.Int64Value);
 			}
 
 			if (b == typeof(ulong)) {
-				return Enum.ToObject(a, Bits.UInt64);
+				return Enum.ToObject(a, Bits.UInt64Value);
 			}
 
 			// The cast to ushort keeps the low 16 bits and selects the ushort overload of
 			// Enum.ToObject for char-backed enums.
 			if (b == typeof(char)) {
-				return Enum.ToObject(a, (ushort)Bits.Int32);
+				return Enum.ToObject(a, (ushort)Bits.Int32Value);
 			}
 
 			// Any other underlying type falls back to the full signed 64-bit value.
-			return Enum.ToObject(a, Bits.Int64);
+			return Enum.ToObject(a, Bits.Int64Value);
 		}
 
 
@@ -65,8 +65,8 @@ namespace IlRuntime {
 			return IsNonZero();
 		}
 
-		public ILInterpreter.IntValue CreateSByteType15() {
-			return new ILInterpreter.IntValue((int)Bits.SByte, ILInterpreter.StackType.Boolean);
+		public ILInterpreter.IntValue AsChar() {
+			return new ILInterpreter.IntValue((int)Bits.SByteValue, ILInterpreter.StackType.Boolean);
 		}
 
 		/// <summary>
@@ -74,35 +74,35 @@ namespace IlRuntime {
 		/// unsigned ones, so an SByte of -1 stays -1 while a Byte of 255 stays 255.
 		/// </summary>
 		public override ILInterpreter.IntValue AsSByte() {
-			return new ILInterpreter.IntValue((int)Bits.SByte, ILInterpreter.StackType.SByte);
+			return new ILInterpreter.IntValue((int)Bits.SByteValue, ILInterpreter.StackType.SByte);
 		}
 
 		public override ILInterpreter.IntValue AsByte() {
-			return new ILInterpreter.IntValue((uint)Bits.Byte, ILInterpreter.StackType.Byte);
+			return new ILInterpreter.IntValue((uint)Bits.ByteValue, ILInterpreter.StackType.Byte);
 		}
 
 		public override ILInterpreter.IntValue AsInt16() {
-			return new ILInterpreter.IntValue((int)Bits.Int16, ILInterpreter.StackType.Int16);
+			return new ILInterpreter.IntValue((int)Bits.Int16Value, ILInterpreter.StackType.Int16);
 		}
 
 		public override ILInterpreter.IntValue AsUInt16() {
-			return new ILInterpreter.IntValue((uint)Bits.UInt16, ILInterpreter.StackType.UInt16);
+			return new ILInterpreter.IntValue((uint)Bits.UInt16Value, ILInterpreter.StackType.UInt16);
 		}
 
 		public override ILInterpreter.IntValue AsInt32() {
-			return new ILInterpreter.IntValue(Bits.Int32, ILInterpreter.StackType.Int32);
+			return new ILInterpreter.IntValue(Bits.Int32Value, ILInterpreter.StackType.Int32);
 		}
 
 		public override ILInterpreter.IntValue AsUInt32() {
-			return new ILInterpreter.IntValue(Bits.UInt32, ILInterpreter.StackType.UInt32);
+			return new ILInterpreter.IntValue(Bits.UInt32Value, ILInterpreter.StackType.UInt32);
 		}
 
 		public override ILInterpreter.LongValue AsInt64() {
-			return new ILInterpreter.LongValue(Bits.Int64, ILInterpreter.StackType.Int64);
+			return new ILInterpreter.LongValue(Bits.Int64Value, ILInterpreter.StackType.Int64);
 		}
 
 		public override ILInterpreter.LongValue AsUInt64() {
-			return new ILInterpreter.LongValue(Bits.UInt64, ILInterpreter.StackType.UInt64);
+			return new ILInterpreter.LongValue(Bits.UInt64Value, ILInterpreter.StackType.UInt64);
 		}
 
 		/// <summary>
@@ -142,7 +142,7 @@ namespace IlRuntime {
 		}
 
 		public override ILInterpreter.IntValue AsSByteChecked() {
-			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.Int64), ILInterpreter.StackType.SByte);
+			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.Int64Value), ILInterpreter.StackType.SByte);
 		}
 
 		/// <summary>
@@ -152,30 +152,30 @@ namespace IlRuntime {
 		/// 18446744073709551615 exceeds int.MaxValue.
 		/// </summary>
 		public override ILInterpreter.IntValue ToSByteChecked() {
-			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.UInt64), ILInterpreter.StackType.SByte);
+			return new ILInterpreter.IntValue((int)checked((sbyte)Bits.UInt64Value), ILInterpreter.StackType.SByte);
 		}
 
 		public override ILInterpreter.IntValue AsInt16Checked() {
-			return new ILInterpreter.IntValue((int)checked((short)Bits.Int64), ILInterpreter.StackType.Int16);
+			return new ILInterpreter.IntValue((int)checked((short)Bits.Int64Value), ILInterpreter.StackType.Int16);
 		}
 
 		public override ILInterpreter.IntValue ToInt16Checked() {
-			return new ILInterpreter.IntValue((int)checked((short)Bits.UInt64), ILInterpreter.StackType.Int16);
+			return new ILInterpreter.IntValue((int)checked((short)Bits.UInt64Value), ILInterpreter.StackType.Int16);
 		}
 
 		public override ILInterpreter.IntValue AsInt32Checked() {
-			return new ILInterpreter.IntValue(checked((int)Bits.Int64), ILInterpreter.StackType.Int32);
+			return new ILInterpreter.IntValue(checked((int)Bits.Int64Value), ILInterpreter.StackType.Int32);
 		}
 
 		public override ILInterpreter.IntValue ToInt32Checked() {
-			return new ILInterpreter.IntValue(checked((int)Bits.UInt64), ILInterpreter.StackType.Int32);
+			return new ILInterpreter.IntValue(checked((int)Bits.UInt64Value), ILInterpreter.StackType.Int32);
 		}
 
 		/// <summary>
 		/// No check is needed, since a signed 64-bit value always fits Int64.
 		/// </summary>
 		public override ILInterpreter.LongValue AsInt64Checked() {
-			return new ILInterpreter.LongValue(Bits.Int64, ILInterpreter.StackType.Int64);
+			return new ILInterpreter.LongValue(Bits.Int64Value, ILInterpreter.StackType.Int64);
 		}
 
 		/// <summary>
@@ -183,56 +183,56 @@ namespace IlRuntime {
 		/// value is above long.MaxValue.
 		/// </summary>
 		public override ILInterpreter.LongValue ToInt64Checked() {
-			return new ILInterpreter.LongValue(checked((long)Bits.UInt64), ILInterpreter.StackType.Int64);
+			return new ILInterpreter.LongValue(checked((long)Bits.UInt64Value), ILInterpreter.StackType.Int64);
 		}
 
 		public override ILInterpreter.IntValue AsByteChecked() {
-			return new ILInterpreter.IntValue((int)checked((byte)Bits.Int64), ILInterpreter.StackType.Byte);
+			return new ILInterpreter.IntValue((int)checked((byte)Bits.Int64Value), ILInterpreter.StackType.Byte);
 		}
 
 		public override ILInterpreter.IntValue ToByteChecked() {
-			return new ILInterpreter.IntValue((int)checked((byte)Bits.UInt64), ILInterpreter.StackType.Byte);
+			return new ILInterpreter.IntValue((int)checked((byte)Bits.UInt64Value), ILInterpreter.StackType.Byte);
 		}
 
 		public override ILInterpreter.IntValue AsUInt16Checked() {
-			return new ILInterpreter.IntValue((int)checked((ushort)Bits.Int64), ILInterpreter.StackType.UInt16);
+			return new ILInterpreter.IntValue((int)checked((ushort)Bits.Int64Value), ILInterpreter.StackType.UInt16);
 		}
 
 		public override ILInterpreter.IntValue ToUInt16Checked() {
-			return new ILInterpreter.IntValue((int)checked((ushort)Bits.UInt64), ILInterpreter.StackType.UInt16);
+			return new ILInterpreter.IntValue((int)checked((ushort)Bits.UInt64Value), ILInterpreter.StackType.UInt16);
 		}
 
 		public override ILInterpreter.IntValue AsUInt32Checked() {
-			return new ILInterpreter.IntValue(checked((uint)Bits.Int64), ILInterpreter.StackType.UInt32);
+			return new ILInterpreter.IntValue(checked((uint)Bits.Int64Value), ILInterpreter.StackType.UInt32);
 		}
 
 		public override ILInterpreter.IntValue ToUInt32Checked() {
-			return new ILInterpreter.IntValue(checked((uint)Bits.UInt64), ILInterpreter.StackType.UInt32);
+			return new ILInterpreter.IntValue(checked((uint)Bits.UInt64Value), ILInterpreter.StackType.UInt32);
 		}
 
 		/// <summary>
 		/// Any negative value throws here, -1 included.
 		/// </summary>
 		public override ILInterpreter.LongValue AsUInt64Checked() {
-			return new ILInterpreter.LongValue(checked((ulong)Bits.Int64), ILInterpreter.StackType.UInt64);
+			return new ILInterpreter.LongValue(checked((ulong)Bits.Int64Value), ILInterpreter.StackType.UInt64);
 		}
 
 		/// <summary>
 		/// No check is needed, since the unsigned reading always fits UInt64.
 		/// </summary>
 		public override ILInterpreter.LongValue ToUInt64Checked() {
-			return new ILInterpreter.LongValue(Bits.UInt64, ILInterpreter.StackType.UInt64);
+			return new ILInterpreter.LongValue(Bits.UInt64Value, ILInterpreter.StackType.UInt64);
 		}
 
 		/// <summary>
 		/// float holds 24 bits of mantissa, so large magnitudes round; 16777217 becomes 16777216.
 		/// </summary>
 		public override ILInterpreter.FloatValue AsSingle() {
-			return new ILInterpreter.FloatValue((float)Bits.Int64);
+			return new ILInterpreter.FloatValue((float)Bits.Int64Value);
 		}
 
 		public override ILInterpreter.FloatValue AsDouble() {
-			return new ILInterpreter.FloatValue((double)Bits.Int64);
+			return new ILInterpreter.FloatValue((double)Bits.Int64Value);
 		}
 
 		/// <summary>
@@ -240,7 +240,7 @@ namespace IlRuntime {
 		/// -1.
 		/// </summary>
 		public override ILInterpreter.FloatValue ToDouble() {
-			return new ILInterpreter.FloatValue((double)Bits.UInt64);
+			return new ILInterpreter.FloatValue((double)Bits.UInt64Value);
 		}
 
 		/// <summary>
@@ -249,18 +249,18 @@ namespace IlRuntime {
 		/// </summary>
 		public override ILInterpreter.NativePointerValue AsIntPtr() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(ToInt64().Bits.Int64);
+				return new ILInterpreter.NativePointerValue(ToInt64().Bits.Int64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((long)ToInt32().Parts.Int32);
+			return new ILInterpreter.NativePointerValue((long)ToInt32().Parts.Int32Value);
 		}
 
 		public override ILInterpreter.NativePointerValue AsUIntPtr() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(ToUInt64().Bits.UInt64);
+				return new ILInterpreter.NativePointerValue(ToUInt64().Bits.UInt64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((ulong)ToUInt32().Parts.UInt32);
+			return new ILInterpreter.NativePointerValue((ulong)ToUInt32().Parts.UInt32Value);
 		}
 
 		/// <summary>
@@ -269,10 +269,10 @@ namespace IlRuntime {
 		/// </summary>
 		public override ILInterpreter.NativePointerValue ToIntPtr() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(AsInt64Checked().Bits.Int64);
+				return new ILInterpreter.NativePointerValue(AsInt64Checked().Bits.Int64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((long)AsInt32Checked().Parts.Int32);
+			return new ILInterpreter.NativePointerValue((long)AsInt32Checked().Parts.Int32Value);
 		}
 
 		/// <summary>
@@ -281,10 +281,10 @@ namespace IlRuntime {
 		/// </summary>
 		public override ILInterpreter.NativePointerValue ToUIntPtr() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(AsUInt64Checked().Bits.UInt64);
+				return new ILInterpreter.NativePointerValue(AsUInt64Checked().Bits.UInt64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((ulong)AsUInt32Checked().Parts.UInt32);
+			return new ILInterpreter.NativePointerValue((ulong)AsUInt32Checked().Parts.UInt32Value);
 		}
 
 		/// <summary>
@@ -293,10 +293,10 @@ namespace IlRuntime {
 		/// </summary>
 		public override ILInterpreter.NativePointerValue AsIntPtrChecked() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(ToInt64Checked().Bits.Int64);
+				return new ILInterpreter.NativePointerValue(ToInt64Checked().Bits.Int64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((long)ToInt32Checked().Parts.Int32);
+			return new ILInterpreter.NativePointerValue((long)ToInt32Checked().Parts.Int32Value);
 		}
 
 		/// <summary>
@@ -305,14 +305,14 @@ namespace IlRuntime {
 		/// </summary>
 		public override ILInterpreter.NativePointerValue AsUIntPtrChecked() {
 			if (IntPtr.Size == 8) {
-				return new ILInterpreter.NativePointerValue(Bits.UInt64);
+				return new ILInterpreter.NativePointerValue(Bits.UInt64Value);
 			}
 
-			return new ILInterpreter.NativePointerValue((ulong)checked((uint)Bits.UInt64));
+			return new ILInterpreter.NativePointerValue((ulong)checked((uint)Bits.UInt64Value));
 		}
 
 		public override StackValue Negate() {
-			return new LongValue(-Bits.Int64);
+			return new LongValue(-Bits.Int64Value);
 		}
 
 		/// <summary>
@@ -326,7 +326,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 + ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value + ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -338,7 +338,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64 + ((LongValue)(object)a).Bits.Int64));
+				return new LongValue(checked(Bits.Int64Value + ((LongValue)(object)a).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -350,7 +350,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64 + ((LongValue)(object)a).Bits.UInt64));
+				return new LongValue(checked(Bits.UInt64Value + ((LongValue)(object)a).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -362,7 +362,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 - ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value - ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -374,7 +374,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64 - ((LongValue)(object)a).Bits.Int64));
+				return new LongValue(checked(Bits.Int64Value - ((LongValue)(object)a).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -386,7 +386,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64 - ((LongValue)(object)a).Bits.UInt64));
+				return new LongValue(checked(Bits.UInt64Value - ((LongValue)(object)a).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -398,7 +398,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 * ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value * ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -410,7 +410,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64 * ((LongValue)(object)a).Bits.Int64));
+				return new LongValue(checked(Bits.Int64Value * ((LongValue)(object)a).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -422,7 +422,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64 * ((LongValue)(object)a).Bits.UInt64));
+				return new LongValue(checked(Bits.UInt64Value * ((LongValue)(object)a).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -434,7 +434,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 / ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value / ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -446,7 +446,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.UInt64 / ((LongValue)(object)a).Bits.UInt64);
+				return new LongValue(Bits.UInt64Value / ((LongValue)(object)a).Bits.UInt64Value);
 			}
 
 			throw new InvalidStackException();
@@ -458,7 +458,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 % ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value % ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -470,7 +470,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.UInt64 % ((LongValue)(object)a).Bits.UInt64);
+				return new LongValue(Bits.UInt64Value % ((LongValue)(object)a).Bits.UInt64Value);
 			}
 
 			throw new InvalidStackException();
@@ -482,7 +482,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 & ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value & ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -494,14 +494,14 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 | ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value | ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
 		}
 
 		public override StackValue Not() {
-			return new LongValue(~Bits.Int64);
+			return new LongValue(~Bits.Int64Value);
 		}
 
 		public override StackValue Xor(StackValue a) {
@@ -510,7 +510,7 @@ namespace IlRuntime {
 			}
 
 			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64 ^ ((LongValue)(object)a).Bits.Int64);
+				return new LongValue(Bits.Int64Value ^ ((LongValue)(object)a).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();

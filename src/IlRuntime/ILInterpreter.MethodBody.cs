@@ -54,7 +54,7 @@ namespace IlRuntime
         }
 
         /// <summary>
-        /// A method's IL read into Frames, one an instruction, and its locals. A branch's suffix
+        /// A method's IL read into Frames, one an instruction, and its locals. A branch's operand
         /// is the index of the frame it goes to.
         /// </summary>
         internal class MethodBody
@@ -66,7 +66,7 @@ namespace IlRuntime
             /// Every instruction of System.Reflection.Emit.OpCodes by its value: how its operand
             /// is laid out, and its OpCode. The reserved prefixes have none and are left out.
             /// </summary>
-            private static readonly Dictionary<short, (OperandType operand, OpCode opCode)> Instructions = ReadInstructions();
+            private static readonly Dictionary<short, (OperandType operandType, OpCode opCode)> Instructions = ReadInstructions();
 
             private static Dictionary<short, (OperandType, OpCode)> ReadInstructions()
             {
@@ -99,56 +99,56 @@ namespace IlRuntime
                     at += il[at] == 0xFE ? 2 : 1;
                     var instruction = Instructions[value];
                     Frame frame = new Frame { opCode = instruction.opCode };
-                    switch (instruction.operand)
+                    switch (instruction.operandType)
                     {
                         case OperandType.ShortInlineBrTarget:
-                            frame.suffix = at + 1 + (sbyte)il[at];
+                            frame.operand = at + 1 + (sbyte)il[at];
                             branches.Add(frame);
                             at += 1;
                             break;
                         case OperandType.InlineBrTarget:
-                            frame.suffix = at + 4 + BitConverter.ToInt32(il, at);
+                            frame.operand = at + 4 + BitConverter.ToInt32(il, at);
                             branches.Add(frame);
                             at += 4;
                             break;
                         case OperandType.ShortInlineI:
-                            frame.suffix = (int)(sbyte)il[at];
+                            frame.operand = (int)(sbyte)il[at];
                             at += 1;
                             break;
                         case OperandType.ShortInlineVar:
-                            frame.suffix = (int)il[at];
+                            frame.operand = (int)il[at];
                             at += 1;
                             break;
                         case OperandType.InlineVar:
-                            frame.suffix = (int)BitConverter.ToUInt16(il, at);
+                            frame.operand = (int)BitConverter.ToUInt16(il, at);
                             at += 2;
                             break;
                         case OperandType.InlineI:
                         case OperandType.InlineSig:
-                            frame.suffix = BitConverter.ToInt32(il, at);
+                            frame.operand = BitConverter.ToInt32(il, at);
                             at += 4;
                             break;
                         case OperandType.InlineI8:
-                            frame.suffix = BitConverter.ToInt64(il, at);
+                            frame.operand = BitConverter.ToInt64(il, at);
                             at += 8;
                             break;
                         case OperandType.ShortInlineR:
-                            frame.suffix = BitConverter.ToSingle(il, at);
+                            frame.operand = BitConverter.ToSingle(il, at);
                             at += 4;
                             break;
                         case OperandType.InlineR:
-                            frame.suffix = BitConverter.ToDouble(il, at);
+                            frame.operand = BitConverter.ToDouble(il, at);
                             at += 8;
                             break;
                         case OperandType.InlineString:
-                            frame.suffix = method.Module.ResolveString(BitConverter.ToInt32(il, at));
+                            frame.operand = method.Module.ResolveString(BitConverter.ToInt32(il, at));
                             at += 4;
                             break;
                         case OperandType.InlineField:
                         case OperandType.InlineMethod:
                         case OperandType.InlineType:
                         case OperandType.InlineTok:
-                            frame.suffix = method.Module.ResolveMember(BitConverter.ToInt32(il, at), typeArguments, methodArguments);
+                            frame.operand = method.Module.ResolveMember(BitConverter.ToInt32(il, at), typeArguments, methodArguments);
                             at += 4;
                             break;
                         case OperandType.InlineSwitch:
@@ -161,7 +161,7 @@ namespace IlRuntime
                 // A branch target is read as an offset into the IL and kept as a frame index.
                 foreach (Frame branch in branches)
                 {
-                    branch.suffix = offsets.IndexOf((int)branch.suffix);
+                    branch.operand = offsets.IndexOf((int)branch.operand);
                 }
                 Frames = frames.ToArray();
                 LocalSlots = new SlotDescriptor[body.LocalVariables.Count];

@@ -8,7 +8,7 @@ namespace IlRuntime
     {
       public StackOperand Inner;
 
-      public StackType Mode;
+      public StackType TypeTag;
 
       /// <summary>
       /// A pointer source shares its Inner object rather than duplicating it; other sources are
@@ -19,7 +19,7 @@ namespace IlRuntime
         if (source.IsNativeInt())
         {
           Inner = ((NativePointerValue)source).Inner;
-          Mode = ((NativePointerValue)source).Mode;
+          TypeTag = ((NativePointerValue)source).TypeTag;
         }
         else
         {
@@ -41,26 +41,26 @@ namespace IlRuntime
           {
             long* ptr = (long*)(void*)new IntPtr(((LongValue)Inner)
               .Bits
-              .Signed);
+              .Int64Value);
             IntPtr intPtr = new IntPtr(((LongValue)((NativePointerValue)source).Inner)
               .Bits
-              .Signed);
+              .Int64Value);
             *ptr = intPtr.ToInt64();
           }
           else
           {
             int* ptr2 = (int*)(void*)new IntPtr(((IntValue)Inner)
               .Parts
-              .Signed);
+              .Int32Value);
             IntPtr intPtr2 = new IntPtr(((IntValue)((NativePointerValue)source).Inner)
               .Parts
-              .Signed);
+              .Int32Value);
             *ptr2 = intPtr2.ToInt32();
           }
           return;
         }
         // For any other source, the width written comes from the boxed value's runtime type, not
-        // from Mode.
+        // from TypeTag.
         object? obj = source.GetValue(null);
         // A null value writes nothing and does not throw.
         if (obj != null)
@@ -70,13 +70,13 @@ namespace IlRuntime
           {
             intPtr3 = new IntPtr(((LongValue)Inner)
               .Bits
-              .Signed);
+              .Int64Value);
           }
           else
           {
             intPtr3 = new IntPtr(((IntValue)Inner)
               .Parts
-              .Signed);
+              .Int32Value);
           }
           // Strings are skipped without writing, while any type not listed below throws.
           if (obj.GetType() == typeof(string))
@@ -191,7 +191,7 @@ namespace IlRuntime
         {
           Inner = new IntValue(value.ToInt32());
         }
-        Mode = StackType.NativeInt;
+        TypeTag = StackType.NativeInt;
       }
 
       public NativePointerValue(UIntPtr value)
@@ -205,7 +205,7 @@ namespace IlRuntime
         {
           Inner = new IntValue(value.ToUInt32());
         }
-        Mode = StackType.NativeInt;
+        TypeTag = StackType.NativeInt;
       }
 
       public NativePointerValue()
@@ -219,7 +219,7 @@ namespace IlRuntime
         {
           Inner = new IntValue(0);
         }
-        Mode = StackType.NativeInt;
+        TypeTag = StackType.NativeInt;
       }
 
       /// <summary>
@@ -230,7 +230,7 @@ namespace IlRuntime
         return new NativePointerValue
         {
           Inner = Inner.Duplicate(),
-          Mode = Mode
+          TypeTag = TypeTag
         };
       }
 
@@ -248,10 +248,10 @@ namespace IlRuntime
         {
           Inner = new IntValue((int)value);
         }
-        Mode = StackType.NativeInt;
+        TypeTag = StackType.NativeInt;
       }
 
-      public NativePointerValue(long value, StackType mode)
+      public NativePointerValue(long value, StackType type)
       {
         Kind = HandleKind.NativeInt;
         if (IntPtr.Size == 8)
@@ -262,11 +262,11 @@ namespace IlRuntime
         {
           Inner = new IntValue((int)value);
         }
-        Mode = mode;
+        TypeTag = type;
       }
 
       /// <summary>
-      /// Kind is NativeUInt here, but the overload taking a mode lets Mode differ from it.
+      /// Kind is NativeUInt here, but the overload taking a type lets TypeTag differ from it.
       /// </summary>
       public NativePointerValue(ulong value)
       {
@@ -279,10 +279,10 @@ namespace IlRuntime
         {
           Inner = new IntValue((uint)value);
         }
-        Mode = StackType.NativeUInt;
+        TypeTag = StackType.NativeUInt;
       }
 
-      public NativePointerValue(ulong value, StackType mode)
+      public NativePointerValue(ulong value, StackType type)
       {
         Kind = HandleKind.NativeUInt;
         if (IntPtr.Size == 8)
@@ -293,7 +293,7 @@ namespace IlRuntime
         {
           Inner = new IntValue((uint)value);
         }
-        Mode = mode;
+        TypeTag = type;
       }
 
       public override bool IsZero()
@@ -356,9 +356,9 @@ namespace IlRuntime
       {
         if (IntPtr.Size == 8)
         {
-          return new IntPtr(((LongValue)Inner).Bits.Signed);
+          return new IntPtr(((LongValue)Inner).Bits.Int64Value);
         }
-        return new IntPtr(((IntValue)Inner).Parts.Signed);
+        return new IntPtr(((IntValue)Inner).Parts.Int32Value);
       }
 
       /// <summary>
@@ -375,35 +375,35 @@ namespace IlRuntime
         {
           if (IntPtr.Size == 8)
           {
-            return new IntPtr(((LongValue)Inner).Bits.Signed);
+            return new IntPtr(((LongValue)Inner).Bits.Int64Value);
           }
-          return new IntPtr(((IntValue)Inner).Parts.Signed);
+          return new IntPtr(((IntValue)Inner).Parts.Int32Value);
         }
         if (type == typeof(nuint))
         {
           if (IntPtr.Size == 8)
           {
-            return new UIntPtr(((LongValue)Inner).Bits.Unsigned);
+            return new UIntPtr(((LongValue)Inner).Bits.UInt64Value);
           }
-          return new UIntPtr(((IntValue)Inner).Parts.Unsigned);
+          return new UIntPtr(((IntValue)Inner).Parts.UInt32Value);
         }
-        // With no usable type hint, Mode picks IntPtr for NativeInt and UIntPtr for every other
-        // mode.
+        // With no usable type hint, TypeTag picks IntPtr for NativeInt and UIntPtr for every other
+        // tag.
         if (type == null || type == typeof(object))
         {
           if (IntPtr.Size == 8)
           {
-            if (Mode == StackType.NativeInt)
+            if (TypeTag == StackType.NativeInt)
             {
-              return new IntPtr(((LongValue)Inner).Bits.Signed);
+              return new IntPtr(((LongValue)Inner).Bits.Int64Value);
             }
-            return new UIntPtr(((LongValue)Inner).Bits.Unsigned);
+            return new UIntPtr(((LongValue)Inner).Bits.UInt64Value);
           }
-          if (Mode == StackType.NativeInt)
+          if (TypeTag == StackType.NativeInt)
           {
-            return new IntPtr(((IntValue)Inner).Parts.Signed);
+            return new IntPtr(((IntValue)Inner).Parts.Int32Value);
           }
-          return new UIntPtr(((IntValue)Inner).Parts.Unsigned);
+          return new UIntPtr(((IntValue)Inner).Parts.UInt32Value);
         }
         // Any other requested type throws rather than converting.
         throw new InvalidStackException();
@@ -523,16 +523,16 @@ namespace IlRuntime
         {
           // The count is taken from the other value's low part; C# uses only the low 6 bits of a
           // long shift count, so a count of 64 shifts by 0 and 65 by 1.
-          return new LongValue(Bits.Signed << ((LongValue)other)
+          return new LongValue(Bits.Int64Value << ((LongValue)other)
             .Bits
-            .Low);
+            .Int32Value);
         }
         if (other.IsInt32OrNativeInt())
         {
-          return new LongValue(Bits.Signed << ((StackOperand)other)
+          return new LongValue(Bits.Int64Value << ((StackOperand)other)
             .AsInt32()
             .Parts
-            .Signed);
+            .Int32Value);
         }
         throw new InvalidStackException();
       }
@@ -546,16 +546,16 @@ namespace IlRuntime
         if (other.IsInt64())
         {
           // An arithmetic shift on the signed bits keeps the sign: -8 shifted by 1 gives -4.
-          return new LongValue(Bits.Signed >> ((LongValue)other)
+          return new LongValue(Bits.Int64Value >> ((LongValue)other)
             .Bits
-            .Low);
+            .Int32Value);
         }
         if (other.IsInt32OrNativeInt())
         {
-          return new LongValue(Bits.Signed >> ((StackOperand)other)
+          return new LongValue(Bits.Int64Value >> ((StackOperand)other)
             .AsInt32()
             .Parts
-            .Signed);
+            .Int32Value);
         }
         throw new InvalidStackException();
       }
@@ -572,31 +572,31 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return new LongValue(Bits.Unsigned >> ((LongValue)other)
+          return new LongValue(Bits.UInt64Value >> ((LongValue)other)
             .Bits
-            .Low);
+            .Int32Value);
         }
         if (other.IsInt32OrNativeInt())
         {
-          return new LongValue(Bits.Unsigned >> ((StackOperand)other)
+          return new LongValue(Bits.UInt64Value >> ((StackOperand)other)
             .AsInt32()
             .Parts
-            .Signed);
+            .Int32Value);
         }
         throw new InvalidStackException();
       }
 
       /// <summary>
-      /// Values whose Kind2 is not Int64 print as unsigned, so all bits set prints
+      /// Values whose TypeTag is not Int64 print as unsigned, so all bits set prints
       /// 18446744073709551615 instead of -1.
       /// </summary>
       public override string ToString()
       {
-        if (Kind2 == StackType.Int64)
+        if (TypeTag == StackType.Int64)
         {
-          return Bits.Signed.ToString();
+          return Bits.Int64Value.ToString();
         }
-        return Bits.Unsigned.ToString();
+        return Bits.UInt64Value.ToString();
       }
 
       internal override StackValue Unwrap()
@@ -629,9 +629,9 @@ namespace IlRuntime
         {
           return false;
         }
-        return Bits.Signed == ((LongValue)unwrapped)
+        return Bits.Int64Value == ((LongValue)unwrapped)
           .Bits
-          .Signed;
+          .Int64Value;
       }
 
       /// <summary>
@@ -662,9 +662,9 @@ namespace IlRuntime
         {
           return false;
         }
-        return Bits.Unsigned != ((LongValue)unwrapped)
+        return Bits.UInt64Value != ((LongValue)unwrapped)
           .Bits
-          .Unsigned;
+          .UInt64Value;
       }
 
       /// <summary>
@@ -679,9 +679,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Signed >= ((LongValue)other)
+          return Bits.Int64Value >= ((LongValue)other)
             .Bits
-            .Signed;
+            .Int64Value;
         }
         throw new InvalidStackException();
       }
@@ -694,9 +694,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Unsigned >= ((LongValue)other)
+          return Bits.UInt64Value >= ((LongValue)other)
             .Bits
-            .Unsigned;
+            .UInt64Value;
         }
         throw new InvalidStackException();
       }
@@ -709,9 +709,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Signed > ((LongValue)other)
+          return Bits.Int64Value > ((LongValue)other)
             .Bits
-            .Signed;
+            .Int64Value;
         }
         throw new InvalidStackException();
       }
@@ -724,9 +724,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Unsigned > ((LongValue)other)
+          return Bits.UInt64Value > ((LongValue)other)
             .Bits
-            .Unsigned;
+            .UInt64Value;
         }
         throw new InvalidStackException();
       }
@@ -739,9 +739,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Signed <= ((LongValue)other)
+          return Bits.Int64Value <= ((LongValue)other)
             .Bits
-            .Signed;
+            .Int64Value;
         }
         throw new InvalidStackException();
       }
@@ -754,9 +754,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Unsigned <= ((LongValue)other)
+          return Bits.UInt64Value <= ((LongValue)other)
             .Bits
-            .Unsigned;
+            .UInt64Value;
         }
         throw new InvalidStackException();
       }
@@ -769,9 +769,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Signed < ((LongValue)other)
+          return Bits.Int64Value < ((LongValue)other)
             .Bits
-            .Signed;
+            .Int64Value;
         }
         throw new InvalidStackException();
       }
@@ -784,9 +784,9 @@ namespace IlRuntime
         }
         if (other.IsInt64())
         {
-          return Bits.Unsigned < ((LongValue)other)
+          return Bits.UInt64Value < ((LongValue)other)
             .Bits
-            .Unsigned;
+            .UInt64Value;
         }
         throw new InvalidStackException();
       }

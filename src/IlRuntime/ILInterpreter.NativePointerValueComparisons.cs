@@ -27,15 +27,15 @@ namespace IlRuntime
                         )
                         ? new NativePointerValue(
                             (long)(AsInt32()
-                            .Parts.UnsignedValue >> (
+                            .Parts.UInt32Value >> (
                             (IntValue)A_0)
-                            .Parts.SignedValue)
+                            .Parts.Int32Value)
                         )
                         : new NativePointerValue(
                             AsInt64()
-                            .Bits.UnsignedValue >> (
+                            .Bits.UInt64Value >> (
                             (IntValue)A_0)
-                            .Parts.SignedValue);
+                            .Parts.Int32Value);
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -44,17 +44,17 @@ namespace IlRuntime
                         )
                         ? new NativePointerValue(
                             (long)(AsInt32()
-                            .Parts.UnsignedValue >> (
+                            .Parts.UInt32Value >> (
                             (NativePointerValue)A_0)
                             .AsInt32()
-                            .Parts.SignedValue)
+                            .Parts.Int32Value)
                         )
                         : new NativePointerValue(
                             AsInt64()
-                            .Bits.UnsignedValue >> (
+                            .Bits.UInt64Value >> (
                             (NativePointerValue)A_0)
                             .AsInt64()
-                            .Bits.LowWord);
+                            .Bits.Int32Value);
                 }
                 throw new InvalidStackException();
             }
@@ -63,9 +63,9 @@ namespace IlRuntime
                 IntValue A_0
             ) {
                 return new NativePointerValue(
-                    (long)(A_0.Parts.UnsignedValue >> 
+                    (long)(A_0.Parts.UInt32Value >> 
                     AsInt32()
-                    .Parts.SignedValue)
+                    .Parts.Int32Value)
                 );
             }
 
@@ -74,9 +74,9 @@ namespace IlRuntime
             ) {
                 return new NativePointerValue(
                     (long)(A_0
-                    .Parts.SignedValue >> 
+                    .Parts.Int32Value >> 
                     AsInt64()
-                    .Bits.LowWord)
+                    .Bits.Int32Value)
                 );
             }
 
@@ -85,9 +85,9 @@ namespace IlRuntime
             ) {
                 return new NativePointerValue(
                     (long)(A_0
-                    .Parts.SignedValue << 
+                    .Parts.Int32Value << 
                     AsInt64()
-                    .Bits.LowWord)
+                    .Bits.Int32Value)
                 );
             }
 
@@ -120,25 +120,25 @@ namespace IlRuntime
                         return !(
                             IntPtr.Size == 8)
                             ? AsInt32()
-                            .Parts.SignedValue ==
+                            .Parts.Int32Value ==
                             (
                             (IntValue)A_0
                             )
-                            .Parts.SignedValue
+                            .Parts.Int32Value
                             : AsInt64()
-                            .Bits.SignedValue == (
+                            .Bits.Int64Value == (
                             (IntValue)A_0
                             )
                             .AsInt64()
-                            .Bits.SignedValue;
+                            .Bits.Int64Value;
                     };
                     if (unwrapped.IsNativeInt()) {
                         return AsInt64()
-                            .Bits.SignedValue == (
+                            .Bits.Int64Value == (
                             (NativePointerValue)A_0
                             )
                             .AsInt64()
-                            .Bits.SignedValue;
+                            .Bits.Int64Value;
                     };
                 }
                 return false;
@@ -161,24 +161,24 @@ namespace IlRuntime
                         return !(
                             IntPtr.Size == 8)
                             ? AsInt32()
-                            .Parts.UnsignedValue != (
+                            .Parts.UInt32Value != (
                             (IntValue)A_0
                             )
-                            .Parts.UnsignedValue
+                            .Parts.UInt32Value
                             : AsInt64()
-                            .Bits.UnsignedValue != (
+                            .Bits.UInt64Value != (
                             (IntValue)A_0
                             )
                             .AsInt64()
-                            .Bits.UnsignedValue;
+                            .Bits.UInt64Value;
                     };
                     if (unwrapped.IsNativeInt()) {
                         return AsInt64()
-                            .Bits.UnsignedValue != (
+                            .Bits.UInt64Value != (
                             (NativePointerValue)A_0
                             )
                             .AsInt64()
-                            .Bits.UnsignedValue;
+                            .Bits.UInt64Value;
                     };
                 }
                 return false;
@@ -195,17 +195,17 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue >= (
+                        .Parts.Int32Value >= (
                         (IntValue)A_0
                         )
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue >=
+                        .Bits.Int64Value >=
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -213,18 +213,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue >= (
+                        .Parts.Int32Value >= (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue >=
+                        .Bits.Int64Value >=
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -240,17 +240,17 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue >= (
+                        .Parts.UInt32Value >= (
                         (IntValue)A_0
                         )
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue >=
+                        .Bits.UInt64Value >=
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -258,18 +258,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue >= (
+                        .Parts.UInt32Value >= (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue >=
+                        .Bits.UInt64Value >=
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -285,18 +285,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue >
+                        .Parts.Int32Value >
                         (
                         (IntValue)A_0
                         )
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue >
+                        .Bits.Int64Value >
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -304,19 +304,19 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue >
+                        .Parts.Int32Value >
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue >
+                        .Bits.Int64Value >
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -332,18 +332,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue >
+                        .Parts.UInt32Value >
                         (
                         (IntValue)A_0
                         )
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue >
+                        .Bits.UInt64Value >
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -351,19 +351,19 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue >
+                        .Parts.UInt32Value >
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue >
+                        .Bits.UInt64Value >
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -379,18 +379,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue <=
+                        .Parts.Int32Value <=
                         (
                         (IntValue)A_0
                         )
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue <=
+                        .Bits.Int64Value <=
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -398,19 +398,19 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue <=
+                        .Parts.Int32Value <=
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue <=
+                        .Bits.Int64Value <=
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -426,17 +426,17 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue <= (
+                        .Parts.UInt32Value <= (
                         (IntValue)A_0
                         )
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue <=
+                        .Bits.UInt64Value <=
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -444,18 +444,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue <= (
+                        .Parts.UInt32Value <= (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue <=
+                        .Bits.UInt64Value <=
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -471,18 +471,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue <
+                        .Parts.Int32Value <
                         (
                         (IntValue)A_0
                         )
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue <
+                        .Bits.Int64Value <
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -490,19 +490,19 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.SignedValue <
+                        .Parts.Int32Value <
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.SignedValue
+                        .Parts.Int32Value
                         : AsInt64()
-                        .Bits.SignedValue <
+                        .Bits.Int64Value <
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.SignedValue;
+                        .Bits.Int64Value;
                 }
                 throw new InvalidStackException();
             }
@@ -518,18 +518,18 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue <
+                        .Parts.UInt32Value <
                         (
                         (IntValue)A_0
                         )
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue <
+                        .Bits.UInt64Value <
                         (
                         (IntValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
 
                 if (A_0.IsNativeInt()) {
@@ -537,19 +537,19 @@ namespace IlRuntime
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
-                        .Parts.UnsignedValue <
+                        .Parts.UInt32Value <
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt32()
-                        .Parts.UnsignedValue
+                        .Parts.UInt32Value
                         : AsInt64()
-                        .Bits.UnsignedValue <
+                        .Bits.UInt64Value <
                         (
                         (NativePointerValue)A_0
                         )
                         .AsInt64()
-                        .Bits.UnsignedValue;
+                        .Bits.UInt64Value;
                 }
                 throw new InvalidStackException();
             }

@@ -150,9 +150,9 @@ namespace IlRuntime
             {
                 if (IntPtr.Size == 8)
                 {
-                    return new NativePointerValue(((LongValue)result).Bits.Signed);
+                    return new NativePointerValue(((LongValue)result).Bits.Int64Value);
                 }
-                return new NativePointerValue((long)((IntValue)result).Parts.Signed);
+                return new NativePointerValue((long)((IntValue)result).Parts.Int32Value);
             }
 
             public override StackValue Negate()
