@@ -10,16 +10,16 @@ namespace IlRuntime
 			/// A by-ref type is unwrapped to its element type first, so int&amp; is handled like
 			/// int.
 			/// </summary>
-			internal override object GetValue(Type a)
+			internal override object GetValue(Type type)
 			{
-				bool flag = a != null && a.IsByRef;
+				bool flag = type != null && type.IsByRef;
 				if (flag)
 				{
-					a = a.GetElementType();
+					type = type.GetElementType();
 				}
 				// With no target type, or object, the boxed type follows the value's own stack
 				// kind.
-				bool flag2 = a == null || a == typeof(object);
+				bool flag2 = type == null || type == typeof(object);
 				if (flag2)
 				{
 					ILInterpreter.StackType kind = this.TypeTag;
@@ -55,72 +55,72 @@ namespace IlRuntime
 						return this.Parts.Int32Value;
 					}
 				}
-				bool flag3 = a == typeof(int);
+				bool flag3 = type == typeof(int);
 				if (flag3)
 				{
 					return this.Parts.Int32Value;
 				}
-				bool flag4 = a == typeof(uint);
+				bool flag4 = type == typeof(uint);
 				if (flag4)
 				{
 					return this.Parts.UInt32Value;
 				}
-				bool flag5 = a == typeof(short);
+				bool flag5 = type == typeof(short);
 				if (flag5)
 				{
 					return this.Parts.Int16Value;
 				}
-				bool flag6 = a == typeof(ushort);
+				bool flag6 = type == typeof(ushort);
 				if (flag6)
 				{
 					return this.Parts.UInt16Value;
 				}
-				bool flag7 = a == typeof(byte);
+				bool flag7 = type == typeof(byte);
 				if (flag7)
 				{
 					return this.Parts.ByteValue;
 				}
-				bool flag8 = a == typeof(sbyte);
+				bool flag8 = type == typeof(sbyte);
 				if (flag8)
 				{
 					return this.Parts.SByteValue;
 				}
-				bool flag9 = a == typeof(bool);
+				bool flag9 = type == typeof(bool);
 				if (flag9)
 				{
 					return !this.IsZero();
 				}
-				bool flag10 = a == typeof(long);
+				bool flag10 = type == typeof(long);
 				if (flag10)
 				{
 					return (long)this.Parts.Int32Value;
 				}
-				bool flag11 = a == typeof(ulong);
+				bool flag11 = type == typeof(ulong);
 				if (flag11)
 				{
 					return (ulong)this.Parts.UInt32Value;
 				}
-				bool flag12 = a == typeof(char);
+				bool flag12 = type == typeof(char);
 				if (flag12)
 				{
 					return (char)this.Parts.Int32Value;
 				}
-				bool flag13 = a == typeof(IntPtr);
+				bool flag13 = type == typeof(IntPtr);
 				if (flag13)
 				{
 					return new IntPtr(this.Parts.Int32Value);
 				}
-				bool flag14 = a == typeof(UIntPtr);
+				bool flag14 = type == typeof(UIntPtr);
 				if (flag14)
 				{
 					return new UIntPtr(this.Parts.UInt32Value);
 				}
 				// Control reaches here only with a non-null type; any non-enum type that is not
 				// matched above throws InvalidStackException.
-				bool isEnum = a.IsEnum;
+				bool isEnum = type.IsEnum;
 				if (isEnum)
 				{
-					return this.ConvertToEnum(a);
+					return this.ConvertToEnum(type);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
@@ -128,57 +128,57 @@ namespace IlRuntime
 			/// <summary>
 			/// Enum.GetUnderlyingType throws ArgumentException if the type is not an enum.
 			/// </summary>
-			internal object ConvertToEnum(Type a)
+			internal object ConvertToEnum(Type type)
 			{
-				Type underlyingType = Enum.GetUnderlyingType(a);
+				Type underlyingType = Enum.GetUnderlyingType(type);
 				bool flag = underlyingType == typeof(int);
 				if (flag)
 				{
-					return Enum.ToObject(a, this.Parts.Int32Value);
+					return Enum.ToObject(type, this.Parts.Int32Value);
 				}
 				bool flag2 = underlyingType == typeof(uint);
 				if (flag2)
 				{
-					return Enum.ToObject(a, this.Parts.UInt32Value);
+					return Enum.ToObject(type, this.Parts.UInt32Value);
 				}
 				bool flag3 = underlyingType == typeof(short);
 				if (flag3)
 				{
-					return Enum.ToObject(a, this.Parts.Int16Value);
+					return Enum.ToObject(type, this.Parts.Int16Value);
 				}
 				bool flag4 = underlyingType == typeof(ushort);
 				if (flag4)
 				{
-					return Enum.ToObject(a, this.Parts.UInt16Value);
+					return Enum.ToObject(type, this.Parts.UInt16Value);
 				}
 				bool flag5 = underlyingType == typeof(byte);
 				if (flag5)
 				{
-					return Enum.ToObject(a, this.Parts.ByteValue);
+					return Enum.ToObject(type, this.Parts.ByteValue);
 				}
 				bool flag6 = underlyingType == typeof(sbyte);
 				if (flag6)
 				{
-					return Enum.ToObject(a, this.Parts.SByteValue);
+					return Enum.ToObject(type, this.Parts.SByteValue);
 				}
 				bool flag7 = underlyingType == typeof(long);
 				if (flag7)
 				{
-					return Enum.ToObject(a, (long)this.Parts.Int32Value);
+					return Enum.ToObject(type, (long)this.Parts.Int32Value);
 				}
 				bool flag8 = underlyingType == typeof(ulong);
 				if (flag8)
 				{
-					return Enum.ToObject(a, (ulong)this.Parts.UInt32Value);
+					return Enum.ToObject(type, (ulong)this.Parts.UInt32Value);
 				}
 				bool flag9 = underlyingType == typeof(char);
 				if (flag9)
 				{
 					// Enum.ToObject has no char overload, so the low 16 bits are passed as ushort.
-					return Enum.ToObject(a, (ushort)this.Parts.Int32Value);
+					return Enum.ToObject(type, (ushort)this.Parts.Int32Value);
 				}
 				// Any other underlying type receives the raw Int32 value.
-				return Enum.ToObject(a, this.Parts.Int32Value);
+				return Enum.ToObject(type, this.Parts.Int32Value);
 			}
 
 			/// <summary>
@@ -487,169 +487,169 @@ namespace IlRuntime
 				return result;
 			}
 
-			public override ILInterpreter.StackValue Add(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue Add(ILInterpreter.StackValue other)
 			{
 				// A container operand is unwrapped first, so the checks below see the value it
 				// holds.
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
 				// An int32 operand is cast straight to IntValue, so only an IntValue may report
 				// itself as int32 here.
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
 					// Unchecked addition wraps, so int.MaxValue + 1 gives int.MinValue.
-					return new ILInterpreter.IntValue(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
 					// A pointer operand takes over the work, with this value passed as its
 					// argument.
-					return ((ILInterpreter.NativePointerValue)((object)a)).Add(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).Add(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue AddChecked(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue AddChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).AddChecked(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).AddChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue AddCheckedUnsigned(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue AddCheckedUnsigned(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value + ((ILInterpreter.IntValue)((object)a)).Parts.UInt32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value + ((ILInterpreter.IntValue)((object)other)).Parts.UInt32Value));
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).AddCheckedUnsigned(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).AddCheckedUnsigned(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Subtract(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue Subtract(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractFrom(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue SubtractChecked(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue SubtractChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractCheckedFrom(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractCheckedFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue SubtractCheckedUnsigned(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue SubtractCheckedUnsigned(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value - ((ILInterpreter.IntValue)((object)a)).Parts.UInt32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value - ((ILInterpreter.IntValue)((object)other)).Parts.UInt32Value));
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).SubtractCheckedUnsignedFrom(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractCheckedUnsignedFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue Multiply(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue Multiply(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).Multiply(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).Multiply(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
-			public override ILInterpreter.StackValue MultiplyChecked(ILInterpreter.StackValue a)
+			public override ILInterpreter.StackValue MultiplyChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = a.IsContainer();
+				bool flag = other.IsContainer();
 				if (flag)
 				{
-					a = a.Unwrap();
+					other = other.Unwrap();
 				}
-				bool flag2 = a.IsInt32();
+				bool flag2 = other.IsInt32();
 				if (flag2)
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)a)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
 				}
-				bool flag3 = a.IsNativeInt();
+				bool flag3 = other.IsNativeInt();
 				if (flag3)
 				{
-					return ((ILInterpreter.NativePointerValue)((object)a)).MultiplyChecked(this);
+					return ((ILInterpreter.NativePointerValue)((object)other)).MultiplyChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}

@@ -8,48 +8,48 @@ namespace IlRuntime {
 		/// Each branch passes the Bits view whose width matches the enum's underlying type, so
 		/// Enum.ToObject gets a value of that type's size.
 		/// </summary>
-		internal object ToEnum(Type a) {
-			Type b = Enum.GetUnderlyingType(a);
-			if (b == typeof(int)) {
-				return Enum.ToObject(a, Bits.Int32Value);
+		internal object ToEnum(Type type) {
+			Type underlyingType = Enum.GetUnderlyingType(type);
+			if (underlyingType == typeof(int)) {
+				return Enum.ToObject(type, Bits.Int32Value);
 			}
 
-			if (b == typeof(uint)) {
-				return Enum.ToObject(a, Bits.UInt32Value);
+			if (underlyingType == typeof(uint)) {
+				return Enum.ToObject(type, Bits.UInt32Value);
 			}
 
-			if (b == typeof(short)) {
-				return Enum.ToObject(a, Bits.Int16Value);
+			if (underlyingType == typeof(short)) {
+				return Enum.ToObject(type, Bits.Int16Value);
 			}
 
-			if (b == typeof(ushort)) {
-				return Enum.ToObject(a, Bits.UInt16Value);
+			if (underlyingType == typeof(ushort)) {
+				return Enum.ToObject(type, Bits.UInt16Value);
 			}
 
-			if (b == typeof(byte)) {
-				return Enum.ToObject(a, Bits.ByteValue);
+			if (underlyingType == typeof(byte)) {
+				return Enum.ToObject(type, Bits.ByteValue);
 			}
 
-			if (b == typeof(sbyte)) {
-				return Enum.ToObject(a, Bits.SByteValue);
+			if (underlyingType == typeof(sbyte)) {
+				return Enum.ToObject(type, Bits.SByteValue);
 			}
 
-			if (b == typeof(long)) {
-				return Enum.ToObject(a, Bits.Int64Value);
+			if (underlyingType == typeof(long)) {
+				return Enum.ToObject(type, Bits.Int64Value);
 			}
 
-			if (b == typeof(ulong)) {
-				return Enum.ToObject(a, Bits.UInt64Value);
+			if (underlyingType == typeof(ulong)) {
+				return Enum.ToObject(type, Bits.UInt64Value);
 			}
 
 			// The cast to ushort keeps the low 16 bits and selects the ushort overload of
 			// Enum.ToObject for char-backed enums.
-			if (b == typeof(char)) {
-				return Enum.ToObject(a, (ushort)Bits.Int32Value);
+			if (underlyingType == typeof(char)) {
+				return Enum.ToObject(type, (ushort)Bits.Int32Value);
 			}
 
 			// Any other underlying type falls back to the full signed 64-bit value.
-			return Enum.ToObject(a, Bits.Int64Value);
+			return Enum.ToObject(type, Bits.Int64Value);
 		}
 
 
@@ -320,181 +320,181 @@ namespace IlRuntime {
 		/// value. The cast throws InvalidCastException if a passes IsInt64 but is not a
 		/// LongValue. Any other operand throws InvalidStackException.
 		/// </summary>
-		public override StackValue Add(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue Add(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value + ((LongValue)(object)a).Bits.Int64Value);
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue AddChecked(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value + ((LongValue)(object)a).Bits.Int64Value));
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value + ((LongValue)(object)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue AddCheckedUnsigned(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue AddChecked(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value + ((LongValue)(object)a).Bits.UInt64Value));
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue Subtract(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value - ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.Int64Value + ((LongValue)(object)other).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue SubtractChecked(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue AddCheckedUnsigned(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value - ((LongValue)(object)a).Bits.Int64Value));
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue SubtractCheckedUnsigned(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value - ((LongValue)(object)a).Bits.UInt64Value));
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.UInt64Value + ((LongValue)(object)other).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Multiply(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue Subtract(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value * ((LongValue)(object)a).Bits.Int64Value);
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue MultiplyChecked(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value * ((LongValue)(object)a).Bits.Int64Value));
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value - ((LongValue)(object)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue MultiplyCheckedUnsigned(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue SubtractChecked(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value * ((LongValue)(object)a).Bits.UInt64Value));
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue Divide(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value / ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.Int64Value - ((LongValue)(object)other).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue DivideUnsigned(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue SubtractCheckedUnsigned(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.UInt64Value / ((LongValue)(object)a).Bits.UInt64Value);
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue Remainder(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value % ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.UInt64Value - ((LongValue)(object)other).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue RemainderUnsigned(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue Multiply(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.UInt64Value % ((LongValue)(object)a).Bits.UInt64Value);
-			}
-
-			throw new InvalidStackException();
-		}
-
-		public override StackValue And(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
-			}
-
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value & ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value * ((LongValue)(object)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
 		}
 
-		public override StackValue Or(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue MultiplyChecked(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value | ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.Int64Value * ((LongValue)(object)other).Bits.Int64Value));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue MultiplyCheckedUnsigned(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(checked(Bits.UInt64Value * ((LongValue)(object)other).Bits.UInt64Value));
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Divide(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value / ((LongValue)(object)other).Bits.Int64Value);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue DivideUnsigned(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.UInt64Value / ((LongValue)(object)other).Bits.UInt64Value);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Remainder(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value % ((LongValue)(object)other).Bits.Int64Value);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue RemainderUnsigned(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.UInt64Value % ((LongValue)(object)other).Bits.UInt64Value);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue And(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value & ((LongValue)(object)other).Bits.Int64Value);
+			}
+
+			throw new InvalidStackException();
+		}
+
+		public override StackValue Or(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
+			}
+
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value | ((LongValue)(object)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -504,13 +504,13 @@ namespace IlRuntime {
 			return new LongValue(~Bits.Int64Value);
 		}
 
-		public override StackValue Xor(StackValue a) {
-			if (a.IsContainer()) {
-				a = a.Unwrap();
+		public override StackValue Xor(StackValue other) {
+			if (other.IsContainer()) {
+				other = other.Unwrap();
 			}
 
-			if (a.IsInt64()) {
-				return new LongValue(Bits.Int64Value ^ ((LongValue)(object)a).Bits.Int64Value);
+			if (other.IsInt64()) {
+				return new LongValue(Bits.Int64Value ^ ((LongValue)(object)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();

@@ -16,43 +16,43 @@ namespace IlRuntime
             StackOperand
         {
             public override StackValue ShiftRightUnsigned(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? new NativePointerValue(
                             (long)(AsInt32()
                             .Parts.UInt32Value >> (
-                            (IntValue)A_0)
+                            (IntValue)other)
                             .Parts.Int32Value)
                         )
                         : new NativePointerValue(
                             AsInt64()
                             .Bits.UInt64Value >> (
-                            (IntValue)A_0)
+                            (IntValue)other)
                             .Parts.Int32Value);
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? new NativePointerValue(
                             (long)(AsInt32()
                             .Parts.UInt32Value >> (
-                            (NativePointerValue)A_0)
+                            (NativePointerValue)other)
                             .AsInt32()
                             .Parts.Int32Value)
                         )
                         : new NativePointerValue(
                             AsInt64()
                             .Bits.UInt64Value >> (
-                            (NativePointerValue)A_0)
+                            (NativePointerValue)other)
                             .AsInt64()
                             .Bits.Int32Value);
                 }
@@ -60,20 +60,20 @@ namespace IlRuntime
             }
 
             public StackValue ShiftRightUnsignedFrom(
-                IntValue A_0
+                IntValue other
             ) {
                 return new NativePointerValue(
-                    (long)(A_0.Parts.UInt32Value >> 
+                    (long)(other.Parts.UInt32Value >> 
                     AsInt32()
                     .Parts.Int32Value)
                 );
             }
 
             public StackValue ShiftRightFrom(
-                IntValue A_0
+                IntValue other
             ) {
                 return new NativePointerValue(
-                    (long)(A_0
+                    (long)(other
                     .Parts.Int32Value >> 
                     AsInt64()
                     .Bits.Int32Value)
@@ -81,10 +81,10 @@ namespace IlRuntime
             }
 
             public StackValue ShiftLeftFrom(
-                IntValue A_0
+                IntValue other
             ) {
                 return new NativePointerValue(
-                    (long)(A_0
+                    (long)(other
                     .Parts.Int32Value << 
                     AsInt64()
                     .Bits.Int32Value)
@@ -104,16 +104,16 @@ namespace IlRuntime
             }
 
             internal override bool IsEqual(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsObject()) return false;
-                if (A_0.IsContainer()) return (
+                if (other.IsObject()) return false;
+                if (other.IsContainer()) return (
                     (IValueHolder)
-                    A_0)
+                    other)
                     .IsEqual(
                         this
                     );
-                var unwrapped = A_0
+                var unwrapped = other
                     .Unwrap();
                 if (unwrapped.IsInteger()) {
                     if (unwrapped.IsInt32()) {
@@ -122,12 +122,12 @@ namespace IlRuntime
                             ? AsInt32()
                             .Parts.Int32Value ==
                             (
-                            (IntValue)A_0
+                            (IntValue)other
                             )
                             .Parts.Int32Value
                             : AsInt64()
                             .Bits.Int64Value == (
-                            (IntValue)A_0
+                            (IntValue)other
                             )
                             .AsInt64()
                             .Bits.Int64Value;
@@ -135,7 +135,7 @@ namespace IlRuntime
                     if (unwrapped.IsNativeInt()) {
                         return AsInt64()
                             .Bits.Int64Value == (
-                            (NativePointerValue)A_0
+                            (NativePointerValue)other
                             )
                             .AsInt64()
                             .Bits.Int64Value;
@@ -145,16 +145,16 @@ namespace IlRuntime
             }
 
             internal override bool IsNotEqual(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsObject()) return false;
-                if (A_0.IsContainer()) return (
+                if (other.IsObject()) return false;
+                if (other.IsContainer()) return (
                     (IValueHolder)
-                    A_0)
+                    other)
                     .IsNotEqual(
                         this
                     );
-                var unwrapped = A_0
+                var unwrapped = other
                     .Unwrap();
                 if (unwrapped.IsInteger()) {
                     if (unwrapped.IsInt32()) {
@@ -162,12 +162,12 @@ namespace IlRuntime
                             IntPtr.Size == 8)
                             ? AsInt32()
                             .Parts.UInt32Value != (
-                            (IntValue)A_0
+                            (IntValue)other
                             )
                             .Parts.UInt32Value
                             : AsInt64()
                             .Bits.UInt64Value != (
-                            (IntValue)A_0
+                            (IntValue)other
                             )
                             .AsInt64()
                             .Bits.UInt64Value;
@@ -175,7 +175,7 @@ namespace IlRuntime
                     if (unwrapped.IsNativeInt()) {
                         return AsInt64()
                             .Bits.UInt64Value != (
-                            (NativePointerValue)A_0
+                            (NativePointerValue)other
                             )
                             .AsInt64()
                             .Bits.UInt64Value;
@@ -185,43 +185,43 @@ namespace IlRuntime
             }
 
             public override bool IsGreaterOrEqual(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value >= (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value >=
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value >= (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value >=
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
@@ -230,43 +230,43 @@ namespace IlRuntime
             }
 
             public override bool IsGreaterOrEqualUnsigned(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value >= (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value >=
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value >= (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value >=
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
@@ -275,45 +275,45 @@ namespace IlRuntime
             }
 
             public override bool IsGreaterThan(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value >
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value >
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value >
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value >
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
@@ -322,45 +322,45 @@ namespace IlRuntime
             }
 
             public override bool IsGreaterThanUnsigned(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value >
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value >
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value >
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value >
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
@@ -369,45 +369,45 @@ namespace IlRuntime
             }
 
             public override bool IsLessOrEqual(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value <=
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value <=
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value <=
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value <=
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
@@ -416,43 +416,43 @@ namespace IlRuntime
             }
 
             public override bool IsLessOrEqualUnsigned(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value <= (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value <=
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value <= (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value <=
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
@@ -461,45 +461,45 @@ namespace IlRuntime
             }
 
             public override bool IsLessThan(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value <
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value <
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.Int32Value <
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.Int32Value
                         : AsInt64()
                         .Bits.Int64Value <
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.Int64Value;
@@ -508,45 +508,45 @@ namespace IlRuntime
             }
 
             public override bool IsLessThanUnsigned(
-                StackValue A_0
+                StackValue other
             ) {
-                if (A_0.IsContainer()) {
-                    A_0 = A_0.Unwrap();
+                if (other.IsContainer()) {
+                    other = other.Unwrap();
                 }
-                if (A_0.IsInt32()) {
+                if (other.IsInt32()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value <
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value <
                         (
-                        (IntValue)A_0
+                        (IntValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;
                 }
 
-                if (A_0.IsNativeInt()) {
+                if (other.IsNativeInt()) {
                     return !(
                         IntPtr.Size == 8
                         )
                         ? AsInt32()
                         .Parts.UInt32Value <
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt32()
                         .Parts.UInt32Value
                         : AsInt64()
                         .Bits.UInt64Value <
                         (
-                        (NativePointerValue)A_0
+                        (NativePointerValue)other
                         )
                         .AsInt64()
                         .Bits.UInt64Value;

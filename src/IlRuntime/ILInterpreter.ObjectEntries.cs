@@ -7,20 +7,20 @@ namespace IlRuntime
         internal abstract partial class StackValue
         {
             /// <summary>
-            /// Builds a stack entry of type a from the runtime object b. Only the source and target
+            /// Builds a stack entry of the given type from a runtime value. Only the source and target
             /// kind pairs listed below are accepted, and every other pair throws
-            /// InvalidCastException. A null b gives source kind None, so numeric, pointer and float
+            /// InvalidCastException. A null value gives source kind None, so numeric, pointer and float
             /// targets throw on null.
             /// </summary>
-            internal static StackValue FromObject(Type a, object b)
+            internal static StackValue FromObject(Type type, object value)
             {
                 // The target kind decides the switch below, and the source kind selects which
                 // conversion within it is allowed.
-                PrimitiveKind targetKind = ClassifyType(a);
+                PrimitiveKind targetKind = ClassifyType(type);
                 PrimitiveKind sourceKind = PrimitiveKind.None;
-                if (b != null)
+                if (value != null)
                 {
-                    sourceKind = ClassifyType(b.GetType());
+                    sourceKind = ClassifyType(value.GetType());
                 }
                 StackValue result = null;
                 switch (targetKind)
@@ -31,29 +31,29 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Char:
-                                result = new IntValue((int)((char)b), StackType.Char);
+                                result = new IntValue((int)((char)value), StackType.Char);
                                 break;
                             case PrimitiveKind.Byte:
-                                result = new IntValue((int)((byte)b), StackType.Char);
+                                result = new IntValue((int)((byte)value), StackType.Char);
                                 break;
                             case PrimitiveKind.SByte:
                                 // Sign-extended, so sbyte -1 is stored as -1 even though the tag
                                 // is Char.
-                                result = new IntValue((int)((sbyte)b), StackType.Char);
+                                result = new IntValue((int)((sbyte)value), StackType.Char);
                                 break;
                             case PrimitiveKind.UInt16:
-                                result = new IntValue((int)((ushort)b), StackType.Char);
+                                result = new IntValue((int)((ushort)value), StackType.Char);
                                 break;
                             case PrimitiveKind.Int16:
-                                result = new IntValue((int)((short)b), StackType.Char);
+                                result = new IntValue((int)((short)value), StackType.Char);
                                 break;
                             case PrimitiveKind.UInt32:
                                 // In the default unchecked context, values above int.MaxValue
                                 // wrap, e.g. 4294967295 becomes -1.
-                                result = new IntValue((int)((uint)b), StackType.Char);
+                                result = new IntValue((int)((uint)value), StackType.Char);
                                 break;
                             case PrimitiveKind.Int32:
-                                result = new IntValue((int)b, StackType.Char);
+                                result = new IntValue((int)value, StackType.Char);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -61,27 +61,27 @@ namespace IlRuntime
 
                         break;
                     case PrimitiveKind.String:
-                        // A non-string or null b gives a StringValue with null Text rather than an
+                        // A non-string or null value gives a StringValue with null Text rather than an
                         // exception.
-                        result = new StringValue(b as string);
+                        result = new StringValue(value as string);
                         break;
                     case PrimitiveKind.Byte:
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Byte:
-                                result = new IntValue((int)((byte)b), StackType.Byte);
+                                result = new IntValue((int)((byte)value), StackType.Byte);
                                 break;
                             case PrimitiveKind.Char:
                                 // Keeps only the low 8 bits in the default unchecked context, e.g.
                                 // char 321 becomes 65.
-                                result = new IntValue((int)((byte)((char)b)), StackType.Byte);
+                                result = new IntValue((int)((byte)((char)value)), StackType.Byte);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new IntValue(((bool)b) ? 1 : 0, StackType.Byte);
+                                result = new IntValue(((bool)value) ? 1 : 0, StackType.Byte);
                                 break;
                             case PrimitiveKind.SByte:
                                 // Reinterprets the bits, e.g. sbyte -1 becomes 255.
-                                result = new IntValue((int)((byte)((sbyte)b)), StackType.Byte);
+                                result = new IntValue((int)((byte)((sbyte)value)), StackType.Byte);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -92,18 +92,18 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.SByte:
-                                result = new IntValue((int)((sbyte)b), StackType.SByte);
+                                result = new IntValue((int)((sbyte)value), StackType.SByte);
                                 break;
                             case PrimitiveKind.Char:
                                 // Keeps the low 8 bits as signed, e.g. char 200 becomes -56.
-                                result = new IntValue((int)((sbyte)((char)b)), StackType.SByte);
+                                result = new IntValue((int)((sbyte)((char)value)), StackType.SByte);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new IntValue(((bool)b) ? 1 : 0, StackType.SByte);
+                                result = new IntValue(((bool)value) ? 1 : 0, StackType.SByte);
                                 break;
                             case PrimitiveKind.Byte:
                                 // Reinterprets the bits, e.g. byte 200 becomes -56.
-                                result = new IntValue((int)((sbyte)((byte)b)), StackType.SByte);
+                                result = new IntValue((int)((sbyte)((byte)value)), StackType.SByte);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -114,13 +114,13 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.UInt16:
-                                result = new IntValue((int)((ushort)b), StackType.UInt16);
+                                result = new IntValue((int)((ushort)value), StackType.UInt16);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new IntValue((int)((char)b), StackType.UInt16);
+                                result = new IntValue((int)((char)value), StackType.UInt16);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new IntValue(((bool)b) ? 1 : 0, StackType.UInt16);
+                                result = new IntValue(((bool)value) ? 1 : 0, StackType.UInt16);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -131,13 +131,13 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Int16:
-                                result = new IntValue((int)((short)b), StackType.Int16);
+                                result = new IntValue((int)((short)value), StackType.Int16);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new IntValue((int)((short)((char)b)), StackType.Int16);
+                                result = new IntValue((int)((short)((char)value)), StackType.Int16);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new IntValue(((bool)b) ? 1 : 0, StackType.Int16);
+                                result = new IntValue(((bool)value) ? 1 : 0, StackType.Int16);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -148,14 +148,14 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.UInt32:
-                                result = new IntValue((uint)b, StackType.UInt32);
+                                result = new IntValue((uint)value, StackType.UInt32);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new IntValue((uint)((char)b), StackType.UInt32);
+                                result = new IntValue((uint)((char)value), StackType.UInt32);
                                 break;
                             case PrimitiveKind.Boolean:
                                 // A bool source becomes 1 or 0, as for the other integer targets.
-                                result = new IntValue(((bool)b) ? 1u : 0u, StackType.UInt32);
+                                result = new IntValue(((bool)value) ? 1u : 0u, StackType.UInt32);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -166,13 +166,13 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Int32:
-                                result = new IntValue((int)b, StackType.Int32);
+                                result = new IntValue((int)value, StackType.Int32);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new IntValue((int)((char)b), StackType.Int32);
+                                result = new IntValue((int)((char)value), StackType.Int32);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new IntValue(((bool)b) ? 1 : 0, StackType.Int32);
+                                result = new IntValue(((bool)value) ? 1 : 0, StackType.Int32);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -183,13 +183,13 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.UInt64:
-                                result = new LongValue((ulong)b, StackType.UInt64);
+                                result = new LongValue((ulong)value, StackType.UInt64);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new LongValue((ulong)((char)b), StackType.UInt64);
+                                result = new LongValue((ulong)((char)value), StackType.UInt64);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new LongValue(((bool)b) ? 1uL : 0uL, StackType.UInt64);
+                                result = new LongValue(((bool)value) ? 1uL : 0uL, StackType.UInt64);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -200,13 +200,13 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Int64:
-                                result = new LongValue((long)b, StackType.Int64);
+                                result = new LongValue((long)value, StackType.Int64);
                                 break;
                             case PrimitiveKind.Char:
-                                result = new LongValue((long)((char)b), StackType.Int64);
+                                result = new LongValue((long)((char)value), StackType.Int64);
                                 break;
                             case PrimitiveKind.Boolean:
-                                result = new LongValue(((bool)b) ? 1L : 0L, StackType.Int64);
+                                result = new LongValue(((bool)value) ? 1L : 0L, StackType.Int64);
                                 break;
                             default:
                                 throw new InvalidCastException();
@@ -217,7 +217,7 @@ namespace IlRuntime
                         switch (sourceKind)
                         {
                             case PrimitiveKind.Boolean:
-                                result = new IntValue((bool)b);
+                                result = new IntValue((bool)value);
                                 break;
                             // A null source reads as false.
                             case PrimitiveKind.None:
@@ -225,28 +225,28 @@ namespace IlRuntime
                                 break;
                             // Integer sources read as true exactly when non-zero.
                             case PrimitiveKind.Byte:
-                                result = new IntValue((byte)b != 0);
+                                result = new IntValue((byte)value != 0);
                                 break;
                             case PrimitiveKind.SByte:
-                                result = new IntValue((sbyte)b != 0);
+                                result = new IntValue((sbyte)value != 0);
                                 break;
                             case PrimitiveKind.UInt16:
-                                result = new IntValue((ushort)b != 0);
+                                result = new IntValue((ushort)value != 0);
                                 break;
                             case PrimitiveKind.Int16:
-                                result = new IntValue((short)b != 0);
+                                result = new IntValue((short)value != 0);
                                 break;
                             case PrimitiveKind.UInt32:
-                                result = new IntValue((uint)b != 0);
+                                result = new IntValue((uint)value != 0);
                                 break;
                             case PrimitiveKind.Int32:
-                                result = new IntValue((int)b != 0);
+                                result = new IntValue((int)value != 0);
                                 break;
                             case PrimitiveKind.UInt64:
-                                result = new IntValue((ulong)b != 0);
+                                result = new IntValue((ulong)value != 0);
                                 break;
                             case PrimitiveKind.Int64:
-                                result = new IntValue((long)b != 0);
+                                result = new IntValue((long)value != 0);
                                 break;
                             // Pointer, floating, string, char and value-type sources have no
                             // boolean reading.
@@ -258,9 +258,9 @@ namespace IlRuntime
                             case PrimitiveKind.Char:
                             case PrimitiveKind.ValueType:
                                 throw new InvalidCastException();
-                            // Any remaining kind reports whether b is non-null.
+                            // Any remaining kind reports whether the value is non-null.
                             default:
-                                result = new IntValue(b != null);
+                                result = new IntValue(value != null);
                                 break;
                         }
 
@@ -270,7 +270,7 @@ namespace IlRuntime
                         // source for a Double target throws.
                         if (sourceKind == PrimitiveKind.IntPtr)
                         {
-                            result = new NativePointerValue((nint)b);
+                            result = new NativePointerValue((nint)value);
                             break;
                         }
 
@@ -278,7 +278,7 @@ namespace IlRuntime
                     case PrimitiveKind.UIntPtr:
                         if (sourceKind == PrimitiveKind.UIntPtr)
                         {
-                            result = new NativePointerValue((nuint)b);
+                            result = new NativePointerValue((nuint)value);
                             break;
                         }
 
@@ -286,7 +286,7 @@ namespace IlRuntime
                     case PrimitiveKind.Single:
                         if (sourceKind == PrimitiveKind.Single)
                         {
-                            result = new FloatValue((float)b);
+                            result = new FloatValue((float)value);
                             break;
                         }
 
@@ -294,7 +294,7 @@ namespace IlRuntime
                     case PrimitiveKind.Double:
                         if (sourceKind == PrimitiveKind.Double)
                         {
-                            result = new FloatValue((double)b);
+                            result = new FloatValue((double)value);
                             break;
                         }
 
@@ -304,25 +304,25 @@ namespace IlRuntime
                         // boxed char.
                         if (sourceKind == PrimitiveKind.Char)
                         {
-                            result = new ObjectReference(b);
+                            result = new ObjectReference(value);
                             break;
                         }
 
-                        result = WrapObject(b);
+                        result = WrapObject(value);
                         break;
                     // Value types and enums go through the same wrapping as objects, and only
                     // enums get reduced to numbers.
                     case PrimitiveKind.ValueType:
                     case PrimitiveKind.Enum:
-                        result = WrapObject(b);
+                        result = WrapObject(value);
                         break;
                 }
 
                 // Applied after conversion, so every accepted path yields a ByRefValue holding the
                 // converted entry and the element type.
-                if (a.IsByRef)
+                if (type.IsByRef)
                 {
-                    result = new ByRefValue(result, a.GetElementType());
+                    result = new ByRefValue(result, type.GetElementType());
                 }
 
                 return result;
@@ -332,36 +332,36 @@ namespace IlRuntime
             /// Enums become their underlying number, so a value of an int-backed enum lands as an
             /// IntValue tagged Int32. Null and non-enum objects become a plain ObjectReference.
             /// </summary>
-            private static StackValue WrapObject(object a)
+            private static StackValue WrapObject(object value)
             {
-                if (a != null && a.GetType().IsEnum)
+                if (value != null && value.GetType().IsEnum)
                 {
-                    Type underlyingType = Enum.GetUnderlyingType(a.GetType());
+                    Type underlyingType = Enum.GetUnderlyingType(value.GetType());
                     // Yields the boxed underlying integer, e.g. a byte-backed enum value 3 becomes
                     // (byte)3. FromObject then classifies it as Byte instead of Enum.
-                    object b= Convert.ChangeType(a,underlyingType);
-                    StackOperand operand = ToEnumValue(FromObject(underlyingType, b));
+                    object number = Convert.ChangeType(value, underlyingType);
+                    StackOperand operand = ToEnumValue(FromObject(underlyingType, number));
                     // If the converted entry is not an operand, even after unwrapping, the enum
                     // object itself is kept as a reference.
                     if (operand != null)
                     {
-                        return operand as StackOperand;
+                        return operand;
                     }
                 }
 
-                return new ObjectReference(a);
+                return new ObjectReference(value);
             }
 
             /// <summary>
             /// Returns the entry itself when it is an operand, or the unwrapped content of a
             /// container. Otherwise it returns null.
             /// </summary>
-            private static StackOperand ToEnumValue(StackValue a)
+            private static StackOperand ToEnumValue(StackValue value)
             {
-                StackOperand operand = a as StackOperand;
-                if (operand == null && a.IsContainer())
+                StackOperand operand = value as StackOperand;
+                if (operand == null && value.IsContainer())
                 {
-                    operand = (a.Unwrap() as StackOperand);
+                    operand = (value.Unwrap() as StackOperand);
                 }
 
                 return operand;
@@ -374,7 +374,7 @@ namespace IlRuntime
         /// </summary>
         private class ObjectReference : StackValue
         {
-            public ObjectReference() : this((object)null)
+            public ObjectReference() : this(null)
             {
             }
 
@@ -382,33 +382,33 @@ namespace IlRuntime
             /// Copying from another reference takes both its value and its TargetType. Any other
             /// entry is stored unwrapped, and TargetType is left as it was.
             /// </summary>
-            internal override void Attach(StackValue a)
+            internal override void Attach(StackValue entry)
             {
-                if (a is ObjectReference other)
+                if (entry is ObjectReference other)
                 {
                     Value = other.Value;
                     TargetType = other.TargetType;
                     return;
                 }
 
-                Value = a.Unwrap();
+                Value = entry.Unwrap();
             }
 
-            internal override void Assign(StackValue a)
+            internal override void Assign(StackValue other)
             {
-                Attach(a);
+                Attach(other);
             }
 
-            public ObjectReference(object a) : base(HandleKind.Object)
+            public ObjectReference(object value) : base(HandleKind.Object)
             {
-                Value = a;
+                Value = value;
                 TargetType = null;
             }
 
-            public ObjectReference(object a, Type b) : base(HandleKind.Object)
+            public ObjectReference(object value, Type targetType) : base(HandleKind.Object)
             {
-                Value = a;
-                TargetType = b;
+                Value = value;
+                TargetType = targetType;
             }
 
             public override string ToString()
@@ -428,38 +428,38 @@ namespace IlRuntime
             /// FieldInfo asked for as RuntimeFieldHandle returns its FieldHandle. Other type
             /// mismatches come back unchanged.
             /// </summary>
-            internal override object GetValue(Type a)
+            internal override object GetValue(Type type)
             {
                 if (Value == null)
                 {
                     return null;
                 }
 
-                if (a != null && a.IsByRef)
+                if (type != null && type.IsByRef)
                 {
-                    a = a.GetElementType();
+                    type = type.GetElementType();
                 }
 
                 if (!(Value is StackValue))
                 {
-                    object obj2 = Value;
-                    if (obj2 != null && a != null && obj2.GetType() != a)
+                    object held = Value;
+                    if (held != null && type != null && held.GetType() != type)
                     {
-                        if (a == typeof(RuntimeFieldHandle) && obj2 is System.Reflection.FieldInfo)
+                        if (type == typeof(RuntimeFieldHandle) && held is System.Reflection.FieldInfo)
                         {
-                            obj2 = ((System.Reflection.FieldInfo)obj2).FieldHandle;
+                            held = ((System.Reflection.FieldInfo)held).FieldHandle;
                         }
-                        else if (a == typeof(RuntimeTypeHandle) && obj2 is Type)
+                        else if (type == typeof(RuntimeTypeHandle) && held is Type)
                         {
-                            obj2 = ((Type)obj2).TypeHandle;
+                            held = ((Type)held).TypeHandle;
                         }
-                        else if (a == typeof(RuntimeMethodHandle) && obj2 is System.Reflection.MethodBase)
+                        else if (type == typeof(RuntimeMethodHandle) && held is System.Reflection.MethodBase)
                         {
-                            obj2 = ((System.Reflection.MethodBase)obj2).MethodHandle;
+                            held = ((System.Reflection.MethodBase)held).MethodHandle;
                         }
                     }
 
-                    return obj2;
+                    return held;
                 }
 
                 // A stored TargetType overrides the requested type for a nested entry, and the
@@ -469,55 +469,51 @@ namespace IlRuntime
                     return ((StackValue)Value).GetValue(TargetType);
                 }
 
-                object obj3 = ((StackValue)Value).GetValue(a);
-                if (obj3 != null && a != null && obj3.GetType() != a)
+                object result = ((StackValue)Value).GetValue(type);
+                if (result != null && type != null && result.GetType() != type)
                 {
-                    if (a == typeof(RuntimeFieldHandle) && obj3 is System.Reflection.FieldInfo)
+                    if (type == typeof(RuntimeFieldHandle) && result is System.Reflection.FieldInfo)
                     {
-                        obj3 = ((System.Reflection.FieldInfo)obj3).FieldHandle;
+                        result = ((System.Reflection.FieldInfo)result).FieldHandle;
                     }
-                    else if (a == typeof(RuntimeTypeHandle) && obj3 is Type)
+                    else if (type == typeof(RuntimeTypeHandle) && result is Type)
                     {
-                        obj3 = ((Type)obj3).TypeHandle;
+                        result = ((Type)result).TypeHandle;
                     }
-                    else if (a == typeof(RuntimeMethodHandle) && obj3 is System.Reflection.MethodBase)
+                    else if (type == typeof(RuntimeMethodHandle) && result is System.Reflection.MethodBase)
                     {
-                        obj3 = ((System.Reflection.MethodBase)obj3).MethodHandle;
+                        result = ((System.Reflection.MethodBase)result).MethodHandle;
                     }
                 }
 
-                return obj3;
+                return result;
             }
 
             /// <summary>
             /// A container argument handles the comparison itself. Otherwise the objects are
             /// compared by reference, so two separately boxed 5s compare unequal.
             /// </summary>
-            internal override bool IsEqual(StackValue a)
+            internal override bool IsEqual(StackValue other)
             {
-                if (a.IsContainer())
+                if (other.IsContainer())
                 {
-                    return ((IValueHolder)a).IsEqual(this);
+                    return ((IValueHolder)other).IsEqual(this);
                 }
 
-                object obj = GetValue(null);
-                object obj2 = a.GetValue(null);
-                return obj == obj2;
+                return GetValue(null) == other.GetValue(null);
             }
 
             /// <summary>
             /// A container argument is asked to do the check itself.
             /// </summary>
-            internal override bool IsNotEqual(StackValue a)
+            internal override bool IsNotEqual(StackValue other)
             {
-                if (a.IsContainer())
+                if (other.IsContainer())
                 {
-                    return ((IValueHolder)a).IsNotEqual(this);
+                    return ((IValueHolder)other).IsNotEqual(this);
                 }
 
-                object obj = GetValue(null);
-                object obj2 = a.GetValue(null);
-                return obj != obj2;
+                return GetValue(null) != other.GetValue(null);
             }
 
             /// <summary>
@@ -563,23 +559,23 @@ namespace IlRuntime
 
         private partial class StringValue : StackValue
         {
-            public StringValue(string a) : base(HandleKind.String)
+            public StringValue(string text) : base(HandleKind.String)
             {
-                Text = a;
+                Text = text;
             }
 
             /// <summary>
             /// Accepts only another StringValue. Any other entry throws InvalidCastException on the
             /// cast, with no unwrapping as ObjectReference does.
             /// </summary>
-            internal override void Attach(StackValue a)
+            internal override void Attach(StackValue other)
             {
-                Text = ((StringValue)a).Text;
+                Text = ((StringValue)other).Text;
             }
 
-            internal override void Assign(StackValue a)
+            internal override void Assign(StackValue other)
             {
-                Attach(a);
+                Attach(other);
             }
 
             public string Text;
