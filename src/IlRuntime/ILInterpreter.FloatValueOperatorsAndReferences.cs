@@ -28,7 +28,7 @@ namespace IlRuntime {
 				if (TypeTag == StackType.Float32) {
 					return new FloatValue((float)(-Value));
 				}
-				return new FloatValue((double)(-Value));
+				return new FloatValue(-Value);
 			}
 			public override StackValue Add(StackValue other) {
 				// Holders are unwrapped first so a reference to a float adds like the float

@@ -12,18 +12,15 @@ namespace IlRuntime
 			/// </summary>
 			internal override object GetValue(Type type)
 			{
-				bool flag = type != null && type.IsByRef;
-				if (flag)
+				if (type != null && type.IsByRef)
 				{
 					type = type.GetElementType();
 				}
 				// With no target type, or object, the boxed type follows the value's own stack
 				// kind.
-				bool flag2 = type == null || type == typeof(object);
-				if (flag2)
+				if (type == null || type == typeof(object))
 				{
-					ILInterpreter.StackType kind = this.TypeTag;
-					switch (kind)
+					switch (this.TypeTag)
 					{
 					case ILInterpreter.StackType.Int32:
 						return this.Parts.Int32Value;
@@ -55,70 +52,57 @@ namespace IlRuntime
 						return this.Parts.Int32Value;
 					}
 				}
-				bool flag3 = type == typeof(int);
-				if (flag3)
+				if (type == typeof(int))
 				{
 					return this.Parts.Int32Value;
 				}
-				bool flag4 = type == typeof(uint);
-				if (flag4)
+				if (type == typeof(uint))
 				{
 					return this.Parts.UInt32Value;
 				}
-				bool flag5 = type == typeof(short);
-				if (flag5)
+				if (type == typeof(short))
 				{
 					return this.Parts.Int16Value;
 				}
-				bool flag6 = type == typeof(ushort);
-				if (flag6)
+				if (type == typeof(ushort))
 				{
 					return this.Parts.UInt16Value;
 				}
-				bool flag7 = type == typeof(byte);
-				if (flag7)
+				if (type == typeof(byte))
 				{
 					return this.Parts.ByteValue;
 				}
-				bool flag8 = type == typeof(sbyte);
-				if (flag8)
+				if (type == typeof(sbyte))
 				{
 					return this.Parts.SByteValue;
 				}
-				bool flag9 = type == typeof(bool);
-				if (flag9)
+				if (type == typeof(bool))
 				{
 					return !this.IsZero();
 				}
-				bool flag10 = type == typeof(long);
-				if (flag10)
+				if (type == typeof(long))
 				{
 					return (long)this.Parts.Int32Value;
 				}
-				bool flag11 = type == typeof(ulong);
-				if (flag11)
+				if (type == typeof(ulong))
 				{
 					return (ulong)this.Parts.UInt32Value;
 				}
-				bool flag12 = type == typeof(char);
-				if (flag12)
+				if (type == typeof(char))
 				{
 					return (char)this.Parts.Int32Value;
 				}
-				bool flag13 = type == typeof(IntPtr);
-				if (flag13)
+				if (type == typeof(IntPtr))
 				{
 					return new IntPtr(this.Parts.Int32Value);
 				}
-				bool flag14 = type == typeof(UIntPtr);
-				if (flag14)
+				if (type == typeof(UIntPtr))
 				{
 					return new UIntPtr(this.Parts.UInt32Value);
 				}
 				// Control reaches here only with a non-null type; any non-enum type that is not
 				// matched above throws InvalidStackException.
-				bool isEnum = type.IsEnum;
-				if (isEnum)
+				if (type.IsEnum)
 				{
 					return this.ConvertToEnum(type);
 				}
@@ -131,48 +115,39 @@ namespace IlRuntime
 			internal object ConvertToEnum(Type type)
 			{
 				Type underlyingType = Enum.GetUnderlyingType(type);
-				bool flag = underlyingType == typeof(int);
-				if (flag)
+				if (underlyingType == typeof(int))
 				{
 					return Enum.ToObject(type, this.Parts.Int32Value);
 				}
-				bool flag2 = underlyingType == typeof(uint);
-				if (flag2)
+				if (underlyingType == typeof(uint))
 				{
 					return Enum.ToObject(type, this.Parts.UInt32Value);
 				}
-				bool flag3 = underlyingType == typeof(short);
-				if (flag3)
+				if (underlyingType == typeof(short))
 				{
 					return Enum.ToObject(type, this.Parts.Int16Value);
 				}
-				bool flag4 = underlyingType == typeof(ushort);
-				if (flag4)
+				if (underlyingType == typeof(ushort))
 				{
 					return Enum.ToObject(type, this.Parts.UInt16Value);
 				}
-				bool flag5 = underlyingType == typeof(byte);
-				if (flag5)
+				if (underlyingType == typeof(byte))
 				{
 					return Enum.ToObject(type, this.Parts.ByteValue);
 				}
-				bool flag6 = underlyingType == typeof(sbyte);
-				if (flag6)
+				if (underlyingType == typeof(sbyte))
 				{
 					return Enum.ToObject(type, this.Parts.SByteValue);
 				}
-				bool flag7 = underlyingType == typeof(long);
-				if (flag7)
+				if (underlyingType == typeof(long))
 				{
 					return Enum.ToObject(type, (long)this.Parts.Int32Value);
 				}
-				bool flag8 = underlyingType == typeof(ulong);
-				if (flag8)
+				if (underlyingType == typeof(ulong))
 				{
 					return Enum.ToObject(type, (ulong)this.Parts.UInt32Value);
 				}
-				bool flag9 = underlyingType == typeof(char);
-				if (flag9)
+				if (underlyingType == typeof(char))
 				{
 					// Enum.ToObject has no char overload, so the low 16 bits are passed as ushort.
 					return Enum.ToObject(type, (ushort)this.Parts.Int32Value);
@@ -411,8 +386,7 @@ namespace IlRuntime
 			{
 				// IntPtr.Size is 8 only in a 64-bit process, and it chooses how wide the pointer
 				// value is built.
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.ToInt64().Bits.Int64Value);
 				}
@@ -422,8 +396,7 @@ namespace IlRuntime
 
 			public override ILInterpreter.NativePointerValue AsUIntPtr()
 			{
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.ToUInt64().Bits.UInt64Value);
 				}
@@ -433,8 +406,7 @@ namespace IlRuntime
 
 			public override ILInterpreter.NativePointerValue ToIntPtr()
 			{
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.AsInt64Checked().Bits.Int64Value);
 				}
@@ -443,8 +415,7 @@ namespace IlRuntime
 
 			public override ILInterpreter.NativePointerValue ToUIntPtr()
 			{
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.AsUInt64Checked().Bits.UInt64Value);
 				}
@@ -453,8 +424,7 @@ namespace IlRuntime
 
 			public override ILInterpreter.NativePointerValue AsIntPtrChecked()
 			{
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.ToInt64Checked().Bits.Int64Value);
 				}
@@ -463,8 +433,7 @@ namespace IlRuntime
 
 			public override ILInterpreter.NativePointerValue AsUIntPtrChecked()
 			{
-				bool flag = IntPtr.Size == 8;
-				if (flag)
+				if (IntPtr.Size == 8)
 				{
 					return new ILInterpreter.NativePointerValue(this.ToUInt64Checked().Bits.UInt64Value);
 				}
@@ -474,9 +443,8 @@ namespace IlRuntime
 			public override ILInterpreter.StackValue Negate()
 			{
 				ILInterpreter.StackType kind = this.TypeTag;
-				bool flag = kind == ILInterpreter.StackType.SByte || kind == ILInterpreter.StackType.Int16 || kind == ILInterpreter.StackType.Int32 || kind == ILInterpreter.StackType.Boolean || kind == ILInterpreter.StackType.Char;
 				ILInterpreter.StackValue result;
-				if (flag)
+				if (kind == ILInterpreter.StackType.SByte || kind == ILInterpreter.StackType.Int16 || kind == ILInterpreter.StackType.Int32 || kind == ILInterpreter.StackType.Boolean || kind == ILInterpreter.StackType.Char)
 				{
 					result = new ILInterpreter.IntValue(-this.Parts.Int32Value);
 				}
@@ -491,165 +459,141 @@ namespace IlRuntime
 			{
 				// A container operand is unwrapped first, so the checks below see the value it
 				// holds.
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
 				// An int32 operand is cast straight to IntValue, so only an IntValue may report
 				// itself as int32 here.
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
 					// Unchecked addition wraps, so int.MaxValue + 1 gives int.MinValue.
-					return new ILInterpreter.IntValue(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value + ((ILInterpreter.IntValue)other).Parts.Int32Value);
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
 					// A pointer operand takes over the work, with this value passed as its
 					// argument.
-					return ((ILInterpreter.NativePointerValue)((object)other)).Add(this);
+					return ((ILInterpreter.NativePointerValue)other).Add(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue AddChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value + ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value + ((ILInterpreter.IntValue)other).Parts.Int32Value));
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).AddChecked(this);
+					return ((ILInterpreter.NativePointerValue)other).AddChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue AddCheckedUnsigned(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value + ((ILInterpreter.IntValue)((object)other)).Parts.UInt32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value + ((ILInterpreter.IntValue)other).Parts.UInt32Value));
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).AddCheckedUnsigned(this);
+					return ((ILInterpreter.NativePointerValue)other).AddCheckedUnsigned(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue Subtract(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value - ((ILInterpreter.IntValue)other).Parts.Int32Value);
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractFrom(this);
+					return ((ILInterpreter.NativePointerValue)other).SubtractFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue SubtractChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value - ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value - ((ILInterpreter.IntValue)other).Parts.Int32Value));
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractCheckedFrom(this);
+					return ((ILInterpreter.NativePointerValue)other).SubtractCheckedFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue SubtractCheckedUnsigned(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value - ((ILInterpreter.IntValue)((object)other)).Parts.UInt32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.UInt32Value - ((ILInterpreter.IntValue)other).Parts.UInt32Value));
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).SubtractCheckedUnsignedFrom(this);
+					return ((ILInterpreter.NativePointerValue)other).SubtractCheckedUnsignedFrom(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue Multiply(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value);
+					return new ILInterpreter.IntValue(this.Parts.Int32Value * ((ILInterpreter.IntValue)other).Parts.Int32Value);
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).Multiply(this);
+					return ((ILInterpreter.NativePointerValue)other).Multiply(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}
 
 			public override ILInterpreter.StackValue MultiplyChecked(ILInterpreter.StackValue other)
 			{
-				bool flag = other.IsContainer();
-				if (flag)
+				if (other.IsContainer())
 				{
 					other = other.Unwrap();
 				}
-				bool flag2 = other.IsInt32();
-				if (flag2)
+				if (other.IsInt32())
 				{
-					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value * ((ILInterpreter.IntValue)((object)other)).Parts.Int32Value));
+					return new ILInterpreter.IntValue(checked(this.Parts.Int32Value * ((ILInterpreter.IntValue)other).Parts.Int32Value));
 				}
-				bool flag3 = other.IsNativeInt();
-				if (flag3)
+				if (other.IsNativeInt())
 				{
-					return ((ILInterpreter.NativePointerValue)((object)other)).MultiplyChecked(this);
+					return ((ILInterpreter.NativePointerValue)other).MultiplyChecked(this);
 				}
 				throw new ILInterpreter.InvalidStackException();
 			}

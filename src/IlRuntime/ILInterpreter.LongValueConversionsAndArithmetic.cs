@@ -326,7 +326,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value + ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value + ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -338,7 +338,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value + ((LongValue)(object)other).Bits.Int64Value));
+				return new LongValue(checked(Bits.Int64Value + ((LongValue)other).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -350,7 +350,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value + ((LongValue)(object)other).Bits.UInt64Value));
+				return new LongValue(checked(Bits.UInt64Value + ((LongValue)other).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -362,7 +362,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value - ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value - ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -374,7 +374,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value - ((LongValue)(object)other).Bits.Int64Value));
+				return new LongValue(checked(Bits.Int64Value - ((LongValue)other).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -386,7 +386,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value - ((LongValue)(object)other).Bits.UInt64Value));
+				return new LongValue(checked(Bits.UInt64Value - ((LongValue)other).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -398,7 +398,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value * ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value * ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -410,7 +410,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.Int64Value * ((LongValue)(object)other).Bits.Int64Value));
+				return new LongValue(checked(Bits.Int64Value * ((LongValue)other).Bits.Int64Value));
 			}
 
 			throw new InvalidStackException();
@@ -422,7 +422,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(checked(Bits.UInt64Value * ((LongValue)(object)other).Bits.UInt64Value));
+				return new LongValue(checked(Bits.UInt64Value * ((LongValue)other).Bits.UInt64Value));
 			}
 
 			throw new InvalidStackException();
@@ -434,7 +434,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value / ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value / ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -446,7 +446,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.UInt64Value / ((LongValue)(object)other).Bits.UInt64Value);
+				return new LongValue(Bits.UInt64Value / ((LongValue)other).Bits.UInt64Value);
 			}
 
 			throw new InvalidStackException();
@@ -458,7 +458,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value % ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value % ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -470,7 +470,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.UInt64Value % ((LongValue)(object)other).Bits.UInt64Value);
+				return new LongValue(Bits.UInt64Value % ((LongValue)other).Bits.UInt64Value);
 			}
 
 			throw new InvalidStackException();
@@ -482,7 +482,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value & ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value & ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -494,7 +494,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value | ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value | ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
@@ -510,7 +510,7 @@ namespace IlRuntime {
 			}
 
 			if (other.IsInt64()) {
-				return new LongValue(Bits.Int64Value ^ ((LongValue)(object)other).Bits.Int64Value);
+				return new LongValue(Bits.Int64Value ^ ((LongValue)other).Bits.Int64Value);
 			}
 
 			throw new InvalidStackException();
