@@ -298,11 +298,10 @@ namespace IlRuntime {
 			/// opcode is shown.
 			/// </summary>
 			public override string ToString() {
-				object value = opCode;
 				if (operand != null) {
-					return value.ToString() + "H" + operand.ToString();
+					return opCode.ToString() + "H" + operand.ToString();
 				}
-				return value.ToString();
+				return opCode.ToString();
 			}
 		}
 		/// <summary>
@@ -341,7 +340,7 @@ namespace IlRuntime {
 					SlotDescriptor descriptor = owner.MethodBody.LocalSlots[slot];
 					// When any flag bit in mask 226 is set on the slot's descriptor, a holder is
 					// stored as its current value, not as the holder itself.
-					if (other is IValueHolder && ((byte)descriptor.Flags & 226) > 0) {
+					if (other is IValueHolder && (descriptor.Flags & 226) > 0) {
 						StackValue unwrapped = ((IValueHolder)other).Unwrap();
 						StoreValue(unwrapped);
 					}

@@ -2,14 +2,6 @@ namespace IlRuntime
 {
     using System;
 
-
-    #if !NET_3_5
-
-    #endif
-
-    #pragma warning disable IDE0028
-    #pragma warning disable IDE0058, IDE0060, IDE0090
-    #pragma warning disable CS0108, CS0219, CS0414, CS0169
     internal partial class ILInterpreter
     {
         private partial class NativePointerValue : 

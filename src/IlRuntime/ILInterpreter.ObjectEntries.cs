@@ -340,7 +340,7 @@ namespace IlRuntime
                     // Yields the boxed underlying integer, e.g. a byte-backed enum value 3 becomes
                     // (byte)3. FromObject then classifies it as Byte instead of Enum.
                     object number = Convert.ChangeType(value, underlyingType);
-                    StackOperand operand = ToEnumValue(FromObject(underlyingType, number));
+                    StackOperand operand = AsOperand(FromObject(underlyingType, number));
                     // If the converted entry is not an operand, even after unwrapping, the enum
                     // object itself is kept as a reference.
                     if (operand != null)
@@ -356,7 +356,7 @@ namespace IlRuntime
             /// Returns the entry itself when it is an operand, or the unwrapped content of a
             /// container. Otherwise it returns null.
             /// </summary>
-            private static StackOperand ToEnumValue(StackValue value)
+            private static StackOperand AsOperand(StackValue value)
             {
                 StackOperand operand = value as StackOperand;
                 if (operand == null && value.IsContainer())
