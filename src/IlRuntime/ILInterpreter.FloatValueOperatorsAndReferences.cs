@@ -4,7 +4,7 @@ using System.Reflection;
 namespace IlRuntime {
 	internal partial class ILInterpreter {
 		private partial class FloatValue : StackOperand {
-			public override NativePointerValue ToUIntPtr() {
+			public override NativePointerValue AsUIntPtrChecked() {
 				// Pointer width decides the conversion: 8-byte pointers take the 64-bit form,
 				// otherwise the 32-bit result is widened.
 				if (IntPtr.Size == 8) {
@@ -12,13 +12,13 @@ namespace IlRuntime {
 				}
 				return new NativePointerValue((ulong)AsUInt32Checked().Parts.UInt32Value);
 			}
-			public override NativePointerValue ToIntPtr() {
+			public override NativePointerValue AsIntPtrChecked() {
 				if (IntPtr.Size == 8) {
 					return new NativePointerValue(ToInt64Checked().Bits.Int64Value);
 				}
 				return new NativePointerValue((long)ToInt32Checked().Parts.Int32Value);
 			}
-			public override NativePointerValue AsUIntPtrChecked() {
+			public override NativePointerValue ToUIntPtrChecked() {
 				if (IntPtr.Size == 8) {
 					return new NativePointerValue(ToUInt64Checked().Bits.UInt64Value);
 				}

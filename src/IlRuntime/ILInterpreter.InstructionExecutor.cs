@@ -453,16 +453,16 @@ namespace IlRuntime
                             Unary(value => value.ToUInt64Checked());
                             break;
                         case OpCode.Conv_Ovf_I:
-                            Unary(value => value.ToIntPtr());
-                            break;
-                        case OpCode.Conv_Ovf_U:
-                            Unary(value => value.ToUIntPtr());
-                            break;
-                        case OpCode.Conv_Ovf_I_Un:
                             Unary(value => value.AsIntPtrChecked());
                             break;
-                        case OpCode.Conv_Ovf_U_Un:
+                        case OpCode.Conv_Ovf_U:
                             Unary(value => value.AsUIntPtrChecked());
+                            break;
+                        case OpCode.Conv_Ovf_I_Un:
+                            Unary(value => value.ToIntPtrChecked());
+                            break;
+                        case OpCode.Conv_Ovf_U_Un:
+                            Unary(value => value.ToUIntPtrChecked());
                             break;
                         case OpCode.Br_S:
                         case OpCode.Br:

@@ -412,7 +412,7 @@ namespace IlRuntime
                 return new NativePointerValue((ulong)AsUInt32().Parts.UInt32Value);
             }
 
-            public override NativePointerValue AsIntPtrChecked()
+            public override NativePointerValue ToIntPtrChecked()
             {
                 if (IntPtr.Size == 8)
                 {

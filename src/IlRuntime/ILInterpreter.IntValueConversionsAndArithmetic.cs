@@ -404,7 +404,7 @@ namespace IlRuntime
 				return new ILInterpreter.NativePointerValue((ulong)this.ToUInt32().Parts.UInt32Value);
 			}
 
-			public override ILInterpreter.NativePointerValue ToIntPtr()
+			public override ILInterpreter.NativePointerValue AsIntPtrChecked()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -413,7 +413,7 @@ namespace IlRuntime
 				return new ILInterpreter.NativePointerValue((long)this.AsInt32Checked().Parts.Int32Value);
 			}
 
-			public override ILInterpreter.NativePointerValue ToUIntPtr()
+			public override ILInterpreter.NativePointerValue AsUIntPtrChecked()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -422,7 +422,7 @@ namespace IlRuntime
 				return new ILInterpreter.NativePointerValue((ulong)this.AsUInt32Checked().Parts.UInt32Value);
 			}
 
-			public override ILInterpreter.NativePointerValue AsIntPtrChecked()
+			public override ILInterpreter.NativePointerValue ToIntPtrChecked()
 			{
 				if (IntPtr.Size == 8)
 				{
@@ -431,7 +431,7 @@ namespace IlRuntime
 				return new ILInterpreter.NativePointerValue((long)this.ToInt32Checked().Parts.Int32Value);
 			}
 
-			public override ILInterpreter.NativePointerValue AsUIntPtrChecked()
+			public override ILInterpreter.NativePointerValue ToUIntPtrChecked()
 			{
 				if (IntPtr.Size == 8)
 				{

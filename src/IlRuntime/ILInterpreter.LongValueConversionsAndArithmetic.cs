@@ -267,7 +267,7 @@ namespace IlRuntime {
 		/// On 32-bit processes this throws for values outside int's range instead of truncating as
 		/// AsIntPtr does.
 		/// </summary>
-		public override ILInterpreter.NativePointerValue ToIntPtr() {
+		public override ILInterpreter.NativePointerValue AsIntPtrChecked() {
 			if (IntPtr.Size == 8) {
 				return new ILInterpreter.NativePointerValue(AsInt64Checked().Bits.Int64Value);
 			}
@@ -279,7 +279,7 @@ namespace IlRuntime {
 		/// Even on 64-bit processes a negative value throws, since the path goes through
 		/// AsUInt64Checked.
 		/// </summary>
-		public override ILInterpreter.NativePointerValue ToUIntPtr() {
+		public override ILInterpreter.NativePointerValue AsUIntPtrChecked() {
 			if (IntPtr.Size == 8) {
 				return new ILInterpreter.NativePointerValue(AsUInt64Checked().Bits.UInt64Value);
 			}
@@ -291,7 +291,7 @@ namespace IlRuntime {
 		/// Reads the bits as unsigned, so on 64-bit processes a set top bit throws rather than
 		/// giving a negative pointer.
 		/// </summary>
-		public override ILInterpreter.NativePointerValue AsIntPtrChecked() {
+		public override ILInterpreter.NativePointerValue ToIntPtrChecked() {
 			if (IntPtr.Size == 8) {
 				return new ILInterpreter.NativePointerValue(ToInt64Checked().Bits.Int64Value);
 			}
@@ -303,7 +303,7 @@ namespace IlRuntime {
 		/// On 64-bit processes no check happens; on 32-bit processes anything above uint.MaxValue
 		/// throws.
 		/// </summary>
-		public override ILInterpreter.NativePointerValue AsUIntPtrChecked() {
+		public override ILInterpreter.NativePointerValue ToUIntPtrChecked() {
 			if (IntPtr.Size == 8) {
 				return new ILInterpreter.NativePointerValue(Bits.UInt64Value);
 			}

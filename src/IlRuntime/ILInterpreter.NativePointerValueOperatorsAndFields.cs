@@ -101,16 +101,6 @@ namespace IlRuntime
                 return Inner.AsUIntPtr();
             }
 
-            public override NativePointerValue ToIntPtr()
-            {
-                return Inner.ToIntPtr();
-            }
-
-            public override NativePointerValue ToUIntPtr()
-            {
-                return Inner.ToUIntPtr();
-            }
-
             public override NativePointerValue AsIntPtrChecked()
             {
                 return Inner.AsIntPtrChecked();
@@ -119,6 +109,16 @@ namespace IlRuntime
             public override NativePointerValue AsUIntPtrChecked()
             {
                 return Inner.AsUIntPtrChecked();
+            }
+
+            public override NativePointerValue ToIntPtrChecked()
+            {
+                return Inner.ToIntPtrChecked();
+            }
+
+            public override NativePointerValue ToUIntPtrChecked()
+            {
+                return Inner.ToUIntPtrChecked();
             }
 
             /// <summary>

@@ -248,13 +248,13 @@ namespace IlRuntime
 
             public abstract NativePointerValue AsUIntPtr();
 
-            public abstract NativePointerValue ToIntPtr();
-
-            public abstract NativePointerValue ToUIntPtr();
-
             public abstract NativePointerValue AsIntPtrChecked();
 
             public abstract NativePointerValue AsUIntPtrChecked();
+
+            public abstract NativePointerValue ToIntPtrChecked();
+
+            public abstract NativePointerValue ToUIntPtrChecked();
 
             public abstract StackValue Negate();
 
