@@ -39,132 +39,132 @@ namespace IlRuntime
         {
           if (IntPtr.Size == 8)
           {
-            long* ptr = (long*)(void*)new IntPtr(((LongValue)Inner)
+            long* target = (long*)(void*)new IntPtr(((LongValue)Inner)
               .Bits
               .Int64Value);
-            IntPtr intPtr = new IntPtr(((LongValue)((NativePointerValue)source).Inner)
+            IntPtr value = new IntPtr(((LongValue)((NativePointerValue)source).Inner)
               .Bits
               .Int64Value);
-            *ptr = intPtr.ToInt64();
+            *target = value.ToInt64();
           }
           else
           {
-            int* ptr2 = (int*)(void*)new IntPtr(((IntValue)Inner)
+            int* target = (int*)(void*)new IntPtr(((IntValue)Inner)
               .Parts
               .Int32Value);
-            IntPtr intPtr2 = new IntPtr(((IntValue)((NativePointerValue)source).Inner)
+            IntPtr value = new IntPtr(((IntValue)((NativePointerValue)source).Inner)
               .Parts
               .Int32Value);
-            *ptr2 = intPtr2.ToInt32();
+            *target = value.ToInt32();
           }
           return;
         }
         // For any other source, the width written comes from the boxed value's runtime type, not
         // from TypeTag.
-        object? obj = source.GetValue(null);
+        object? boxed = source.GetValue(null);
         // A null value writes nothing and does not throw.
-        if (obj != null)
+        if (boxed != null)
         {
-          IntPtr intPtr3;
+          IntPtr address;
           if (IntPtr.Size == 8)
           {
-            intPtr3 = new IntPtr(((LongValue)Inner)
+            address = new IntPtr(((LongValue)Inner)
               .Bits
               .Int64Value);
           }
           else
           {
-            intPtr3 = new IntPtr(((IntValue)Inner)
+            address = new IntPtr(((IntValue)Inner)
               .Parts
               .Int32Value);
           }
           // Strings are skipped without writing, while any type not listed below throws.
-          if (obj.GetType() == typeof(string))
+          if (boxed.GetType() == typeof(string))
             return;
-          if (obj.GetType() == typeof(byte))
+          if (boxed.GetType() == typeof(byte))
           {
-            byte* ptr3 = (byte*)(void*)intPtr3;
-            *ptr3 = (byte)obj;
+            byte* target = (byte*)(void*)address;
+            *target = (byte)boxed;
             return;
           }
-          if (obj.GetType() == typeof(sbyte))
+          if (boxed.GetType() == typeof(sbyte))
           {
-            sbyte* ptr4 = (sbyte*)(void*)intPtr3;
-            *ptr4 = (sbyte)obj;
+            sbyte* target = (sbyte*)(void*)address;
+            *target = (sbyte)boxed;
             return;
           }
-          if (obj.GetType() == typeof(short))
+          if (boxed.GetType() == typeof(short))
           {
-            short* ptr5 = (short*)(void*)intPtr3;
-            *ptr5 = (short)obj;
+            short* target = (short*)(void*)address;
+            *target = (short)boxed;
             return;
           }
-          if (obj.GetType() == typeof(ushort))
+          if (boxed.GetType() == typeof(ushort))
           {
-            ushort* ptr6 = (ushort*)(void*)intPtr3;
-            *ptr6 = (ushort)obj;
+            ushort* target = (ushort*)(void*)address;
+            *target = (ushort)boxed;
             return;
           }
-          if (obj.GetType() == typeof(int))
+          if (boxed.GetType() == typeof(int))
           {
-            int* ptr7 = (int*)(void*)intPtr3;
-            *ptr7 = (int)obj;
+            int* target = (int*)(void*)address;
+            *target = (int)boxed;
             return;
           }
-          if (obj.GetType() == typeof(uint))
+          if (boxed.GetType() == typeof(uint))
           {
             // Unsigned values are stored through the signed type of the same width, so the bits
             // are unchanged: uint 0xFFFFFFFF lands as int -1.
-            int* ptr8 = (int*)(void*)intPtr3;
-            *ptr8 = (int)((uint)obj);
+            int* target = (int*)(void*)address;
+            *target = (int)((uint)boxed);
             return;
           }
-          if (obj.GetType() == typeof(long))
+          if (boxed.GetType() == typeof(long))
           {
-            long* ptr9 = (long*)(void*)intPtr3;
-            *ptr9 = (long)obj;
+            long* target = (long*)(void*)address;
+            *target = (long)boxed;
             return;
           }
-          if (obj.GetType() == typeof(ulong))
+          if (boxed.GetType() == typeof(ulong))
           {
-            long* ptr10 = (long*)(void*)intPtr3;
-            *ptr10 = (long)((ulong)obj);
+            long* target = (long*)(void*)address;
+            *target = (long)((ulong)boxed);
             return;
           }
-          if (obj.GetType() == typeof(float))
+          if (boxed.GetType() == typeof(float))
           {
-            float* ptr11 = (float*)(void*)intPtr3;
-            *ptr11 = (float)obj;
+            float* target = (float*)(void*)address;
+            *target = (float)boxed;
             return;
           }
-          if (obj.GetType() == typeof(double))
+          if (boxed.GetType() == typeof(double))
           {
-            double* ptr12 = (double*)(void*)intPtr3;
-            *ptr12 = (double)obj;
+            double* target = (double*)(void*)address;
+            *target = (double)boxed;
             return;
           }
-          if (obj.GetType() == typeof(bool))
+          if (boxed.GetType() == typeof(bool))
           {
-            bool* ptr13 = (bool*)(void*)intPtr3;
-            *ptr13 = (bool)obj;
+            bool* target = (bool*)(void*)address;
+            *target = (bool)boxed;
             return;
           }
-          if (obj.GetType() == typeof(nint))
+          if (boxed.GetType() == typeof(nint))
           {
-            nint* ptr14 = (nint*)(void*)intPtr3;
-            *ptr14 = (nint)obj;
+            nint* target = (nint*)(void*)address;
+            *target = (nint)boxed;
             return;
           }
-          if (obj.GetType() == typeof(nuint))
+          if (boxed.GetType() == typeof(nuint))
           {
-            nint* ptr16 = (nint*)(void*)intPtr3;
-            *ptr16 = (nint)((nuint)obj);
+            nint* target = (nint*)(void*)address;
+            *target = (nint)((nuint)boxed);
             return;
           }
-          if (obj.GetType() == typeof(char))
+          if (boxed.GetType() == typeof(char))
           {
-            char* ptr15 = (char*)(void*)intPtr3;
-            *ptr15 = (char)obj;
+            char* target = (char*)(void*)address;
+            *target = (char)boxed;
             return;
           }
           throw new InvalidStackException();
